@@ -1,0 +1,39 @@
+using UnityEngine;
+
+public class KnightRangedPatrolTransitionCriteria {
+
+	private KnightRanged owner;
+
+	public KnightRangedPatrolTransitionCriteria (KnightRanged ownerEntity) {
+		owner = ownerEntity;
+	}
+
+	public void CheckTransitions() {
+        // Nothing is checked while the player is dead or this is a menu monster, so the patrol
+        // keeps running in those cases.
+        if (!owner.playerDead && !owner.menuMonster)
+        {
+            DLog.Log("Checking patrol conditions");
+            if (!owner.healthMod.Alive)
+            {
+                owner.logic.SwitchToState(5);
+            }
+            else if (owner.targetMod.target == null)
+            {
+                owner.logic.SwitchToState(4);
+            }
+            else if (!owner.targetMod.targetHealth.Alive)
+            {
+                owner.logic.SwitchToState(4);
+            }
+            else if (owner.targetMod.Distance < owner.pursueState.activePursuitRange)
+            {
+                owner.logic.SwitchToState(3);
+            }
+            else if (owner.targetMod.Distance < owner.attackMod.attackModeDistance)
+            {
+                owner.logic.SwitchToState(2);
+            }
+        }
+	}
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// Sizes a panel to the GUI manager's screen size so it covers the whole screen.
+/// </summary>
+public class TopLevelUIPanel : MonoBehaviour {
+
+	public dfGUIManager 	manager;
+	public dfPanel 			thisPanel;
+
+	/// <summary>
+	/// Done in Awake so the size is set before other components read it in Start.
+	/// </summary>
+	void Awake () {
+		Vector2 screenSize = manager.GetScreenSize ();
+
+		thisPanel.Size = screenSize;
+	}
+}
