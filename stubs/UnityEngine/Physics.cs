@@ -1,0 +1,201 @@
+// Stand-in for Unity's 2D physics: Rigidbody2D moves by its velocity each fixed step (no collision response); Physics2D queries answer from the active colliders by plain geometry.
+using System;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum ForceMode2D { Force, Impulse }
+
+    public class Rigidbody2D : Component
+    {
+        Vector2 force;
+        public Vector2 velocity { get; set; }
+        public float angularVelocity { get; set; }
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float gravityScale { get; set; }
+        public bool isKinematic { get; set; }
+        public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
+
+        public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force)
+        {
+            if (mode == ForceMode2D.Impulse) velocity += f / mass;
+            else force += f;
+        }
+
+        internal void Step(float dt)
+        {
+            if (isKinematic) { force = Vector2.zero; return; }
+            velocity += force / mass * dt;
+            force = Vector2.zero;
+            velocity *= 1f / (1f + drag * dt);
+            transform.position += (Vector3)(velocity * dt);
+        }
+    }
+
+    public class Collider2D : Behaviour
+    {
+        public Vector2 offset { get; set; }
+        public bool isTrigger { get; set; }
+        public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
+        public Vector2 Center => transform.TransformPoint(offset);
+        public virtual bool OverlapPoint(Vector2 p) => false;
+        internal virtual float Reach => 0f;
+        /// <summary>Distance along the ray to the collider's edge, or -1 when it misses.</summary>
+        internal virtual float RayDistance(Vector2 origin, Vector2 dir, out Vector2 normal) { normal = -dir; return -1f; }
+    }
+
+    public class CircleCollider2D : Collider2D
+    {
+        public float radius { get; set; } = 0.5f;
+        float WorldRadius => radius * Math.Max(Math.Abs(transform.lossyScale.x), Math.Abs(transform.lossyScale.y));
+        internal override float Reach => WorldRadius;
+        public override bool OverlapPoint(Vector2 p) => (p - Center).sqrMagnitude <= WorldRadius * WorldRadius;
+        internal override float RayDistance(Vector2 o, Vector2 d, out Vector2 normal)
+        {
+            Vector2 m = o - Center;
+            float r = WorldRadius, b = Vector2.Dot(m, d), c = m.sqrMagnitude - r * r;
+            normal = -d;
+            if (c <= 0) return 0f;
+            float disc = b * b - c;
+            if (b > 0 || disc < 0) return -1f;
+            float t = -b - (float)Math.Sqrt(disc);
+            normal = (o + d * t - Center).normalized;
+            return t;
+        }
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = Vector2.one;
+        internal override float Reach => Vector3.Scale(size, transform.lossyScale).magnitude / 2f;
+        public override bool OverlapPoint(Vector2 p)
+        {
+            Vector2 l = (Vector2)transform.InverseTransformPoint(p) - offset;
+            return Math.Abs(l.x) <= size.x / 2f && Math.Abs(l.y) <= size.y / 2f;
+        }
+        internal override float RayDistance(Vector2 o, Vector2 d, out Vector2 normal)
+        {
+            normal = -d;
+            if (OverlapPoint(o)) return 0f;
+            Vector2 lo = (Vector2)transform.InverseTransformPoint(o) - offset;
+            Vector2 ld = (Vector2)transform.InverseTransformPoint((Vector3)(o + d)) - offset - lo;
+            float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
+            int axis = 0;
+            for (int i = 0; i < 2; i++)
+            {
+                float p = i == 0 ? lo.x : lo.y, v = i == 0 ? ld.x : ld.y, h = (i == 0 ? size.x : size.y) / 2f;
+                if (Math.Abs(v) < 1e-9f) { if (Math.Abs(p) > h) return -1f; continue; }
+                float t1 = (-h - p) / v, t2 = (h - p) / v;
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                if (t1 > tMin) { tMin = t1; axis = i; }
+                tMax = Math.Min(tMax, t2);
+            }
+            if (tMin > tMax || tMin < 0) return -1f;
+            Vector3 ln = axis == 0 ? new Vector3(-Math.Sign(ld.x), 0) : new Vector3(0, -Math.Sign(ld.y));
+            normal = ((Vector2)transform.TransformDirection(ln)).normalized;
+            // The local parameter is a world distance, since ld is one world unit of the ray seen locally.
+            return tMin;
+        }
+    }
+
+    public struct ContactPoint2D
+    {
+        public Vector2 point { get; set; }
+        public Vector2 normal { get; set; }
+    }
+
+    /// <summary>A contact as the host delivers it: <c>other</c> is the object this one touched.</summary>
+    public class Collision2D
+    {
+        public Collision2D(GameObject self, GameObject other)
+        {
+            gameObject = other;
+            collider = other.GetComponent<Collider2D>();
+            otherCollider = self.GetComponent<Collider2D>();
+            Vector2 n = ((Vector2)(self.transform.position - other.transform.position)).normalized;
+            contacts = new[] { new ContactPoint2D { point = (self.transform.position + other.transform.position) / 2f, normal = n } };
+        }
+        public GameObject gameObject { get; }
+        public Transform transform => gameObject.transform;
+        public Collider2D collider { get; }
+        public Collider2D otherCollider { get; }
+        public Rigidbody2D rigidbody => gameObject.GetComponent<Rigidbody2D>();
+        public ContactPoint2D[] contacts { get; }
+    }
+
+    public struct RaycastHit2D
+    {
+        public Collider2D collider { get; internal set; }
+        public Vector2 point { get; internal set; }
+        public Vector2 normal { get; internal set; }
+        public float distance { get; internal set; }
+        public Transform transform => collider?.transform;
+        public Rigidbody2D rigidbody => collider?.attachedRigidbody;
+        public static implicit operator bool(RaycastHit2D h) => h.collider != null;
+    }
+
+    public struct Ray
+    {
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+        public Vector3 origin { get; set; }
+        public Vector3 direction { get; set; }
+        public Vector3 GetPoint(float d) => origin + direction * d;
+    }
+
+    public struct LayerMask
+    {
+        public int value { get; set; }
+        public static implicit operator int(LayerMask m) => m.value;
+        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
+    }
+
+    public static class Physics2D
+    {
+        public const int DefaultRaycastLayers = ~(1 << 2);
+        public const int AllLayers = -1;
+
+        static System.Collections.Generic.IEnumerable<Collider2D> Colliders(int mask) =>
+            StandIn.objects.Where(g => g.activeInHierarchy && (mask & (1 << g.layer)) != 0)
+                .SelectMany(g => g.GetComponents<Collider2D>()).Where(c => c.enabled).ToList();
+
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            var best = new RaycastHit2D { distance = float.PositiveInfinity };
+            Vector2 d = direction.normalized;
+            foreach (var c in Colliders(layerMask))
+            {
+                float t = c.RayDistance(origin, d, out var n);
+                if (t >= 0 && t <= distance && t < best.distance)
+                    best = new RaycastHit2D { collider = c, distance = t, point = origin + d * t, normal = n };
+            }
+            if (best.collider == null) best.distance = 0;
+            return best;
+        }
+
+        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) =>
+            Colliders(layerMask).FirstOrDefault(c => c.OverlapPoint(point) ||
+                (c.Center - point).magnitude <= radius + c.Reach && c.OverlapPoint(point + (c.Center - point).normalized * Math.Min(radius, (c.Center - point).magnitude)));
+
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) => Colliders(layerMask).FirstOrDefault(c => c.OverlapPoint(point));
+
+        /// <summary>Where a 3D ray crosses each collider's plane (its z), the first collider there.</summary>
+        public static RaycastHit2D GetRayIntersection(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+        {
+            if (Math.Abs(ray.direction.z) < 1e-6f) return Raycast(ray.origin, ray.direction, distance, layerMask);
+            var best = new RaycastHit2D();
+            float bestT = float.PositiveInfinity;
+            foreach (var c in Colliders(layerMask))
+            {
+                float t = (c.transform.position.z - ray.origin.z) / ray.direction.z;
+                Vector3 p = ray.GetPoint(t);
+                if (t >= 0 && t <= distance && t < bestT && c.OverlapPoint(p))
+                {
+                    bestT = t;
+                    best = new RaycastHit2D { collider = c, point = p, distance = t, normal = -(Vector2)ray.direction };
+                }
+            }
+            return best;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+using Xunit;
+
+// The stand-in holds one scene for the process, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test starts from an empty scene, as the host would load one.</summary>
+public abstract class Scene
+{
+    protected Scene()
+    {
+        StandIn.Clear();
+    }
+
+    protected static T Add<T>(string name = null, string tag = "Untagged") where T : Component =>
+        new GameObject(name ?? typeof(T).Name) { tag = tag }.AddComponent<T>();
+
+    /// <summary>A prefab: an inactive object that pools clone.</summary>
+    protected static GameObject Prefab(string name, params System.Type[] components)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        foreach (var t in components) go.AddComponent(t);
+        return go;
+    }
+}
