@@ -52,7 +52,7 @@ public class PlayerStatsTests : Scene
         PlayerStats.sessionGold = 40;
         SPrefs.SetInt("dk_coins", 100);
         int raised = 0;
-        GameEvents.GameAction count = () => raised++;
+        System.Action count = () => raised++;
         GameEvents.currencyChangedNoUpdate += count;
         try
         {
