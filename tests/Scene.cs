@@ -15,11 +15,10 @@ public abstract class Scene
     protected static T Add<T>(string name = null, string tag = "Untagged") where T : Component =>
         new GameObject(name ?? typeof(T).Name) { tag = tag }.AddComponent<T>();
 
-    /// <summary>A prefab: an inactive object that pools clone.</summary>
+    /// <summary>A prefab asset that pools and Instantiate copy.</summary>
     protected static GameObject Prefab(string name, params System.Type[] components)
     {
-        var go = new GameObject(name);
-        go.SetActive(false);
+        var go = StandIn.Prefab(new GameObject(name));
         foreach (var t in components) go.AddComponent(t);
         return go;
     }

@@ -10,6 +10,14 @@ public static class DLog
 		Debug.Log(message);
 	}
 
+	/// <summary>
+	/// The colour marks the message in the editor's console; the text goes on as it is.
+	/// </summary>
+	public static void Log(object message, Color color)
+	{
+		Debug.Log(message);
+	}
+
 	public static void LogWarning(object message)
 	{
 		Debug.LogWarning(message);

@@ -36,7 +36,8 @@ namespace DarkTonic.MasterAudio
         public static bool PlaySound3DAtTransformAndForget(string sound, Transform source, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) => true;
         public static bool PlaySound3DAtVector3AndForget(string sound, Vector3 position, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) => true;
         public static bool PlaySound3DAndForget(string sound, Transform source, bool attach, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) => true;
-        public static object PlaySound3DFollowTransform(string sound, Transform source, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) => null;
+        public static object PlaySound3DFollowTransform(string sound, Transform source, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null, bool isChaining = false, bool isSingleSubscribedPlay = false) => null;
+        public static IEnumerator PlaySound3DFollowTransformAndWaitUntilFinished(string sound, Transform source, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) { yield break; }
         public static bool PlaySound3DFollowTransformAndForget(string sound, Transform source, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) => true;
         public static IEnumerator PlaySoundAndWaitUntilFinished(string sound, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) { yield break; }
 

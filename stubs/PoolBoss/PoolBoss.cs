@@ -22,9 +22,12 @@ public static class PoolBoss
         var clone = list.FirstOrDefault(t => !t.gameObject.activeSelf);
         if (clone == null)
         {
+            // Pool clones are made inactive, so they wake only when spawned.
+            bool active = prefab.gameObject.activeSelf;
+            prefab.gameObject.SetActive(false);
             clone = Object.Instantiate(prefab);
+            prefab.gameObject.SetActive(active);
             clone.gameObject.name = prefab.gameObject.name;
-            clone.gameObject.SetActive(false);
             list.Add(clone);
         }
         clone.SetParent(parent, true);

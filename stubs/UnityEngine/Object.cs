@@ -154,12 +154,13 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         bool selfActive = true;
+        internal bool asset;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public Transform transform { get; }
         public GameObject gameObject => this;
         public bool activeSelf => selfActive;
-        public bool activeInHierarchy => selfActive && !destroyed && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => selfActive && !destroyed && !asset && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
         public bool CompareTag(string t) => tag == t;
 
         public GameObject() : this("New Game Object") { }

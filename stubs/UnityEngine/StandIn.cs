@@ -80,6 +80,14 @@ namespace UnityEngine
             Cleared?.Invoke();
         }
 
+        /// <summary>Makes a new, empty object a prefab asset: it stays out of the scene (never runs, is never found), and
+        /// Instantiate makes live copies of it. Add its components and children after this call.</summary>
+        public static GameObject Prefab(GameObject go)
+        {
+            go.asset = true;
+            return go;
+        }
+
         /// <summary>All objects in the scene, active or not.</summary>
         public static IReadOnlyList<GameObject> Objects => objects;
 
