@@ -8,6 +8,9 @@ static class Program
 {
     static void Main()
     {
+        MenuScene.Run();
+
+        Console.WriteLine("== Play");
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.AddComponent<Camera>();
         camera.transform.position = new Vector3(0, 0, -10);

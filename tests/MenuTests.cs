@@ -294,3 +294,131 @@ public class MenuCameraAndLogoTests : Scene
         Assert.Equal(1f, spin.whiteCover.Opacity);
     }
 }
+
+public class PointerTests : Scene
+{
+    UIIndicatorCop cop;
+    GameObject pointerPrefab;
+
+    public PointerTests()
+    {
+        cop = Add<UIIndicatorCop>("Scripts2", "Scripts2");
+        pointerPrefab = Prefab("Pointer", typeof(SpriteRenderer), typeof(CompassPointer));
+        pointerPrefab.tag = "Compass";
+    }
+
+    static GameObject Enemy(string name, Vector3 at)
+    {
+        var enemy = new GameObject(name) { tag = "Enemy" };
+        enemy.transform.position = at;
+        enemy.AddComponent<CircleCollider2D>();
+        return enemy;
+    }
+
+    [Fact]
+    public void AnEnemyLeavingThePlayAreaGetsOnePointerUntilItComesBack()
+    {
+        var player = new GameObject("Player") { tag = "Player" };
+        var area = Add<UIIndicatorArea>("IndicatorArea");
+        area.coll = area.gameObject.AddComponent<BoxCollider2D>();
+        area.manager = Add<dfGUIManager>("UI Root");
+        area.tallestSpriteTop = Add<dfSprite>(); area.tallestSpriteTop.Height = 100;
+        area.tallestSpriteBottom = Add<dfSprite>(); area.tallestSpriteBottom.Height = 80;
+        area.pointerPrefab = pointerPrefab.transform;
+        area.player = player.transform;
+        Screen.width = 1920; Screen.height = 1080;
+        StandIn.Step(0.02f);
+        Assert.Equal(new Vector2(1536 / 200f, 770 / 200f), area.coll.size);
+
+        var enemy = Enemy("Slime", new Vector3(8, 0, 0));
+        area.SendMessage("OnTriggerExit2D", enemy.GetComponent<Collider2D>());
+        area.SendMessage("OnTriggerExit2D", enemy.GetComponent<Collider2D>());
+        Assert.Equal(1, PoolBoss.PrefabSpawnedCount(pointerPrefab.transform));
+        Assert.Same(player.transform, area.pointer.parent);
+        Assert.Same(enemy.transform, area.pointer.GetComponent<CompassPointer>().target);
+        Assert.Single(cop.indicatorList);
+        StandIn.Step(0.02f);
+        Assert.Equal(0f, area.pointer.eulerAngles.z, 1);
+
+        area.UnregisterPointer(enemy.transform);
+        Assert.Equal(0, PoolBoss.PrefabSpawnedCount(pointerPrefab.transform));
+    }
+
+    [Fact]
+    public void AnUnseenObjectShowsAPointerWithinTheSharedLimitUntilItIsNear()
+    {
+        var cameraRoot = new GameObject("CameraRoot") { tag = "CameraRoot" };
+        cop.maxIndicators = 1;
+        var enemyPrefab = Prefab("Knight", typeof(Renderer), typeof(UIindicator));
+        enemyPrefab.tag = "Enemy";
+        enemyPrefab.GetComponent<Renderer>().isVisible = false;
+        enemyPrefab.GetComponent<UIindicator>().pointerPrefab = pointerPrefab.transform;
+
+        var first = PoolBoss.SpawnInPool(enemyPrefab.transform, new Vector3(6, 0, 0), Quaternion.identity).GetComponent<UIindicator>();
+        var second = PoolBoss.SpawnInPool(enemyPrefab.transform, new Vector3(-6, 0, 0), Quaternion.identity).GetComponent<UIindicator>();
+        Assert.Equal(1, cop.count);
+        Assert.Same(cameraRoot.transform, first.pointer.parent);
+        Assert.Null(second.pointer);
+
+        first.transform.position = new Vector3(1, 0, 0);
+        first.SendMessage("OnBecameVisible");
+        Assert.Equal(0, cop.count);
+        Assert.False(first.pointer.gameObject.activeSelf);
+
+        second.SendMessage("OnBecameInvisible");
+        Assert.Equal(1, cop.count);
+        PoolBoss.Despawn(second.transform);
+        Assert.Equal(0, cop.count);
+        second.SendMessage("OnBecameInvisible");
+        Assert.Equal(0, cop.count);
+    }
+
+    [Fact]
+    public void TheCopHidesShowsAndDespawnsAllPointersTogether()
+    {
+        cop.storeIndicator = Add<dfSprite>("StoreIndicator");
+        var a = PoolBoss.SpawnInPool(pointerPrefab.transform, Vector3.zero, Quaternion.identity);
+        var b = PoolBoss.SpawnInPool(pointerPrefab.transform, Vector3.zero, Quaternion.identity);
+
+        cop.DisablePointers();
+        Assert.False(a.GetComponent<SpriteRenderer>().enabled);
+        Assert.False(cop.storeIndicator.IsVisible);
+        var c = PoolBoss.SpawnInPool(pointerPrefab.transform, Vector3.zero, Quaternion.identity);
+        Assert.False(c.GetComponent<SpriteRenderer>().enabled);
+        cop.EnablePointers();
+        Assert.True(b.GetComponent<SpriteRenderer>().enabled);
+        Assert.True(cop.storeIndicator.IsVisible);
+
+        cop.DespawnPointers();
+        Assert.Equal(10, cop.count);
+        Assert.Equal(0, PoolBoss.PrefabSpawnedCount(pointerPrefab.transform));
+        cop.gameObject.AddComponent<GameEvents>().GameReset();
+        Assert.Equal(0, cop.count);
+    }
+}
+
+public class GoldLabelTests : Scene
+{
+    [Fact]
+    public void TheGoldLabelShowsWhereThePickupIsOnScreen()
+    {
+        var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        camera.transform.position = new Vector3(0, 0, -10);
+        var manager = Add<dfGUIManager>("UI Root");
+        var labelPrefab = Prefab("GoldLabel", typeof(dfLabel), typeof(dfTweenGroup));
+        var coin = Add<UIinstantiateGold>("Coin");
+        coin.damageInd = labelPrefab;
+        coin.offset = new Vector3(0, 1, 0);
+        coin.transform.position = new Vector3(2, 0, 0);
+        StandIn.Step(0.02f);
+        var label = manager.GetComponentInChildren<dfLabel>();
+        Assert.False(label.IsVisible);
+
+        coin.SendMessage("OnPickup");
+        StandIn.Step(0.02f);
+        Vector3 screen = camera.WorldToScreenPoint(new Vector3(2, 1, 0));
+        Assert.True(label.IsVisible);
+        Assert.Equal(new Vector3(screen.x, Screen.height - screen.y, 0), label.RelativePosition);
+        Assert.False(coin.hit);
+    }
+}

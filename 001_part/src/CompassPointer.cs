@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A pooled pointer that turns toward its target; while spawned it is registered with the
-/// UIIndicatorCop, which shows or hides all pointers together.
+/// A pooled pointer that turns toward its target. Each pointer registers once with the
+/// UIIndicatorCop, which shows, hides or despawns all pointers together.
 /// </summary>
 public class CompassPointer : MonoBehaviour {
 
@@ -13,15 +13,11 @@ public class CompassPointer : MonoBehaviour {
 	void Awake () {
 		sr = GetComponent<SpriteRenderer>();
 		cop = GameObject.FindGameObjectWithTag("Scripts2").GetComponent<UIIndicatorCop>();
-	}
-
-	void OnSpawned () {
 		cop.AddIndicator(sr);
 	}
 
-	void OnDespawned () {
+	void OnDestroy () {
 		cop.RemoveIndicator(sr);
-		target = null;
 	}
 
 	void Update () {
