@@ -103,6 +103,9 @@ namespace UnityEngine
     {
         public Vector2 point { get; set; }
         public Vector2 normal { get; set; }
+        /// <summary>The other object's collider; otherCollider is this object's own.</summary>
+        public Collider2D collider { get; set; }
+        public Collider2D otherCollider { get; set; }
     }
 
     /// <summary>A contact as the host delivers it: <c>other</c> is the object this one touched.</summary>
@@ -114,7 +117,7 @@ namespace UnityEngine
             collider = other.GetComponent<Collider2D>();
             otherCollider = self.GetComponent<Collider2D>();
             Vector2 n = ((Vector2)(self.transform.position - other.transform.position)).normalized;
-            contacts = new[] { new ContactPoint2D { point = (self.transform.position + other.transform.position) / 2f, normal = n } };
+            contacts = new[] { new ContactPoint2D { point = (self.transform.position + other.transform.position) / 2f, normal = n, collider = collider, otherCollider = otherCollider } };
         }
         public GameObject gameObject { get; }
         public Transform transform => gameObject.transform;

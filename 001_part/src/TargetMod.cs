@@ -1,0 +1,57 @@
+using UnityEngine;
+
+/// <summary>
+/// What an AI character is after: the target, its health (when it has a HealthMod) and the
+/// distance to it, measured again every distanceUpdateTime seconds or on request.
+/// </summary>
+public class TargetMod : MonoBehaviour
+{
+	public Transform target;
+	public float distanceUpdateTime = 0.2f;
+
+	private float distance;
+	private float timer;
+	private Transform healthOf;
+	private HealthMod health;
+
+	public float Distance
+	{
+		get { return distance; }
+	}
+
+	/// <summary>
+	/// The target's HealthMod, looked up again whenever the target changes; null without a target.
+	/// </summary>
+	public HealthMod targetHealth
+	{
+		get
+		{
+			if (target != healthOf)
+			{
+				healthOf = target;
+				health = target != null ? target.GetComponent<HealthMod>() : null;
+			}
+			return health;
+		}
+	}
+
+	public bool TargetIsOnLeftSide
+	{
+		get { return target != null && target.position.x < transform.position.x; }
+	}
+
+	void Update()
+	{
+		timer -= Time.deltaTime;
+		if (timer <= 0f)
+		{
+			UpdateDistanceImmediate();
+		}
+	}
+
+	public void UpdateDistanceImmediate()
+	{
+		timer = distanceUpdateTime;
+		distance = target != null ? Vector2.Distance(transform.position, target.position) : Mathf.Infinity;
+	}
+}

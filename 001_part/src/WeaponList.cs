@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The player's weapon list; declares no members.
+/// </summary>
+public class WeaponList : MonoBehaviour
+{
+}
