@@ -67,6 +67,8 @@ namespace UnityEngine
         /// <summary>Empties the scene and sets time, input and stores back to their start, for tests.</summary>
         public static void Clear()
         {
+            // The scene unloads as Unity's does: live behaviours get OnDisable (their static event handlers go).
+            foreach (var b in Live()) if (b.enabled) Call(b, "OnDisable");
             foreach (var g in objects.ToList()) g.destroyed = true;
             objects.Clear();
             coroutines.Clear();
