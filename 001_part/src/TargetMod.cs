@@ -21,6 +21,7 @@ public class TargetMod : MonoBehaviour
 
 	/// <summary>
 	/// The target's HealthMod, looked up again whenever the target changes; null without a target.
+	/// A target without one (a spot the enemy walks to) keeps the one before.
 	/// </summary>
 	public HealthMod targetHealth
 	{
@@ -29,7 +30,8 @@ public class TargetMod : MonoBehaviour
 			if (target != healthOf)
 			{
 				healthOf = target;
-				health = target != null ? target.GetComponent<HealthMod>() : null;
+				HealthMod found = target != null ? target.GetComponent<HealthMod>() : null;
+				if (found != null || target == null) health = found;
 			}
 			return health;
 		}
@@ -38,6 +40,14 @@ public class TargetMod : MonoBehaviour
 	public bool TargetIsOnLeftSide
 	{
 		get { return target != null && target.position.x < transform.position.x; }
+	}
+
+	/// <summary>
+	/// A pooled enemy is after the player when it comes out of the pool.
+	/// </summary>
+	void OnSpawned()
+	{
+		target = GameObject.FindGameObjectWithTag("Player").transform;
 	}
 
 	void Update()
