@@ -3,7 +3,8 @@ using DarkTonic.MasterAudio;
 
 /// <summary>
 /// The breakable part of a placed trap: a sword hit breaks it (its collider goes off and its
-/// sprite hides, with breakFX); Setup puts it back whole. spawnSound plays when the trap is placed.
+/// sprite hides, with breakFX, and the trap kill is raised for the notices); Setup puts it back
+/// whole. spawnSound plays when the trap is placed.
 /// </summary>
 public class TrapBreakableScript : MonoBehaviour
 {
@@ -28,6 +29,7 @@ public class TrapBreakableScript : MonoBehaviour
 			breakCollider.enabled = false;
 			sr.enabled = false;
 			MasterAudio.PlaySoundAndForget(breakSound);
+			GameObject.FindGameObjectWithTag("Scripts2").GetComponent<GameEvents>().TrapKilled(1, transform.position);
 			if (breakFX != null)
 			{
 				PoolBoss.SpawnInPool(breakFX, transform.position, Quaternion.identity);
