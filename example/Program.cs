@@ -9,6 +9,7 @@ static class Program
     static void Main()
     {
         MenuScene.Run();
+        PickupScene.Run();
 
         Console.WriteLine("== Play");
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
