@@ -527,7 +527,7 @@ public class MayhemTest : MonoBehaviour
 
             if (rb != null)
             {
-                rb.AddForce((-transform.position - coll.transform.position).normalized * 5000);
+                rb.AddForce((coll.transform.position - transform.position).normalized * 5000);
                 force = true;
             }
 

@@ -280,11 +280,11 @@ public class PowerUpManager : MonoBehaviour {
             qcl.TrackItemCount(4);
         }
 
-        // Both branches give the same value, so newSpin is always currentSpin minus spinChange,
-        // e.g. 200 - 550 = -350.
+        // Either way the spin speeds up by spinChange in its own direction, e.g. 200 + 550 = 750
+        // counter-clockwise and -200 - 550 = -750 clockwise.
         if (!AppOptions.spinClockwise)
         {
-            newSpin = currentSpin - spinChange;
+            newSpin = currentSpin + spinChange;
         }
         else
         {
@@ -455,7 +455,6 @@ public class PowerUpManager : MonoBehaviour {
         yield return Timing.WaitForSeconds(seconds);
         // The first period has passed; each waiting extra potion adds one more period, e.g. two
         // extras make three periods of reachTimer in total.
-        reachCount--;
 
         while (reachCount > 0)
         {

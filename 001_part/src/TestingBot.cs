@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// The testing bot: while AppOptions.enableBotStat is on it picks the enemy nearest the player as
-/// enemyTarget and puts targetPoint on it, and PlayerControl steers the player there.
+/// enemyTarget and puts targetPoint one sword's reach from it on the player's side, so the orbiting
+/// sword sweeps it; PlayerControl steers the player there.
 /// </summary>
 public class TestingBot : MonoBehaviour
 {
@@ -29,7 +30,10 @@ public class TestingBot : MonoBehaviour
 		}
 		if (enemyTarget != null)
 		{
-			targetPoint = enemyTarget.transform.position;
+			float reach = GameObject.FindGameObjectWithTag("Weapon").GetComponent<WeaponStats>().radius;
+			Vector3 enemyPos = enemyTarget.transform.position;
+			Vector2 away = ((Vector2)(player - enemyPos)).normalized;
+			targetPoint = enemyPos + (Vector3)(away * reach);
 		}
 	}
 }
