@@ -85,7 +85,7 @@ static class EnemyScene
 
         foreach (var e in reached)
             Console.WriteLine("  {0}: health {1}/{2}, states {3}", e.Key.name, last[e.Key], e.Key.GetComponent<HealthMod>().maxHealth, string.Join(", ", e.Value));
-        Console.WriteLine("  kills (ids): {0}; shots fired: {1}; player health {2}", string.Join(", ", kills), shots, health.currentHealth);
+        Console.WriteLine("  kills (ids): {0}; ranged knight's shots: {1}", string.Join(", ", kills), shots);
         GameEvents.monsterKilled -= count;
         StandIn.Clear();
         touching.Clear();
