@@ -190,6 +190,7 @@ public class PlayWorld
         ph.auic = Obj("UIControl").AddComponent<ActiveUIControl>();
         ph.auic.scorePanel = Obj("ScorePanel");
         ph.unlockMan = Obj("Unlocks").AddComponent<UnlockManager>();
+        ph.unlockMan.qcl = qcl; ph.unlockMan.questStartBackground = Ui<dfSprite>("QuestWindow"); ph.unlockMan.tapToDismissLabel = Ui<dfLabel>("TapToDismiss");
         ph.resWaitTime = 0.1f;
         for (int i = 0; i < 8; i++) ph.hearts[i] = Ui<dfSprite>("Heart" + i);
         inv.ph = ph;
