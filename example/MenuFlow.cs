@@ -1,0 +1,256 @@
+// The menu flow's host part: the main menu scene's menus built as the Inspector would wire them, then
+// driven from the main menu through mode, character, controls and ability to play by calling the
+// button handlers as the UI would; everything in between is the game's own code.
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+static class MenuFlow
+{
+    public static void Run()
+    {
+        Console.WriteLine("== Menu flow");
+        var w = new MenuWorld();
+        var said = new System.Collections.Generic.List<string>();
+
+        // The main menu's play button brings in the mode menu; with no saved mode it offers campaign.
+        w.mode.ModeSelectIn();
+        MenuWorld.Until(() => w.mode.btnEndless.IsVisible);
+        w.mode.CampaignPressed();
+        said.Add(string.Format("mode: campaign (AppOptions.mode {0}, endless {1}, saved DefaultMode {2})", AppOptions.mode, AppOptions.endless, SPrefs.GetInt("DefaultMode")));
+        w.chars.OnContButtonHit();
+
+        MenuWorld.Until(() => w.mm.mmState == mainMenuState.gender && AppOptions.bGenderSet);
+        w.chars.OnButtonFemaleHit();
+        StandIn.Run(0.5f);
+        said.Add(string.Format("character: {0} (saved DefaultGender {1})", AppOptions.bGlobalIsMale ? "male" : "female", SPrefs.GetInt("DefaultGender")));
+        w.chars.OnContButtonHit();
+
+        MenuWorld.Until(() => w.mm.mmState == mainMenuState.controls && AppOptions.controlsSet);
+        w.chars.OnTiltPress();
+        w.chars.OnContButtonHit();
+        Input.acceleration = new Vector3(0.1f, -0.6f, -0.8f);
+        w.chars.StartCalibrate();
+        MenuWorld.Until(() => w.chars.returnButton.IsVisible);
+        w.chars.ReturnButton();
+        said.Add(string.Format("controls: tilt (AppOptions.controls {0}), calibrated at x {1:F2}, y {2:F2}", AppOptions.controls, PlayerControl.xCalibration, PlayerControl.yCalibration));
+
+        MenuWorld.Until(() => w.mm.mmState == mainMenuState.ability && w.ability.contButton);
+        StandIn.Run(4f);
+        var a = w.ability;
+        var locked = new[] { ("block", a.blockDisabled), ("shot", a.shotDisabled), ("bomb", a.bombDisabled), ("dash", a.dashDisabled), ("teleport", a.teleportDisabled) };
+        said.Add(string.Format("ability: {0} (playerSpecial {1}), its demo fired {2} bolt(s); still locked by their quests: {3}", a.skillNameLabel.Text, AppOptions.playerSpecial,
+            PoolBoss.PrefabSpawnedCount(a.boltPrefab), string.Join(", ", locked.Where(l => l.Item2.IsVisible).Select(l => l.Item1))));
+        w.chars.OnContButtonHit();
+        said.Add("level select: " + (w.mm.mmState == mainMenuState.level ? "shown" : "not offered (it comes with premium, which is not owned)"));
+
+        StandIn.Run(w.gm.startDelay + 0.5f);
+        said.Add(string.Format("play: game started {0}, world {1}, the HUD {2}", GameplayManager.inGame, w.spawner.worldToStartWith, w.gm.hudIntro.hudRoot.IsVisible ? "in" : "out"));
+        foreach (var line in said) Console.WriteLine("  " + line);
+        StandIn.Clear();
+    }
+}
+
+/// <summary>The main menu scene's menus as the start builds them: the objects they look up, each menu wired as the
+/// Inspector would (a plain control, tween or asset for every one it names, empty lists and texts), the shared scroll
+/// bar tweens handing on to the character menu and its handlers called as the buttons would.</summary>
+class MenuWorld
+{
+    public GameEvents events; public GameplayManager gm; public MainMenuScript mm; public CharSelectMenu chars; public ModeMenu mode;
+    public AbilityMenu ability; public LevelSelectMenu level; public UnlockManager unlocks; public CoinDoublerScript cds;
+    public EnemySpawner spawner; public Transform uiPlayer;
+    static readonly string[] Keys = { "BlockUnlock", "ShotUnlock", "DashUnlock", "BombUnlock", "TeleUnlock", "AdvancedUnlock", "EndlessUnlock" };
+
+    public static T Fill<T>(T c) where T : Component
+    {
+        foreach (var f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            var v = f.GetValue(c);
+            if (v != null && !(v is UnityEngine.Object o && o == null)) continue;
+            var t = f.FieldType;
+            if (typeof(dfControl).IsAssignableFrom(t) || typeof(dfTweenPlayableBase).IsAssignableFrom(t)) f.SetValue(c, new GameObject(f.Name).AddComponent(t));
+            else if (t == typeof(Transform)) f.SetValue(c, StandIn.Prefab(new GameObject(f.Name)).transform);
+            else if (t == typeof(GameObject)) f.SetValue(c, new GameObject(f.Name));
+            else if (t == typeof(string)) f.SetValue(c, "");
+            else if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+        }
+        return c;
+    }
+
+    Transform holder;
+
+    T Add<T>(string name, string tag = "Untagged") where T : Component
+    {
+        var go = new GameObject(name) { tag = tag };
+        go.transform.parent = holder;
+        return Fill(go.AddComponent<T>());
+    }
+
+    static Transform At(float x, float y) { var t = new GameObject("Point").transform; t.position = new Vector3(x, y, 0); return t; }
+
+    /// <summary>A pooled prefab holding the given component, filled.</summary>
+    public static T Prefab<T>(string name, string tag = "Enemy") where T : Component
+    {
+        var go = StandIn.Prefab(new GameObject(name) { tag = tag });
+        go.AddComponent<SpriteRenderer>();
+        return Fill(go.AddComponent<T>());
+    }
+
+    /// <summary>The shot's pooled prefab, flying at its target.</summary>
+    public static PlayerShotMoveScript Shot(string name, string tag)
+    {
+        var s = Prefab<PlayerShotMoveScript>(name, tag);
+        s.gameObject.AddComponent<Rigidbody2D>();
+        s.target = new GameObject("ShotTarget").transform;
+        return s;
+    }
+
+    /// <summary>The tutorial slime's pooled prefab: a body that jumps, a shadow child, one hit point.</summary>
+    public static CinemaSlime Slime()
+    {
+        var s = Prefab<CinemaSlime>("CinemaSlime");
+        var go = s.gameObject;
+        s.anim = go.AddComponent<Animator>(); s.sr = go.GetComponent<SpriteRenderer>(); s.sounds = go.AddComponent<EnemySounds>();
+        s.healthscript = go.AddComponent<HealthScript>(); s.healthscript.maxHP = 1;
+        s.damageScript = go.AddComponent<Damage>(); s.ds = go.AddComponent<DeathSpawn>(); s.cir2d = go.AddComponent<CircleCollider2D>();
+        s.shadow = new GameObject("Shadow");
+        s.shadow.transform.parent = go.transform;
+        s.shadow.AddComponent<SpriteRenderer>();
+        return s;
+    }
+
+    /// <summary>The bike's pooled prefab: a shielded rider with three hit points, its breaker circle and shadow.</summary>
+    public static BikeAI Bike(string name = "Bike")
+    {
+        var b = Prefab<BikeAI>(name);
+        var go = b.gameObject;
+        b.anim = go.AddComponent<Animator>(); b.sr = go.GetComponent<SpriteRenderer>(); b.sounds = go.AddComponent<EnemySounds>();
+        b.healthscript = go.AddComponent<HealthScript>(); b.healthscript.maxHP = 3;
+        b.dmgScript = go.AddComponent<Damage>(); b.ds = go.AddComponent<DeathSpawn>(); b.redScript = go.AddComponent<FlashRed>();
+        go.AddComponent<CircleCollider2D>(); go.AddComponent<Rigidbody2D>(); go.AddComponent<HitByAbility>();
+        var breaker = new GameObject("Breaker");
+        breaker.transform.parent = go.transform;
+        b.breaker = breaker.AddComponent<CircleCollider2D>();
+        b.shadow = new GameObject("Shadow").transform;
+        b.shadow.parent = go.transform;
+        return b;
+    }
+
+    public MenuWorld()
+    {
+        AppOptions.controls = 3; AppOptions.controlsSet = AppOptions.bGenderSet = AppOptions.modeSet = AppOptions.bAbilitySet = false;
+        AppOptions.mode = 0; AppOptions.playerSpecial = 0; AppOptions.endless = AppOptions.enableBotStat = AppOptions.TutorialSkip = false;
+        AppOptions.bGlobalIsMale = true;
+        LogoRotateTweens.bGoingBack = LogoRotateTweens.bGoingForward = false;
+        GameplayManager.inGame = false; EnemySpawner.okToEngage = true; EnemySpawner.currentLevelNumber = 0;
+        MenuState.UpdateMenuState(ActiveMenu.Character);
+
+        new GameObject("Dictionary") { tag = "Dict" }.AddComponent<DialogContainer>();
+        var sounds = Add<MainMenuSounds>("MMRoot", "MMRoot");
+        Add<dfGUIManager>("UI Root", "UIManager");
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        new GameObject("GameField") { tag = "GameField" }.AddComponent<WizardTeleportArea>().teleportArea = new Rect(-8, -5, 16, 10);
+        Fill(new GameObject("Sword") { tag = "Weapon" }.AddComponent<WeaponStats>()).gameObject.AddComponent<CircleCollider2D>();
+        var input = new GameObject("InControl") { tag = "InControl" }.AddComponent<InControl.TouchManager>().transform;
+        new GameObject("Touch").transform.parent = input; new GameObject("Stick").transform.parent = input;
+        Fill(new GameObject("Character") { tag = "Player" }.AddComponent<PlayerControl>()).gameObject.AddComponent<Rigidbody2D>();
+        spawner = Add<EnemySpawner>("Spawner", "Spawner");
+        new GameObject("GoldStore") { tag = "GoldStore" }.AddComponent<GoldStoreScript>().gameObject.AddComponent<dfPanel>().IsVisible = false;
+
+        var menus = new GameObject("Menus");
+        menus.SetActive(false);
+        holder = menus.transform;
+        var scripts = new GameObject("Scripts2") { tag = "Scripts2" };
+        scripts.transform.parent = holder;
+        events = scripts.AddComponent<GameEvents>();
+        gm = Fill(scripts.AddComponent<GameplayManager>());
+        mm = Add<MainMenuScript>("MainMenu");
+        var logo = Add<LogoRotateTweens>("Logo");
+        gm.events = mm.events = logo.events = events;
+        gm.hudIntro = Add<HUDIntro>("HUD"); gm.storeScript = Add<StoreScript>("Store"); gm.storeScript.events = events;
+        gm.tutScript = Add<Tutorial>("Tutorial"); gm.stats = Add<GameStats>("Stats"); gm.tileFade = Add<TileFadeOut>("Tiles");
+        logo.logo = Add<RotateTween>("LogoSpin");
+        var buttons = Add<GenericButtonPositions>("Buttons");
+        chars = Add<CharSelectMenu>("CharSelect");
+        mode = Add<ModeMenu>("ModeSelect");
+        level = Add<LevelSelectMenu>("LevelSelect");
+        unlocks = Add<UnlockManager>("Unlocks");
+        cds = Add<CoinDoublerScript>("CoinDoubler");
+        var abilityGroup = new GameObject("AbilityGroup");
+        abilityGroup.transform.parent = holder;
+        ability = abilityGroup.AddComponent<AbilityMenu>();
+
+        var scrollIn = Add<dfTweenVector3>("ScrollIn"); scrollIn.CompletedTarget = chars; scrollIn.CompletedMethod = "BringInCharSelectPart2";
+        var scrollOut = Add<dfTweenVector3>("ScrollOut"); scrollOut.CompletedTarget = chars; scrollOut.CompletedMethod = "CharSelectOutPart2";
+        var cover = StandIn.Prefab(new GameObject("FullCover"));
+        cover.AddComponent<dfSprite>(); cover.AddComponent<dfTweenFloat>(); cover.AddComponent<dfTweenFloat>();
+
+        chars.mainScript = chars.mmScript = mm; chars.charSelect = chars; chars.abilityMenu = ability; chars.modeMenu = mode;
+        chars.lsm = level; chars.menuButtons = buttons; chars.events = events; chars.manager = gm; chars.mainMenu = logo;
+        chars.abilityUI = Add<SpecialAbilityUI>("AbilityButton");
+        chars.scrollBarIn = scrollIn; chars.scrollBarOut = scrollOut; chars.fullCover = cover.transform;
+        chars.femaleSpriteGO = chars.femaleSprite.gameObject; chars.maleSpriteGO = chars.maleSprite.gameObject;
+
+        mode.mmScript = mm; mode.mmSounds = sounds;
+        mode.store = gm.storeScript; mode.hud = gm.hudIntro; mode.mainMenu = logo; mode.charMenu = chars; mode.unlockMan = unlocks;
+        mode.menuButtons = buttons; mode.scrollbarIn = scrollIn; mode.scrollBarOut = scrollOut;
+
+        level.abilityMenu = ability;
+        level.forestMonster = Prefab<HealthScript>("Slime").transform;
+        level.dungeonMonster = Prefab<GargoyleDieState>("Gargoyle").transform;
+
+        unlocks.rewardStorageKeys = Keys;
+        unlocks.questArray = Keys.Select((k, i) => new GameObject("Quest" + i).AddComponent<Quest>()).ToArray();
+        unlocks.skipPrices = new[] { 100, 250, 500 };
+        unlocks.store = gm.storeScript; unlocks.abilityMenu = ability; unlocks.qcl = scripts.AddComponent<QuestCompletionListener>();
+        unlocks.questStartBackground.ClickTarget = unlocks; unlocks.questStartBackground.ClickMethod = "Dismiss";
+        unlocks.questLabels = new[] { Add<dfLabel>("Quest1"), Add<dfLabel>("Quest2") };
+
+        cds.unlockMan = unlocks;
+        cds.adMan = new GameObject("Ads").AddComponent<AdManager>();
+
+        uiPlayer = new GameObject("UIPlayer") { tag = "UIPlayer" }.AddComponent<SpriteRenderer>().transform;
+        var block = new GameObject("BlockSprite").AddComponent<SpriteRenderer>();
+        block.transform.parent = uiPlayer;
+        var rs = Fill(new GameObject("UISword").AddComponent<RotateSword>());
+        rs.transform.parent = uiPlayer; rs.gameObject.AddComponent<SpriteRenderer>();
+        rs.ws = rs.gameObject.AddComponent<WeaponStats>(); rs.blockSprite = block;
+        ability.UIPlayer = uiPlayer; ability.uibt = uiPlayer.gameObject.AddComponent<UIBlockTrigger>();
+        ability.sword = ability.mainSword = rs; ability.uiCharBlockSprite = block;
+        ability.UICharIntro = new GameObject("UICharIntro");
+        ability.dr = ability.UICharIntro.AddComponent<SpriteRenderer>().gameObject.AddComponent<DisableRendering>();
+        ability.charAnim = ability.UICharIntro.AddComponent<Animator>();
+        ability.reskinScript = ability.UICharIntro.AddComponent<PlayerSpriteSwap>();
+        ability.gameCharIntro = new GameObject("GameCharIntro");
+        ability.gameDr = ability.gameCharIntro.AddComponent<DisableRendering>();
+        ability.gameCharAnim = ability.gameCharIntro.AddComponent<Animator>();
+        ability.gameReskin = ability.gameCharIntro.AddComponent<PlayerSpriteSwap>();
+        ability.introShadow = new GameObject("Shadow").AddComponent<SpriteRenderer>().transform;
+        ability.demoStart = At(0, 0); ability.initialPlacement = At(0, -3);
+        ability.abilityTarget1 = At(-2, 0); ability.abilityTarget2 = At(-2, 1); ability.abilityTarget3 = At(2, 1);
+        ability.uiSpawns = new[] { At(-3, 3), At(3, 3) }; ability.uiSpawnTargets = new[] { At(-1, 2), At(1, 2) };
+        ability.horizTargets = new[] { At(-4, 0) };
+        ability.unlockMan = unlocks; ability.controlsMenu = chars; ability.mmScript = mm; ability.store = gm.storeScript;
+        ability.hud = gm.hudIntro; ability.cds = cds;
+        ability.fullCoverScript = Add<FullScreenFaderUI>("FullCoverFader");
+        ability.scrollBarIn = scrollIn; ability.scrollBarOut = scrollOut;
+        ability.spawnedList = new System.Collections.Generic.List<Transform>();
+        ability.uiSlime = Slime().transform;
+        ability.uiDarkNut = Bike("DarkNut").transform; ability.uiDarkNut.GetComponent<BikeAI>().introNut = true;
+        ability.uiDumbNut = Bike("DumbNut").transform; ability.uiDumbNut.GetComponent<BikeAI>().dumbNut = true;
+        ability.shotPrefab = Shot("UIShot", "IntroObject").transform;
+        At(-2, 1).name = "DemoPlacement2"; At(2, 1).name = "DemoPlacement3";
+        Fill(ability);
+        menus.SetActive(true);
+        StandIn.Step(0.02f);
+    }
+
+    /// <summary>Runs frames until the condition holds (at most the given seconds).</summary>
+    public static bool Until(Func<bool> done, float seconds = 10f)
+    {
+        for (float t = 0; t < seconds && !done(); t += 1f / 60f) StandIn.Step(1f / 60f);
+        return done();
+    }
+}
+
