@@ -9,9 +9,12 @@ static class Program
     static void Main()
     {
         MenuScene.Run();
+        PlayScene.Run();
+        EnemyScene.Run();
         PickupScene.Run();
+        MenuFlow.Run();
 
-        Console.WriteLine("== Play");
+        Console.WriteLine("== Marker and coins");
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.AddComponent<Camera>();
         camera.transform.position = new Vector3(0, 0, -10);
