@@ -177,6 +177,9 @@ static class PlayScene
         ph.auic = Obj("UIControl").AddComponent<ActiveUIControl>();
         ph.auic.scorePanel = Obj("ScorePanel");
         ph.unlockMan = Obj("Unlocks").AddComponent<UnlockManager>();
+        ph.unlockMan.qcl = qcl;
+        ph.unlockMan.questStartBackground = Control<dfSprite>(ui, "QuestWindow");
+        ph.unlockMan.tapToDismissLabel = Control<dfLabel>(ui, "TapToDismiss");
         for (int i = 0; i < 8; i++) ph.hearts[i] = Control<dfSprite>(ui, "Heart" + i);
         inv.ph = ph;
 
