@@ -11,12 +11,12 @@ public static class AppOptions
 	public static bool bGlobalIsMale = true;
 	public static bool bGenderSet;
 	/// <summary>
-	/// The special ability chosen: 1 block, 2 shot, 3 dash, 4 bomb, 5 teleport; 0 none.
+	/// The special ability chosen: 1 block, 2 bolt, 3 shot, 4 bomb, 5 dash, 6 teleport; 0 none.
 	/// </summary>
 	public static int playerSpecial;
 	public static bool bAbilitySet;
 	/// <summary>
-	/// The game mode: 1 advanced, 2 campaign, 3 endless.
+	/// The game mode: 1 endless, 2 campaign, 3 advanced.
 	/// </summary>
 	public static int mode;
 	public static bool modeSet;
