@@ -237,6 +237,7 @@ public class GhostAttackState : MonoBehaviour, AIState
 
     public void Enter()
     {
+        stateActive = true;
     }
 
     public void Execute()
@@ -247,6 +248,7 @@ public class GhostAttackState : MonoBehaviour, AIState
 
     public void Exit()
     {
+        stateActive = false;
     }
 
     private void DealDamage(Collider2D targetToDamage)
