@@ -20,6 +20,8 @@ static class BossScene
         camera.AddComponent<Camera>();
         var follow = camera.AddComponent<FollowCamera>();
         follow.xMin = -9; follow.xMax = 9; follow.yMin = -6; follow.yMax = 6;
+        // The bosses' intro captions are not among the shipped lines; the host names them.
+        Resources.Register("Dialog/english", new TextAsset(Resources.Load<TextAsset>("Dialog/english").text + "2330\t(boss intro)\n2630\t(final battle)\n"));
         new GameObject("Dictionary") { tag = "Dict" }.AddComponent<DialogContainer>();
         new GameObject("Playlists") { tag = "PLC" }.AddComponent<PlaylistController>();
         new GameObject("CameraRoot") { tag = "CameraRoot" };

@@ -11,6 +11,7 @@ static class Program
         MenuScene.Run();
         PlayScene.Run();
         EnemyScene.Run();
+        BossScene.Run();
         PickupScene.Run();
         MenuFlow.Run();
 

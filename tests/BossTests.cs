@@ -24,6 +24,8 @@ public class BossTests : Scene, IDisposable
         var areas = scripts.AddComponent<TileFadeOut>();
         areas.environments = new GameObject[0]; areas.environPlaylists = new string[0];
         foreach (var tag in new[] { "CameraRoot", "Dict", "PLC", "Base", "BossLabel" }) new GameObject(tag) { tag = tag };
+        // The bosses' intro captions are not among the shipped lines; the test brings its own.
+        Resources.Register("Dialog/english", new TextAsset(Resources.Load<TextAsset>("Dialog/english").text + "2330\tintro\n2630\tfinal\n"));
         GameObject.FindGameObjectWithTag("Dict").AddComponent<DialogContainer>();
         GameObject.FindGameObjectWithTag("PLC").AddComponent<DarkTonic.MasterAudio.PlaylistController>();
         GameObject.FindGameObjectWithTag("Base").AddComponent<QuestCompletionListener>();
@@ -300,7 +302,7 @@ public class BossTests : Scene, IDisposable
         Assert.False(pc.controlsEnabled);
         Assert.True(AppOptions.isGodMode);
         Assert.False(EnemySpawner.okToEngage);
-        Assert.Equal("A boss approaches!", GameObject.FindGameObjectWithTag("BossLabel").GetComponent<dfLabel>().Text);
+        Assert.Equal("intro", GameObject.FindGameObjectWithTag("BossLabel").GetComponent<dfLabel>().Text);
         StandIn.Run(2f);
         Assert.Equal(3f, Vector3.Distance(lich.transform.position, player.position), 0);
         Assert.True(lich.sr.enabled);
