@@ -75,6 +75,8 @@ public class PickupScore : MonoBehaviour
 		{
             MasterAudio.PlaySoundAndForget(pickupSound);
             im.AcquireCoinOrScore(transform, false, 0);
+            score.score += scoreValue;
+            events.ScoreChanged(scoreValue);
             picked = true;
 			PoolBoss.SpawnInPool(pickupFXPrefab, transform.position, Quaternion.identity);
             // Despawns the parent, not this object, so the pickup sits under a pooled root; the
