@@ -115,7 +115,7 @@ public class CoinTests : Scene
 public class HeartTests : Scene
 {
     [Fact]
-    public void HeartHealsOnceAndTheBigHeartGoesToTheInventory()
+    public void HeartHealsOnceAndTheBigHeartGoesThroughTheInventoryToANewHeart()
     {
         var w = Pickups.World();
         w.hs.hp = 2;
@@ -136,6 +136,9 @@ public class HeartTests : Scene
         Assert.Equal(1, PoolBoss.PrefabSpawnedCount(w.inv.spawnedHeartUI));
         StandIn.Run(0.6f);
         Assert.Equal(0, PoolBoss.PrefabSpawnedCount(w.inv.spawnedHeartUI));
+        // Landed, it is a fourth heart: two more hit points, and full health.
+        Assert.Equal(4, w.ph.enabledHearts.Length);
+        Assert.Equal(8, w.hs.hp);
     }
 }
 

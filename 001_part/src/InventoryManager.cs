@@ -517,6 +517,7 @@ public class InventoryManager : MonoBehaviour {
         MasterAudio.PlaySoundAndForget("Item - Heart Collect 02");
         DLog.Log("PickupAtDestination()");
         events.PickedUpBigHeart(1);
+        ph.HealthAdd();
         // spawned is shared, so the burst appears at the most recent spawn, not the one arriving.
         // Lists are removed from the front, assuming flights finish in the order they began, which
         // holds while travelTime is the same for all.
