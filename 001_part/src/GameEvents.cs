@@ -70,10 +70,7 @@ public class GameEvents : MonoBehaviour
 	public void TrapKilled(int id, Vector3 position) { if (trapKilledEvent != null) trapKilledEvent(id, position); }
 	public void BrokeObject(int id, Vector3 position) { if (objBroken != null) objBroken(id, position); }
 	public void TrophyPickedUp(Vector3 position) { if (trophyGainedEvent != null) trophyGainedEvent(position); }
-	public void MonstersEnabled() { if (monstersEnabled != null) monstersEnabled(); }
 	public void LevelChangeTo(int level) { if (levelChangeTo != null) levelChangeTo(level); }
-	public void WeaponChange(int weapon) { if (weaponChangeEvent != null) weaponChangeEvent(weapon); }
-	public void AbilityChange(int ability) { if (abilityChangeEvent != null) abilityChangeEvent(ability); }
 	public void CallDeathEvent() { if (deathEvent != null) deathEvent(); }
 	public void PlayerDied() { if (playerDead != null) playerDead(); }
 	public void PlayerResurrected() { if (playerResurrected != null) playerResurrected(); }
@@ -82,7 +79,6 @@ public class GameEvents : MonoBehaviour
 	public void HeartGain() { if (heartGained != null) heartGained(); }
 	public void PickedUpHeart(int amount) { if (pickupHeart != null) pickupHeart(amount); }
 	public void PickedUpBigHeart(int amount) { if (bigHeartPickedUp != null) bigHeartPickedUp(amount); }
-	public void ItemGained(int amount) { if (itemGained != null) itemGained(amount); }
 	public void ItemUsed(int amount) { if (itemUsed != null) itemUsed(amount); }
 	public void GainedHealthPotion(int amount) { if (healthPotionGained != null) healthPotionGained(amount); }
 	public void GainedResPotion(int amount) { if (resPotionGained != null) resPotionGained(amount); }

@@ -35,8 +35,6 @@ namespace UnityEngine
             StandIn.ScheduleDestroy(obj, t);
         }
 
-        public static void DontDestroyOnLoad(Object obj) { }
-
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)Instantiate((Object)original, position, rotation);
@@ -87,7 +85,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public new string name { get => gameObject.name; set => gameObject.name = value; }
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string t) => gameObject.CompareTag(t);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type t) => gameObject.GetComponent(t);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
@@ -102,7 +99,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         bool isEnabled = true;
-        public bool isActiveAndEnabled => isEnabled && gameObject.activeInHierarchy;
         public bool enabled
         {
             get => isEnabled;
@@ -147,7 +143,6 @@ namespace UnityEngine
         public void StopAllCoroutines() => StandIn.StopCoroutines(this, null);
         public void Invoke(string method, float time) => StartCoroutine(InvokeLater(method, time));
         IEnumerator InvokeLater(string method, float time) { yield return new WaitForSeconds(time); StandIn.Call(this, method); }
-        public static void print(object message) => Debug.Log(message);
     }
 
     public sealed class GameObject : Object
@@ -161,7 +156,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => selfActive;
         public bool activeInHierarchy => selfActive && !destroyed && !asset && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components)
@@ -248,7 +242,6 @@ namespace UnityEngine
             return StandIn.objects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
         public static GameObject FindGameObjectWithTag(string tag) => StandIn.objects.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => StandIn.objects.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
 

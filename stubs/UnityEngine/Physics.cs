@@ -10,10 +10,8 @@ namespace UnityEngine
     {
         Vector2 force;
         public Vector2 velocity { get; set; }
-        public float angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float gravityScale { get; set; }
         public bool isKinematic { get; set; }
         public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
 
@@ -156,7 +154,6 @@ namespace UnityEngine
     public static class Physics2D
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
 
         static System.Collections.Generic.IEnumerable<Collider2D> Colliders(int mask) =>
             StandIn.objects.Where(g => g.activeInHierarchy && (mask & (1 << g.layer)) != 0)
@@ -179,8 +176,6 @@ namespace UnityEngine
         public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) =>
             Colliders(layerMask).FirstOrDefault(c => c.OverlapPoint(point) ||
                 (c.Center - point).magnitude <= radius + c.Reach && c.OverlapPoint(point + (c.Center - point).normalized * Math.Min(radius, (c.Center - point).magnitude)));
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) => Colliders(layerMask).FirstOrDefault(c => c.OverlapPoint(point));
 
         /// <summary>Where a 3D ray crosses each collider's plane (its z), the first collider there.</summary>
         public static RaycastHit2D GetRayIntersection(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)

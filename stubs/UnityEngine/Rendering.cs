@@ -8,9 +8,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public Material material { get; set; } = new Material();
-        public Material sharedMaterial { get => material; set => material = value; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingOrder { get; set; }
         /// <summary>Seen by a camera: the host sets it; a renderer counts as seen until then.</summary>
         public bool isVisible { get; set; } = true;
     }
@@ -20,7 +18,6 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public class Material : Object

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         public static Vector3 acceleration { get; set; }
         public static int touchCount { get; set; }
-        public static Vector3 mousePosition { get; set; }
         public static string[] joystickNames { get; set; } = new string[0];
         /// <summary>Keys pressed this frame, as the host delivers them.</summary>
         public static HashSet<string> keysDown { get; } = new HashSet<string>();
@@ -18,7 +17,7 @@ namespace UnityEngine
         public static bool GetKeyDown(string key) => keysDown.Contains(key);
         internal static void Reset()
         {
-            acceleration = Vector3.zero; touchCount = 0; mousePosition = Vector3.zero;
+            acceleration = Vector3.zero; touchCount = 0;
             joystickNames = new string[0]; keysDown.Clear();
         }
     }
@@ -50,7 +49,6 @@ namespace UnityEngine
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
     }
 
     public static class Application

@@ -215,7 +215,6 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeSinceLevelLoad => time;
 
         internal static void Reset()
         {
