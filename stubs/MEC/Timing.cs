@@ -32,7 +32,6 @@ namespace MEC
         /// <summary>Returned by a coroutine to wait for the next frame.</summary>
         public const float WaitForOneFrame = float.NegativeInfinity;
         public static float LocalTime => Time.time;
-        public static float DeltaTime => Time.deltaTime;
 
         static Timing()
         {

@@ -31,7 +31,6 @@ namespace DarkTonic.MasterAudio
         public static float PlaylistMasterVolume = 1f;
 
         public static bool PlaySoundAndForget(string sound, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) => true;
-        public static object PlaySound(string sound, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) => null;
         public static object PlaySound3DAtTransform(string sound, Transform source, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) => null;
         public static bool PlaySound3DAtTransformAndForget(string sound, Transform source, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) => true;
         public static bool PlaySound3DAtVector3AndForget(string sound, Vector3 position, float volume = 1f, float? pitch = null, float delay = 0f, string variation = null) => true;
