@@ -9,6 +9,7 @@ using System.Linq;
 using System.Reflection;
 using DarkTonic.MasterAudio;
 using UnityEngine;
+using static Host;
 
 static class BossScene
 {
@@ -59,18 +60,7 @@ static class BossScene
         health.maxHealth = health.currentHealth = 6;
         player.AddComponent<PlayerControl>();
         player.AddComponent<TestingBot>();
-        var sword = Child("Sword", player);
-        sword.tag = "Weapon";
-        sword.transform.localPosition = new Vector3(0, 1.5f, 0);
-        sword.AddComponent<BoxCollider2D>().size = new Vector2(0.4f, 1.2f);
-        var ws = sword.AddComponent<WeaponStats>();
-        ws.radius = 1.5f; ws.defaultSpin = 180;
-        ws.hitEffect = Prefab("SwordHit").transform;
-        var rs = sword.AddComponent<RotateSword>();
-        rs.ws = ws; rs.rotating = true;
-        rs.blockSprite = Child("Hands", sword).AddComponent<SpriteRenderer>();
-        rs.sprites = new Sprite[16];
-        Resources.Register("Characters/char_knight01_spin", Enumerable.Range(0, 16).Select(i => new Sprite("spin" + i)).ToArray());
+        Sword(player);
 
         // The campaign's levels as their assets list them: a ghost wave, then one boss a level.
         var spawner = new GameObject("Spawner") { tag = "Spawner" }.AddComponent<EnemySpawner>();
@@ -399,17 +389,6 @@ static class BossScene
         s.deathFX1 = Prefab("SlimeDeathFX").transform;
         s.hitFXpixel1 = s.flashFX = Prefab("SlimeHitFX").transform;
         s.offsets = new[] { Vector3.right, Vector3.left, Vector3.up };
-        return go;
-    }
-
-    static Transform[] Points(params Vector3[] at) => at.Select(p => { var t = new GameObject("SpawnPoint").transform; t.position = p; return t; }).ToArray();
-
-    static GameObject Prefab(string name, string tag = "Untagged") => StandIn.Prefab(new GameObject(name) { tag = tag });
-
-    static GameObject Child(string name, GameObject parent)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
         return go;
     }
 }

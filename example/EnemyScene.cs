@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using static Host;
 
 static class EnemyScene
 {
@@ -32,18 +33,7 @@ static class EnemyScene
         player.AddComponent<SpriteRenderer>();
         var health = player.AddComponent<HealthMod>();
         health.maxHealth = health.currentHealth = 6;
-        var sword = new GameObject("Sword") { tag = "Weapon" };
-        sword.transform.parent = player.transform;
-        sword.transform.localPosition = new Vector3(0, 1.5f, 0);
-        sword.AddComponent<BoxCollider2D>().size = new Vector2(0.4f, 1.2f);
-        var ws = sword.AddComponent<WeaponStats>();
-        ws.radius = 1.5f; ws.defaultSpin = 180;
-        ws.hitEffect = Prefab("SwordHit").transform;
-        var rs = sword.AddComponent<RotateSword>();
-        rs.ws = ws; rs.rotating = true;
-        rs.blockSprite = Child("Hands", sword).AddComponent<SpriteRenderer>();
-        rs.sprites = new Sprite[16];
-        Resources.Register("Characters/char_knight01_spin", Enumerable.Range(0, 16).Select(i => new Sprite("spin" + i)).ToArray());
+        Sword(player);
 
         // The level as its asset lists it: one of each, a second apart.
         var prefabs = new[] { KnightPrefab(), RangedKnightPrefab(), WizardPrefab() };
@@ -282,14 +272,5 @@ static class EnemyScene
         shot.AddComponent<CircleCollider2D>().radius = 0.2f;
         shot.AddComponent<SpriteRenderer>();
         return shot.transform;
-    }
-
-    static GameObject Prefab(string name, string tag = "Untagged") => StandIn.Prefab(new GameObject(name) { tag = tag });
-
-    static GameObject Child(string name, GameObject parent)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
     }
 }

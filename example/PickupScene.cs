@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using UnityEngine;
+using static Host;
 
 static class PickupScene
 {
@@ -134,8 +135,6 @@ static class PickupScene
         if (parent == null) { go.SetActive(false); scene.Add(go); }
         return go;
     }
-
-    static GameObject Prefab(string name) => StandIn.Prefab(new GameObject(name));
 
     static T Control<T>(dfGUIManager ui, string name) where T : dfControl =>
         Obj(name, "Untagged", ui.transform).AddComponent<T>();
