@@ -29,6 +29,7 @@ static class EnemyScene
 
         // The player stands in the middle; its sword orbits it (the game's RotateSword).
         var player = new GameObject("Player") { tag = "Player" };
+        player.AddComponent<Rigidbody2D>();
         player.AddComponent<CircleCollider2D>().radius = 0.4f;
         player.AddComponent<SpriteRenderer>();
         var health = player.AddComponent<HealthMod>();

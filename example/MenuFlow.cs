@@ -242,6 +242,9 @@ class MenuWorld
         ability.shotPrefab = Shot("UIShot", "IntroObject").transform;
         At(-2, 1).name = "DemoPlacement2"; At(2, 1).name = "DemoPlacement3";
         Fill(ability);
+        foreach (var (button, method) in new[] { (ability.blockButton, "OnBlockHit"), (ability.boltButton, "OnBoltHit"), (ability.shotButton, "OnShotHit"),
+            (ability.bombButton, "OnBombHit"), (ability.dashButton, "OnDashHit"), (ability.teleportButton, "OnTeleportHit") })
+        { button.ClickTarget = ability; button.ClickMethod = method; }
         menus.SetActive(true);
         StandIn.Step(0.02f);
     }

@@ -44,6 +44,7 @@ public class BossTests : Scene, IDisposable
         p.AddComponent<PlayerControl>().enabled = false;
         weapon = new GameObject("Sword") { tag = "Weapon" };
         weapon.AddComponent<BoxCollider2D>();
+        weapon.AddComponent<Rigidbody2D>().isKinematic = true;
         weapon.AddComponent<WeaponStats>().hitEffect = Fx("SwordHit");
         spawner = new GameObject("Spawner") { tag = "Spawner" }.AddComponent<EnemySpawner>();
         spawner.safetySpawns = new[] { new GameObject("Safe").transform };

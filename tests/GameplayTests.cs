@@ -22,11 +22,14 @@ public class PlayerMovementTests : Scene
         TouchManager.Device.Direction.X = 1;
         StandIn.Run(1f);
         Assert.True(w.player.transform.position.x > 2f);
+        // Held against the right wall, the player stays inside it.
+        StandIn.Run(3f);
+        Assert.InRange(w.player.transform.position.x, 6f, 8f);
 
         AppOptions.controls = 1;
         InputManager.ActiveDevice = new InputDevice();
         InputManager.ActiveDevice.Direction.Y = -1;
-        StandIn.Run(1f);
+        StandIn.Run(0.25f);
         Assert.True(w.player.GetComponent<Rigidbody2D>().velocity.y < -2f);
 
         AppOptions.enableBotStat = true;
@@ -407,9 +410,12 @@ public class SlimeTests : Scene
         var w = new PlayWorld().Start();
         var prefab = PlayWorld.SlimePrefab();
         var slime = PoolBoss.SpawnInPool(prefab.transform, new Vector3(3, 2, -1), Quaternion.identity).GetComponent<SlimeAI>();
+        // A second slime from the same prefab jumps on its own.
+        var other = PoolBoss.SpawnInPool(prefab.transform, new Vector3(-3, 2, -1), Quaternion.identity);
         Vector3 start = slime.transform.position;
         PlayWorld.Run(3f);
         Assert.NotEqual(start, slime.transform.position);
+        Assert.NotEqual(new Vector3(-3, 2, -1), other.position);
         Assert.True(slime.anim.IsTriggerSet("Jump"));
 
         PlayWorld.Touch(w.player, slime.gameObject);

@@ -122,7 +122,10 @@ public class MenuFlowTests : Scene
         Assert.True(w.ability.blockDisabled.IsVisible && !w.ability.blockButton.IsVisible && !w.ability.teleportButton.IsVisible);
         Assert.True(MenuWorld.Until(() => PoolBoss.PrefabSpawnedCount(w.ability.boltPrefab) > 0));
 
-        w.ability.OnShotHit();
+        // A locked ability's hidden button can't be pressed; an unlocked one's can.
+        w.ability.blockButton.DoClick();
+        Assert.Equal(2, AppOptions.playerSpecial);
+        w.ability.shotButton.DoClick();
         Assert.Equal(3, SPrefs.GetInt("DefaultAbility"));
         Assert.True(MenuWorld.Until(() => PoolBoss.PrefabSpawnedCount(w.ability.shotPrefab) > 0));
         w.ability.OnBlockHit();

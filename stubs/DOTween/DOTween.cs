@@ -31,7 +31,7 @@ namespace DG.Tweening
             {
                 if (!t.active) continue;
                 if (t.TargetDestroyed) t.Stop();
-                else t.Advance(Time.deltaTime);
+                else try { t.Advance(Time.deltaTime); } catch (Exception e) { Debug.LogException(e); }
             }
         }
 

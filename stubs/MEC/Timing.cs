@@ -78,9 +78,9 @@ namespace MEC
         static void Advance(Routine r)
         {
             pendingWait = null;
-            bool more;
+            bool more = false;
             try { more = r.body.MoveNext(); }
-            catch { running.Remove(r); r.killed = true; throw; }
+            catch (System.Exception e) { Debug.LogException(e); }
             if (r.killed) return;
             if (!more) { running.Remove(r); r.killed = true; return; }
             float next = r.body.Current;

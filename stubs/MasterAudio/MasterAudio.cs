@@ -44,7 +44,11 @@ namespace DarkTonic.MasterAudio
         public static void FadeOutAllOfSound(string sound, float fadeTime) { }
         public static void StopAllSoundsOfTransform(Transform source) { }
         public static void StopSoundGroupOfTransform(Transform source, string sound) { }
-        public static void SetGroupVolume(string sound, float volume) => groupVolumes[sound] = volume;
+        /// <summary>An unset (empty) group name is a group Master Audio doesn't know: ignored.</summary>
+        public static void SetGroupVolume(string sound, float volume)
+        {
+            if (!string.IsNullOrEmpty(sound)) groupVolumes[sound] = volume;
+        }
 
         public static GroupBus GrabBusByName(string busName)
         {

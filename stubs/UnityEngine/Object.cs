@@ -298,6 +298,8 @@ namespace UnityEngine
                     for (int i = 0; i < na.Length; i++) na.SetValue(Remap(na.GetValue(i), map), i);
                     return na;
                 case Array a: return a.Clone();
+                // The stand-in's per-component state (the Animator's parameters) is the copy's own, as in Unity.
+                case Dictionary<string, object> d: return new Dictionary<string, object>(d);
                 case IList l when value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>):
                     var nl = (IList)Activator.CreateInstance(value.GetType());
                     foreach (var e in l) nl.Add(Remap(e, map));

@@ -1,4 +1,4 @@
-// Stand-in for Unity's 2D physics: Rigidbody2D moves by its velocity each fixed step (no collision response); Physics2D queries answer from the active colliders by plain geometry.
+// Stand-in for Unity's 2D physics: Rigidbody2D moves by its velocity each fixed step and walls stop it (no other collision response); Physics2D queries answer from the active colliders by plain geometry.
 using System;
 using System.Linq;
 
@@ -27,7 +27,29 @@ namespace UnityEngine
             velocity += force / mass * dt;
             force = Vector2.zero;
             velocity *= 1f / (1f + drag * dt);
-            transform.position += (Vector3)(velocity * dt);
+            Vector2 move = velocity * dt;
+            var own = GetComponents<Collider2D>().Where(c => c.enabled && !c.isTrigger).ToList();
+            if (own.Count == 0) { transform.position += (Vector3)move; return; }
+            // A wall (an enabled non-trigger collider with no body) stops the body: along each axis it moves only as far as
+            // it can without going into a wall it was not in, coming to rest against it, and its velocity along that axis goes.
+            var walls = StandIn.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Collider2D>())
+                .Where(w => w.enabled && !w.isTrigger && w.attachedRigidbody == null).ToList();
+            for (int axis = 0; axis < 2; axis++)
+            {
+                Vector3 step = axis == 0 ? new Vector3(move.x, 0) : new Vector3(0, move.y), from = transform.position;
+                if (step == Vector3.zero) continue;
+                var inside = walls.Where(w => own.Any(c => c.Overlaps(w))).ToList();
+                bool Blocked(float part)
+                {
+                    transform.position = from + step * part;
+                    return walls.Any(w => !inside.Contains(w) && own.Any(c => c.Overlaps(w)));
+                }
+                if (!Blocked(1f)) continue;
+                float free = 0f, hit = 1f;
+                for (int i = 0; i < 10; i++) if (Blocked((free + hit) / 2f)) hit = (free + hit) / 2f; else free = (free + hit) / 2f;
+                transform.position = from + step * free;
+                velocity = axis == 0 ? new Vector2(0, velocity.y) : new Vector2(velocity.x, 0);
+            }
         }
     }
 
@@ -39,6 +61,17 @@ namespace UnityEngine
         public Vector2 Center => transform.TransformPoint(offset);
         public virtual bool OverlapPoint(Vector2 p) => false;
         internal virtual float Reach => 0f;
+        /// <summary>The point of this collider nearest to <paramref name="p"/> (p itself when inside).</summary>
+        internal virtual Vector2 Closest(Vector2 p) => Center;
+        /// <summary>Whether the two shapes overlap (touching is not overlapping): a circle against either shape, two boxes by their world bounds.</summary>
+        internal bool Overlaps(Collider2D other)
+        {
+            if (other is CircleCollider2D c) return (Closest(c.Center) - c.Center).magnitude < c.Reach - 1e-4f;
+            if (this is CircleCollider2D) return other.Overlaps(this);
+            var (a, b) = (Bounds(), other.Bounds());
+            return a.xMin < b.xMax && b.xMin < a.xMax && a.yMin < b.yMax && b.yMin < a.yMax;
+        }
+        internal virtual Rect Bounds() => new Rect(Center.x - Reach, Center.y - Reach, 2 * Reach, 2 * Reach);
         /// <summary>Distance along the ray to the collider's edge, or -1 when it misses.</summary>
         internal virtual float RayDistance(Vector2 origin, Vector2 dir, out Vector2 normal) { normal = -dir; return -1f; }
     }
@@ -48,6 +81,7 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         float WorldRadius => radius * Math.Max(Math.Abs(transform.lossyScale.x), Math.Abs(transform.lossyScale.y));
         internal override float Reach => WorldRadius;
+        internal override Vector2 Closest(Vector2 p) => OverlapPoint(p) ? p : Center + (p - Center).normalized * WorldRadius;
         public override bool OverlapPoint(Vector2 p) => (p - Center).sqrMagnitude <= WorldRadius * WorldRadius;
         internal override float RayDistance(Vector2 o, Vector2 d, out Vector2 normal)
         {
@@ -67,6 +101,18 @@ namespace UnityEngine
     {
         public Vector2 size { get; set; } = Vector2.one;
         internal override float Reach => Vector3.Scale(size, transform.lossyScale).magnitude / 2f;
+        internal override Vector2 Closest(Vector2 p)
+        {
+            Vector2 l = (Vector2)transform.InverseTransformPoint(p) - offset;
+            l = new Vector2(Mathf.Clamp(l.x, -size.x / 2f, size.x / 2f), Mathf.Clamp(l.y, -size.y / 2f, size.y / 2f));
+            return transform.TransformPoint(l + offset);
+        }
+        internal override Rect Bounds()
+        {
+            var corners = new[] { -1, 1 }.SelectMany(x => new[] { -1, 1 }.Select(y => (Vector2)transform.TransformPoint(offset + new Vector2(x * size.x, y * size.y) / 2f))).ToList();
+            float xMin = corners.Min(q => q.x), yMin = corners.Min(q => q.y);
+            return new Rect(xMin, yMin, corners.Max(q => q.x) - xMin, corners.Max(q => q.y) - yMin);
+        }
         public override bool OverlapPoint(Vector2 p)
         {
             Vector2 l = (Vector2)transform.InverseTransformPoint(p) - offset;

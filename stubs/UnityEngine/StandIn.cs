@@ -123,8 +123,9 @@ namespace UnityEngine
                 return null;
             }
             if (method.GetParameters().Length != n) args = new object[] { null };
+            // As in Unity, a script that throws is logged and the frame goes on.
             try { return method.Invoke(target, args); }
-            catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method = null)
@@ -148,7 +149,10 @@ namespace UnityEngine
         {
             c.lastFrame = Time.frameCount;
             if (c.done) return;
-            if (!c.routine.MoveNext()) { c.done = true; coroutines.Remove(c); return; }
+            bool more = false;
+            try { more = c.routine != null && c.routine.MoveNext(); }
+            catch (Exception e) { Debug.LogException(e); }
+            if (!more) { c.done = true; coroutines.Remove(c); return; }
             switch (c.routine.Current)
             {
                 case WaitForSeconds w: c.waitingOn = Time.time + w.seconds; break;

@@ -53,8 +53,11 @@ public class dfControl : MonoBehaviour
     /// <summary>Raised by <see cref="DoClick"/>. Not copied by Instantiate (like an unserialized C# event in Unity).</summary>
     public event Action Click { add => dfEvents.Add(this, nameof(Click), value); remove => dfEvents.Remove(this, nameof(Click), value); }
 
-    /// <summary>The host's (or a test's) click on this control: raises Click and calls the bound method.</summary>
-    public void DoClick() => dfEvents.Raise(this, nameof(Click), ClickTarget, ClickMethod);
+    /// <summary>The host's (or a test's) click on this control: raises Click and calls the bound method, only on a control a user could press.</summary>
+    public void DoClick()
+    {
+        if (gameObject.activeInHierarchy && IsVisible && IsInteractive && IsEnabled) dfEvents.Raise(this, nameof(Click), ClickTarget, ClickMethod);
+    }
 
     public void Focus() => dfGUIManager.ActiveControl = this;
     public void Invalidate() { }
