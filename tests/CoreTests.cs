@@ -176,6 +176,25 @@ public class SpriteSwapTests : Scene
         swap.LoadSprites("nobody");
         Assert.Empty(swap.subSprites);
     }
+
+    [Fact]
+    public void ReSkinSwapsTheAnimatorsFrameForTheSameNamedFrameOfTheLoadedSheet()
+    {
+        var skin = new[] { new Sprite("walk1"), new Sprite("walk3") };
+        Resources.Register("Characters/WizardSkin", skin);
+        var reskin = Add<ReSkinAnimation>("Wizard");
+        reskin.spriteSheetName = "WizardSkin";
+        reskin.sRenderer = reskin.gameObject.AddComponent<SpriteRenderer>();
+
+        reskin.sRenderer.sprite = new Sprite("walk3");
+        StandIn.Step(0.02f);
+        Assert.Same(skin[1], reskin.sRenderer.sprite);
+
+        var other = new Sprite("attack1");
+        reskin.sRenderer.sprite = other;
+        StandIn.Step(0.02f);
+        Assert.Same(other, reskin.sRenderer.sprite);
+    }
 }
 
 public class PurchaseKeyDataTests

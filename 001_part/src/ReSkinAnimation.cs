@@ -20,7 +20,15 @@ public class ReSkinAnimation : MonoBehaviour {
 
     // Update is called once per frame
     void LateUpdate() {
-      
+        // Swaps the frame the animator has just set for the skin's frame of the same name; a frame the
+        // sheet doesn't hold is left as it is.
+        if (sRenderer != null && sRenderer.sprite != null) {
+            spriteName = sRenderer.sprite.name;
+            newSprite = System.Array.Find(subSprites, item => item.name == spriteName);
+            if (newSprite != null) {
+                sRenderer.sprite = newSprite;
+            }
+        }
     }
 
 }
