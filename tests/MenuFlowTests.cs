@@ -253,8 +253,17 @@ public class MenuFlowTests : Scene
         Assert.False(slime.gameObject.activeSelf);
     }
 
+    /// <summary>A shot from the pool aimed at the enemy from where it lands on it, and the contact Unity reports.</summary>
+    static Transform ShotInto(PlayerShotMoveScript prefab, Component enemy, Vector3 from)
+    {
+        PlayerControl.shotTarget = enemy.transform.position;
+        var shot = PoolBoss.SpawnInPool(prefab.transform, enemy.transform.position + from, Quaternion.identity);
+        shot.SendMessage("OnTriggerEnter2D", enemy.GetComponent<Collider2D>());
+        return shot;
+    }
+
     [Fact]
-    public void ShotFliesFromItsPoolToThePlayersTarget()
+    public void ShotFliesFromItsPoolToThePlayersTargetHitsTheEnemyItReachesAndGoesBack()
     {
         var w = new MenuWorld();
         var prefab = MenuWorld.Shot("Shot", "Projectile");
@@ -267,6 +276,33 @@ public class MenuFlowTests : Scene
         Assert.True(PoolBoss.PrefabSpawnedCount(prefab.spawnFX) > 0);
         StandIn.Run(5f);
         Assert.False(shot.gameObject.activeSelf);
+
+        // A bike charging right takes a shot that lands behind it, not one in front.
+        GameObject.Find("Character").transform.position = new Vector3(3, 0, 0);
+        var bike = PoolBoss.SpawnInPool(MenuWorld.Bike().transform, Vector3.zero, Quaternion.identity).GetComponent<BikeAI>();
+        var knight = MenuWorld.Prefab<AttackableMod>("Knight");
+        foreach (var t in new[] { typeof(CircleCollider2D), typeof(HitByAbility), typeof(HealthMod), typeof(AILogic) }) knight.gameObject.AddComponent(t);
+        knight.healthMod = knight.GetComponent<HealthMod>(); knight.healthMod.maxHealth = 3;
+        knight.logic = knight.GetComponent<AILogic>(); knight.anim = knight.gameObject.AddComponent<Animator>();
+        knight = PoolBoss.SpawnInPool(knight.transform, new Vector3(0, 3, 0), Quaternion.identity).GetComponent<AttackableMod>();
+        StandIn.Step(0.02f);
+        Assert.Same(shot, ShotInto(prefab, bike, new Vector3(0.4f, 0, 0)));
+        StandIn.Step(0.02f);
+        Assert.Equal(3, bike.healthscript.hp);
+        ShotInto(prefab, bike, new Vector3(-0.4f, 0, 0));
+        StandIn.Step(0.02f);
+        Assert.Equal(2, bike.healthscript.hp);
+        Assert.Equal(0, PoolBoss.PrefabSpawnedCount(prefab.transform));
+
+        // An enemy with an AttackableMod takes the projectile hit; the shot, back in its pool, flies its full time again.
+        StandIn.Run(1f);
+        ShotInto(prefab, knight, new Vector3(0, -0.4f, 0));
+        Assert.Equal(2f, knight.healthMod.currentHealth);
+        Assert.True(knight.anim.IsTriggerSet("Hit"));
+        Assert.False(shot.gameObject.activeSelf);
+        PoolBoss.SpawnInPool(prefab.transform, Vector3.zero, Quaternion.identity);
+        StandIn.Run(4.5f);
+        Assert.True(shot.gameObject.activeSelf);
     }
 
     [Fact]

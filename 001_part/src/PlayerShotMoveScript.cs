@@ -21,7 +21,7 @@ public class PlayerShotMoveScript : MonoBehaviour {
 		flying = true;
 		
 		// Returns the shot to the pool after 5 seconds even if it never hits anything.
-		Timing.RunCoroutine(SafetyDespawn());
+		Timing.RunCoroutine(SafetyDespawn(), gameObject.GetInstanceID());
 		
 		// Check if this is the intro object or player created
         if (gameObject.tag == "IntroObject") {
@@ -52,6 +52,29 @@ public class PlayerShotMoveScript : MonoBehaviour {
 		if(flying){
 			// Set the velocity to the movement direction multiplied by the speed
 			GetComponent<Rigidbody2D>().velocity = movement;
+		}
+	}
+	
+	/// <summary>
+	/// A shot that reaches an enemy hits it: its Damage takes the shot and where it landed, its
+	/// AttackableMod takes the projectile hit there (a ghost reacts to the "Projectile" tag itself),
+	/// and the shot stops and goes back to the pool.
+	/// </summary>
+	void OnTriggerEnter2D(Collider2D coll){
+		if(flying && coll.tag == "Enemy"){
+			flying = false;
+			Damage dmg = coll.GetComponent<Damage>();
+			if(dmg != null){
+				dmg.dmgValue = 1;
+				dmg.contactPoint = transform.position;
+				dmg.hitWithShot = true;
+			}
+			AttackableMod attackable = coll.GetComponent<AttackableMod>();
+			if(attackable != null){
+				attackable.ProjectileHit(transform.position);
+			}
+			Timing.KillCoroutines(gameObject.GetInstanceID());
+			PoolBoss.Despawn(transform);
 		}
 	}
 	
