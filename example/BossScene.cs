@@ -25,7 +25,10 @@ static class BossScene
         Resources.Register("Dialog/english", new TextAsset(Resources.Load<TextAsset>("Dialog/english").text + "2330\t(boss intro)\n2630\t(final battle)\n"));
         new GameObject("Dictionary") { tag = "Dict" }.AddComponent<DialogContainer>();
         new GameObject("Playlists") { tag = "PLC" }.AddComponent<PlaylistController>();
-        new GameObject("CameraRoot") { tag = "CameraRoot" };
+        // The off-screen pointers' root moves with the camera, in the field's plane.
+        var cameraRoot = Child("CameraRoot", camera);
+        cameraRoot.tag = "CameraRoot";
+        cameraRoot.transform.localPosition = new Vector3(0, 0, 10);
         var qcl = new GameObject("Base") { tag = "Base" }.AddComponent<QuestCompletionListener>();
         var bossLabel = new GameObject("BossLabel") { tag = "BossLabel" }.AddComponent<dfLabel>();
         bossLabel.gameObject.AddComponent<dfTweenFloat>();
@@ -40,7 +43,10 @@ static class BossScene
         var gm = scripts2.AddComponent<GameplayManager>();
         gm.events = scripts2.AddComponent<GameEvents>();
         gm.projHitEffect = gm.invulnHitEffect = Prefab("HitFX").transform;
-        scripts2.AddComponent<UIIndicatorCop>();
+        var cop = scripts2.AddComponent<UIIndicatorCop>();
+        pointerPrefab = Prefab("Pointer", "Compass").transform;
+        pointerPrefab.gameObject.AddComponent<SpriteRenderer>();
+        pointerPrefab.gameObject.AddComponent<CompassPointer>();
         scripts2.AddComponent<ProjBoss>();
         var tiles = scripts2.AddComponent<TileFadeOut>();
         tiles.environments = new[] { new GameObject("Forest") };
@@ -87,7 +93,8 @@ static class BossScene
         StandIn.Step(1f / 60f);
         spawner.StartSpawning();
         var reached = new Dictionary<string, List<string>>();
-        int minions = 0;
+        int minions = 0, pointers = 0;
+        string pointed = "none";
         for (float t = 0; t < 150f; t += 1f / 60f)
         {
             Deliver();
@@ -98,6 +105,10 @@ static class BossScene
                 if (state != null && !states.Contains(state)) states.Add(state);
             }
             minions = Math.Max(minions, BossSlimeAI.slimesSpawned);
+            pointers = Math.Max(pointers, cop.count);
+            var shown = StandIn.Objects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<CompassPointer>()).FirstOrDefault(p => p != null && p.target != null);
+            if (shown != null) pointed = string.Format("{0:F1} from the camera's centre, turned {1:F0} toward its {2} at {3:F1}", shown.transform.localPosition,
+                shown.transform.eulerAngles.z, shown.target.root.name, shown.target.position - cameraRoot.transform.position);
             StandIn.Step(1f / 60f);
         }
 
@@ -106,6 +117,7 @@ static class BossScene
         Console.WriteLine("  level {0} of {1}; bosses killed (ids): {2}; other kills (ids): {3}", EnemySpawner.currentLevelNumber, spawner.levels.Count, string.Join(", ", bossKills), string.Join(", ", kills));
         Console.WriteLine("  minion slimes out at most: {0}; boss slimes killed: {1}; chests left: {2}; player health {3}/{4}", minions, qcl.bossSlimeNum,
             StandIn.Objects.Count(g => g.activeInHierarchy && g.name == "Chest"), health.currentHealth, health.maxHealth);
+        Console.WriteLine("  off-screen pointers out at most: {0}; the last stood {1}", pointers, pointed);
         AppOptions.enableBotStat = false;
         GameEvents.monsterKilled -= kill;
         GameEvents.bossKillEvent -= bossKill;
@@ -117,11 +129,13 @@ static class BossScene
         typeof(AILogic).GetField("currentState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(logic)?.GetType().Name;
 
     static readonly HashSet<(GameObject, GameObject)> touching = new HashSet<(GameObject, GameObject)>();
+    static Transform pointerPrefab;
 
     /// <summary>
     /// What Unity reports: a contact when the sword or the player starts to overlap an enemy (a
     /// trigger for the ghosts, a collision told to both otherwise), or an enemy a wall; and the
-    /// minion slime's JumpPrep clip event, AnimDone.
+    /// minion slime's JumpPrep clip event, AnimDone; and a renderer with a pointer leaving or coming
+    /// back into the camera's view.
     /// </summary>
     static void Deliver()
     {
@@ -143,6 +157,13 @@ static class BossScene
         {
             slime.anim.ResetTrigger("JumpPrep");
             slime.SendMessage("AnimDone");
+        }
+        var view = Camera.main;
+        foreach (var r in StandIn.Objects.Where(g => g.activeInHierarchy && g.GetComponent<UIindicator>() != null).Select(g => g.GetComponent<Renderer>()).ToList())
+        {
+            Vector2 d = r.transform.position - view.transform.position;
+            bool seen = Mathf.Abs(d.x) < view.orthographicSize * view.aspect && Mathf.Abs(d.y) < view.orthographicSize;
+            if (seen != r.isVisible) { r.isVisible = seen; r.SendMessage(seen ? "OnBecameVisible" : "OnBecameInvisible"); }
         }
     }
 
@@ -295,6 +316,7 @@ static class BossScene
         l.attackMod = b.go.AddComponent<AttackMod>();
         l.losMod = b.go.AddComponent<LineOfSightMod>();
         l.pointer = b.sr.gameObject.AddComponent<UIindicator>();
+        l.pointer.pointerPrefab = pointerPrefab;
         l.shadow = Child("Shadow", b.go);
         l.shadow.AddComponent<SpriteRenderer>();
         l.spawnTester = Tester();
@@ -384,6 +406,7 @@ static class BossScene
         s.sounds = go.AddComponent<EnemySounds>();
         go.AddComponent<HitByAbility>();
         s.pointer = go.AddComponent<UIindicator>();
+        s.pointer.pointerPrefab = pointerPrefab;
         s.shadow = Child("Shadow", go);
         s.shadow.AddComponent<SpriteRenderer>();
         s.deathFX1 = Prefab("SlimeDeathFX").transform;

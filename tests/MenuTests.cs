@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -374,6 +375,30 @@ public class PointerTests : Scene
     }
 
     [Fact]
+    public void AnUnseenEnemysPointerStandsBesideTheCameraAndPointsAtItAsTheCameraMoves()
+    {
+        var cameraRoot = new GameObject("CameraRoot") { tag = "CameraRoot" }.transform;
+        var enemyPrefab = Prefab("Knight", typeof(Renderer), typeof(UIindicator));
+        enemyPrefab.GetComponent<Renderer>().isVisible = false;
+        enemyPrefab.GetComponent<UIindicator>().pointerPrefab = pointerPrefab.transform;
+        enemyPrefab.GetComponent<UIindicator>().distance = 1.5f;
+        var sides = new[] { (new Vector3(12, 0), new Vector3(1.5f, 0), 0f), (new Vector3(0, -8), new Vector3(0, -1.5f), 270f),
+            (new Vector3(-9, 0), new Vector3(-1.5f, 0), 180f), (new Vector3(0, 7), new Vector3(0, 1.5f), 90f) };
+        var pointers = sides.Select(s => PoolBoss.SpawnInPool(enemyPrefab.transform, s.Item1, Quaternion.identity).GetComponent<UIindicator>().pointer).ToArray();
+        StandIn.Step(0.02f);
+        for (int i = 0; i < sides.Length; i++)
+        {
+            Assert.Equal(sides[i].Item2, pointers[i].position);
+            Assert.Equal(sides[i].Item3, pointers[i].eulerAngles.z, 1);
+        }
+
+        cameraRoot.position = new Vector3(12, 5, 0);
+        StandIn.Step(0.02f);
+        Assert.Equal(new Vector3(12, 3.5f), pointers[0].position);
+        Assert.Equal(270f, pointers[0].eulerAngles.z, 1);
+    }
+
+    [Fact]
     public void TheCopHidesShowsAndDespawnsAllPointersTogether()
     {
         cop.storeIndicator = Add<dfSprite>("StoreIndicator");
@@ -385,9 +410,12 @@ public class PointerTests : Scene
         Assert.False(cop.storeIndicator.IsVisible);
         var c = PoolBoss.SpawnInPool(pointerPrefab.transform, Vector3.zero, Quaternion.identity);
         Assert.False(c.GetComponent<SpriteRenderer>().enabled);
+        PoolBoss.Despawn(c);
         cop.EnablePointers();
         Assert.True(b.GetComponent<SpriteRenderer>().enabled);
         Assert.True(cop.storeIndicator.IsVisible);
+        Assert.Same(c, PoolBoss.SpawnInPool(pointerPrefab.transform, Vector3.zero, Quaternion.identity));
+        Assert.True(c.GetComponent<SpriteRenderer>().enabled);
 
         cop.DespawnPointers();
         Assert.Equal(10, cop.count);

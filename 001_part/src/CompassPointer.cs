@@ -1,12 +1,14 @@
 using UnityEngine;
 
 /// <summary>
-/// A pooled pointer that turns toward its target. Each pointer registers once with the
-/// UIIndicatorCop, which shows, hides or despawns all pointers together.
+/// A pooled pointer that stands distance from its parent's centre toward its target and turns to
+/// it. Each pointer registers once with the UIIndicatorCop, which shows, hides or despawns all
+/// pointers together; a spawned pointer takes the cop's current show or hide.
 /// </summary>
 public class CompassPointer : MonoBehaviour {
 
 	public Transform target;
+	public float distance;
 	private UIIndicatorCop cop;
 	private SpriteRenderer sr;
 
@@ -16,6 +18,10 @@ public class CompassPointer : MonoBehaviour {
 		cop.AddIndicator(sr);
 	}
 
+	void OnSpawned () {
+		sr.enabled = cop.bShowIndicators;
+	}
+
 	void OnDestroy () {
 		cop.RemoveIndicator(sr);
 	}
@@ -23,7 +29,8 @@ public class CompassPointer : MonoBehaviour {
 	void Update () {
 		if (target == null)
 			return;
-		Vector3 dir = target.position - transform.position;
+		Vector2 dir = target.position - transform.parent.position;
+		transform.localPosition = dir.normalized * distance;
 		transform.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg);
 	}
 }

@@ -90,13 +90,14 @@ public class UIindicator : MonoBehaviour {
             cop.count++;
 
             //Spawn the pointer
-            pointer = PoolBoss.Spawn(pointerPrefab, transform.position, Quaternion.identity, cameraRoot);
+            pointer = PoolBoss.Spawn(pointerPrefab, cameraRoot.position, Quaternion.identity, cameraRoot);
 
             if (pointer != null)
             {
                 CompassPointer pointerScript = pointer.GetComponent<CompassPointer>();
 
                 pointerScript.target = transform;
+                pointerScript.distance = distance;
 
                 indicatorSpawned = true;
             }
