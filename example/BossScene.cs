@@ -228,7 +228,7 @@ static class BossScene
         k.trigCir2d.isTrigger = true;
         k.targetMod = b.go.AddComponent<TargetMod>();
         k.attackMod = b.go.AddComponent<AttackMod>();
-        k.attackMod.attackModeDistance = 3;
+        k.attackMod.attackModeDistance = 9;
         k.losMod = b.go.AddComponent<LineOfSightMod>();
         var path = b.go.AddComponent<AIPathing>();
         path.speed = 2.5f;

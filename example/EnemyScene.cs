@@ -178,7 +178,7 @@ static class EnemyScene
 
     static GameObject KnightPrefab()
     {
-        var b = Enemy("Knight", 2, 3f, true);
+        var b = Enemy("Knight", 2, 9f, true);
         var k = b.go.AddComponent<Knight>();
         k.healthMod = b.health; k.attackMod = b.attack; k.targetMod = b.target; k.losMod = b.los; k.pathFindMod = b.pathFind;
         k.attackableMod = b.attackable; k.logic = b.logic; k.sr = b.sr; k.anim = b.anim; k.cir2d = b.cir2d; k.shadow = b.shadow;
@@ -206,7 +206,7 @@ static class EnemyScene
 
     static GameObject RangedKnightPrefab()
     {
-        var b = Enemy("RangedKnight", 2, 5f, true);
+        var b = Enemy("RangedKnight", 2, 25f, true);
         var k = b.go.AddComponent<KnightRanged>();
         k.healthMod = k.healthscript = b.health; k.attackMod = b.attack; k.targetMod = b.target; k.losMod = b.los;
         k.pathFindMod = b.pathFind; k.logic = b.logic; k.sr = b.sr; k.anim = b.anim; k.cir2d = b.cir2d; k.shadow = b.shadow;
@@ -242,7 +242,7 @@ static class EnemyScene
 
     static GameObject WizardPrefab()
     {
-        var b = Enemy("Wizard", 1, 6f, false, true);
+        var b = Enemy("Wizard", 1, 36f, false, true);
         var sprite = b.sr.gameObject;
         var w = b.go.AddComponent<TeleportingWizard>();
         w.sr = b.sr; w.anim = b.anim; w.cir2d = b.cir2d; w.spawnFX = Prefab("SpawnFX").transform; w.shadow = b.shadow; w.spriteObj = sprite;

@@ -116,7 +116,7 @@ public class BossTests : Scene, IDisposable
         k.colCir2d = b.go.AddComponent<CircleCollider2D>(); k.trigCir2d = b.go.AddComponent<CircleCollider2D>();
         k.targetMod = b.go.AddComponent<TargetMod>();
         k.attackMod = b.go.AddComponent<AttackMod>();
-        k.attackMod.attackModeDistance = 3;
+        k.attackMod.attackModeDistance = 9;
         k.losMod = b.go.AddComponent<LineOfSightMod>();
         var path = b.go.AddComponent<AIPathing>();
         path.speed = 4;
@@ -179,7 +179,7 @@ public class BossTests : Scene, IDisposable
         Assert.False(k.moveToTargetMod.isMoving);
         player.position = new Vector3(5, 4, 0);
         k.targetMod.target = player;
-        StandIn.Run(0.3f);
+        StandIn.Run(0.1f);
         Assert.True(k.moveToTargetMod.isMoving);
         playerHealth.currentHealth = 0;
         StandIn.Run(0.3f);
@@ -220,7 +220,7 @@ public class BossTests : Scene, IDisposable
     }
 
     [Fact]
-    public void GhostWavesAcrossHurtsOnContactAndDies()
+    public void GhostWavesAcrossHurtsOnContactDiesAndComesBack()
     {
         var prefab = GhostPrefab();
         var from = new[] { new Vector3(-7, 0, 0), new Vector3(6, 1, 0), new Vector3(1, 4, 0), new Vector3(0, -4, 0) };
@@ -252,6 +252,15 @@ public class BossTests : Scene, IDisposable
         Assert.Equal(new[] { 4 }, kills);
         Assert.False(ghost.activeSelf);
         Assert.True(ghosts[1].gameObject.activeSelf);
+
+        // A second ghost from the pool, hit once, lives on.
+        Assert.Same(ghost.transform, PoolBoss.SpawnInPool(prefab, from[0], Quaternion.identity));
+        StandIn.Run(0.5f);
+        ghost.SendMessage("OnTriggerEnter2D", weapon.GetComponent<Collider2D>());
+        StandIn.Run(2f);
+        Assert.False(ghosts[0].hit);
+        Assert.True(ghost.activeSelf);
+        Assert.Equal(new[] { 4 }, kills);
     }
 
     static Transform Tester()
@@ -295,10 +304,11 @@ public class BossTests : Scene, IDisposable
     }
 
     [Fact]
-    public void BossLichIntroAttackStunSearchTeleportAndDeath()
+    public void BossLichIntroAttackStunSearchTeleportDeathAndSecondLife()
     {
         var pc = player.GetComponent<PlayerControl>();
-        var lich = PoolBoss.SpawnInPool(LichPrefab(), new Vector3(0, -20, 0), Quaternion.identity).GetComponent<BossLich>();
+        var prefab = LichPrefab();
+        var lich = PoolBoss.SpawnInPool(prefab, new Vector3(0, -20, 0), Quaternion.identity).GetComponent<BossLich>();
         StandIn.Run(5.5f);
         Assert.False(pc.controlsEnabled);
         Assert.True(AppOptions.isGodMode);
@@ -338,6 +348,13 @@ public class BossTests : Scene, IDisposable
         Assert.Equal(new[] { 3 }, bossKills);
         Assert.NotNull(spawner.bossChest);
         Assert.True(Until(() => !lich.gameObject.activeSelf, 6));
+
+        // Its second life from the pool: the intro again, then the fight at full health.
+        Assert.Same(lich, PoolBoss.SpawnInPool(prefab, new Vector3(0, -20, 0), Quaternion.identity).GetComponent<BossLich>());
+        StandIn.Run(9f);
+        Assert.True(pc.controlsEnabled);
+        Assert.Equal(6, lich.healthMod.currentHealth);
+        Assert.Equal(new[] { 3 }, bossKills);
     }
 
     static Transform SlimePrefab()
@@ -472,7 +489,7 @@ public class BossTests : Scene, IDisposable
         wall.transform.position = new Vector3(1, 0, 0);
         At(2);
         Assert.Equal(new[] { 2, 3 }, Switches(k.logic, pursue, attack));
-        At(400);
+        At(17);
         k.patrolState.timer = -1;
         Assert.Equal(new[] { 1 }, Switches(k.logic, pursue));
         Assert.Equal(k.patrolState.patrolTimer, k.patrolState.timer);
@@ -484,9 +501,11 @@ public class BossTests : Scene, IDisposable
         playerHealth.currentHealth = 0;
         Assert.Equal(new[] { 1, 1 }, Switches(k.logic, pursue, attack));
         k.targetMod.target = null;
+        k.targetMod.UpdateDistanceImmediate();
         Assert.Equal(new[] { 4, 4, 4, 0 }, Switches(k.logic, pursue, attack, patrol, search));
         k.targetMod.target = player;
-        Assert.Equal(new[] { 3 }, Switches(k.logic, search));
+        playerHealth.currentHealth = 5;
+        Assert.Equal(new[] { 3, 2 }, Switches(k.logic, search, pursue));
         k.attackableMod.stunned = true;
         Assert.Equal(new[] { 0 }, Switches(k.logic, gotHit));
         k.attackableMod.stunned = false;

@@ -77,7 +77,7 @@ public abstract class EnemyField : Scene
 
     protected GameObject KnightPrefab()
     {
-        var go = Body("Knight", 2, 3f, true);
+        var go = Body("Knight", 2, 9f, true);
         var k = go.AddComponent<Knight>();
         Wire(k, go);
         k.shadow = go.transform.Find("Shadow").gameObject; k.attackableMod = go.GetComponent<AttackableMod>(); k.spawnFX = Prefab("FX").transform;
@@ -99,7 +99,7 @@ public abstract class EnemyField : Scene
 
     protected GameObject RangedPrefab()
     {
-        var go = Body("RangedKnight", 2, 5f, true);
+        var go = Body("RangedKnight", 2, 25f, true);
         var k = go.AddComponent<KnightRanged>();
         Wire(k, go);
         k.healthscript = k.healthMod; k.shadow = go.transform.Find("Shadow").gameObject; k.spawnFX = Prefab("FX").transform;
@@ -128,7 +128,7 @@ public abstract class EnemyField : Scene
 
     protected GameObject WizardPrefab()
     {
-        var go = Body("Wizard", 2, 6f, false, true);
+        var go = Body("Wizard", 2, 36f, false, true);
         var w = go.AddComponent<TeleportingWizard>();
         w.sr = go.transform.Find("Sprite").GetComponent<SpriteRenderer>(); w.spriteObj = w.sr.gameObject; w.shadow = go.transform.Find("Shadow").gameObject;
         w.anim = go.GetComponent<Animator>(); w.cir2d = go.GetComponent<CircleCollider2D>(); w.spawnFX = Prefab("FX").transform;
@@ -166,9 +166,10 @@ public abstract class EnemyField : Scene
 public class EnemyTests : EnemyField
 {
     [Fact]
-    public void KnightPursuesWindsUpDashesBouncesBackIsStunnedAndDies()
+    public void KnightPursuesWindsUpDashesBouncesBackIsStunnedDiesAndComesBack()
     {
-        var k = Spawn<Knight>(KnightPrefab(), -6, 0);
+        var prefab = KnightPrefab();
+        var k = Spawn<Knight>(prefab, -6, 0);
         var rb = k.GetComponent<Rigidbody2D>();
         StandIn.Run(0.5f);
         Assert.Equal("KnightPursueState", State(k));
@@ -177,6 +178,10 @@ public class EnemyTests : EnemyField
         StandIn.Run(0.5f);
         Assert.True(k.attackState.attacking);
         Assert.Equal(Vector2.zero, rb.velocity);
+        // The player walks off during the wind-up: the knight walks after it and winds up again.
+        player.transform.position = new Vector3(3, 0, 0);
+        Assert.True(RunUntil(() => State(k) == "KnightPursueState", 1f));
+        Assert.True(RunUntil(() => State(k) == "KnightAttackState", 3f));
         Assert.True(RunUntil(() => rb.velocity.x > 5f));
         Assert.True(k.attackableMod.Invulnerable);
         Assert.True(RunUntil(() => rb.velocity.x < -3f));
@@ -193,6 +198,14 @@ public class EnemyTests : EnemyField
         Assert.False(k.gameObject.activeSelf);
         Assert.Equal(5, killed);
         Assert.Equal(1, PoolBoss.PrefabSpawnedCount(coin));
+
+        // Its second life from the pool, with the player 19 units off, beyond its pursuit range (16).
+        player.transform.position = new Vector3(12, 0, 0);
+        Assert.Same(k, Spawn<Knight>(prefab, -7, 0));
+        StandIn.Step(1f / 60f);
+        Assert.Equal("KnightPatrolState", State(k));
+        StandIn.Run(0.5f);
+        Assert.True(Vector3.Distance(k.transform.position, new Vector3(-7, 0, 0)) > 0.3f);
     }
 
     [Fact]
@@ -217,12 +230,13 @@ public class EnemyTests : EnemyField
     }
 
     [Fact]
-    public void WizardTeleportsOnlyToFreeSpotsCastsIsStunnedAndDies()
+    public void WizardTeleportsOnlyToFreeSpotsCastsIsStunnedDiesAndComesBack()
     {
         var wall = new GameObject("Wall") { layer = 8 };
         wall.transform.position = new Vector3(-4, 0, 0);
         wall.AddComponent<BoxCollider2D>().size = new Vector2(8, 10);
-        var w = Spawn<TeleportingWizard>(WizardPrefab(), 5, 3);
+        var prefab = WizardPrefab();
+        var w = Spawn<TeleportingWizard>(prefab, 5, 3);
         Assert.True(RunUntil(() => State(w) == "TeleportingWizardTeleportState", 1.5f));
         var seen = new System.Collections.Generic.HashSet<Vector3>();
         bool cast = false;
@@ -238,6 +252,14 @@ public class EnemyTests : EnemyField
         w.GetComponent<AttackableMod>().RegisterHit(1, 0.5f);
         Assert.True(RunUntil(() => !w.gameObject.activeSelf, 2f));
         Assert.Equal(7, killed);
+
+        // Its second life from the pool, at full health.
+        killed = 0;
+        Assert.Same(w, Spawn<TeleportingWizard>(prefab, 5, 3));
+        Assert.True(RunUntil(() => State(w) == "TeleportingWizardTeleportState", 1.5f));
+        StandIn.Run(2f);
+        Assert.Equal(2, w.healthMod.currentHealth);
+        Assert.Equal(0, killed);
     }
 
     [Fact]

@@ -4,7 +4,8 @@ using UnityEngine;
 /// An enemy's state machine. SwitchToState leaves the current state and enters the one with the
 /// given id in the state table; RegisterEvent does the same from the event table (a hit, say), and
 /// Revert goes back to the state that was current before the last switch. The current state's
-/// Execute runs every frame. Once the die state is entered, events and reverts no longer move it.
+/// Execute runs every frame. Once the die state is entered, events and reverts no longer move it,
+/// and the die state is never a state to revert to.
 /// </summary>
 public class AILogic : MonoBehaviour
 {
@@ -55,7 +56,7 @@ public class AILogic : MonoBehaviour
 
 	public void Revert()
 	{
-		if (previousState == null || IsDead())
+		if (previousState == null || previousState == dieState || IsDead())
 		{
 			return;
 		}

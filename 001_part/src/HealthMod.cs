@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// An AI character's health: damage lowers currentHealth, and the character is alive while it is
-/// above zero. It starts at maxHealth.
+/// above zero. It starts at maxHealth, and again each time it comes out of the pool.
 /// </summary>
 public class HealthMod : MonoBehaviour
 {
@@ -15,6 +15,11 @@ public class HealthMod : MonoBehaviour
 	}
 
 	void Awake()
+	{
+		currentHealth = maxHealth;
+	}
+
+	void OnSpawned()
 	{
 		currentHealth = maxHealth;
 	}

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Starts and stops an AI character's walk toward its target; the walking itself is AIPathing's.
-/// Disabling this component pauses the walk.
+/// Disabling this component pauses the walk; starting a walk enables it again.
 /// </summary>
 public class PathFindMod : MonoBehaviour
 {
@@ -28,6 +28,7 @@ public class PathFindMod : MonoBehaviour
 
 	public void StartPathing()
 	{
+		enabled = true;
 		IsPathfinding = true;
 	}
 

@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// What an AI character is after: the target, its health (when it has a HealthMod) and the
-/// distance to it, measured again every distanceUpdateTime seconds or on request.
+/// squared distance to it (the units the ranges it is compared with are given in), measured again
+/// every distanceUpdateTime seconds, on request, when the target changes and on each spawn.
 /// </summary>
 public class TargetMod : MonoBehaviour
 {
@@ -11,12 +12,17 @@ public class TargetMod : MonoBehaviour
 
 	private float distance;
 	private float timer;
+	private Transform measured;
 	private Transform healthOf;
 	private HealthMod health;
 
 	public float Distance
 	{
-		get { return distance; }
+		get
+		{
+			if (target != measured) UpdateDistanceImmediate();
+			return distance;
+		}
 	}
 
 	/// <summary>
@@ -48,6 +54,7 @@ public class TargetMod : MonoBehaviour
 	void OnSpawned()
 	{
 		target = GameObject.FindGameObjectWithTag("Player").transform;
+		UpdateDistanceImmediate();
 	}
 
 	void Update()
@@ -62,6 +69,7 @@ public class TargetMod : MonoBehaviour
 	public void UpdateDistanceImmediate()
 	{
 		timer = distanceUpdateTime;
-		distance = target != null ? Vector2.Distance(transform.position, target.position) : Mathf.Infinity;
+		measured = target;
+		distance = target != null ? ((Vector2)(target.position - transform.position)).sqrMagnitude : Mathf.Infinity;
 	}
 }
