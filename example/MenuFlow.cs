@@ -11,6 +11,8 @@ static class MenuFlow
     public static void Run()
     {
         Console.WriteLine("== Menu flow");
+        // The tutorial keeper's lines, which the game ships no text for, come from the scene.
+        Resources.Register("Dialog/english", new TextAsset(Resources.Load<TextAsset>("Dialog/english").text + "8130\t(hello)\n8090\t(this is the store)\n8095\t(its wares)\n8100\t(goodbye)\n"));
         var w = new MenuWorld();
         var said = new System.Collections.Generic.List<string>();
 
@@ -47,6 +49,25 @@ static class MenuFlow
 
         StandIn.Run(w.gm.startDelay + 0.5f);
         said.Add(string.Format("play: game started {0}, world {1}, the HUD {2}", GameplayManager.inGame, w.spawner.worldToStartWith, w.gm.hudIntro.hudRoot.IsVisible ? "in" : "out"));
+        // The first game of the session starts in the tutorial: the player taps the quest window away, hears the keeper out
+        // and presses the tutorial's exit.
+        var tut = w.gm.tutScript;
+        var keeper = UnityEngine.Object.FindObjectOfType<IntroOldManStore>();
+        said.Add(string.Format("tutorial: on {0}, its buttons {1}; the quest window {2}; the keeper out at {3}, his marker {4}", Tutorial.inTutorial,
+            tut.exitButton.IsVisible ? "shown" : "hidden", w.unlocks.questStartBackground.IsVisible ? "up" : "not up", keeper.transform.position,
+            w.gm.GetComponent<UIIndicatorCop>().storeIndicator.IsVisible ? "shown" : "hidden"));
+        w.unlocks.questStartBackground.DoClick();
+        var lines = new System.Collections.Generic.List<string>();
+        MenuWorld.Until(() =>
+        {
+            var bubble = w.gm.tutorialObjs[3];
+            var text = bubble.gameObject.activeSelf ? bubble.GetComponentInChildren<dfLabel>().Text : null;
+            if (tut.okToProceed && !string.IsNullOrEmpty(text) && text != lines.LastOrDefault()) lines.Add(text);
+            return !keeper.gameObject.activeSelf;
+        }, 20f);
+        tut.exitButton.DoClick();
+        said.Add(string.Format("  the keeper said {0} and {1}; after the exit: tutorial on {2}, later games skip it {3}, its buttons {4}",
+            string.Join(", ", lines), keeper.gameObject.activeSelf ? "stayed out" : "went back to his pool", Tutorial.inTutorial, AppOptions.TutorialSkip, tut.exitButton.IsVisible ? "shown" : "hidden"));
         foreach (var line in said) Console.WriteLine("  " + line);
         StandIn.Clear();
     }
@@ -169,7 +190,7 @@ class MenuWorld
         var logo = Add<LogoRotateTweens>("Logo");
         gm.events = mm.events = logo.events = events;
         gm.hudIntro = Add<HUDIntro>("HUD"); gm.storeScript = Add<StoreScript>("Store"); gm.storeScript.events = events;
-        gm.tutScript = Add<Tutorial>("Tutorial"); gm.stats = Add<GameStats>("Stats"); gm.tileFade = Add<TileFadeOut>("Tiles");
+        gm.tutScript = Add<Tutorial>("Tutorial", "Tutorial"); gm.stats = Add<GameStats>("Stats"); gm.tileFade = Add<TileFadeOut>("Tiles");
         logo.logo = Add<RotateTween>("LogoSpin");
         var buttons = Add<GenericButtonPositions>("Buttons");
         chars = Add<CharSelectMenu>("CharSelect");
@@ -245,8 +266,55 @@ class MenuWorld
         foreach (var (button, method) in new[] { (ability.blockButton, "OnBlockHit"), (ability.boltButton, "OnBoltHit"), (ability.shotButton, "OnShotHit"),
             (ability.bombButton, "OnBombHit"), (ability.dashButton, "OnDashHit"), (ability.teleportButton, "OnTeleportHit") })
         { button.ClickTarget = ability; button.ClickMethod = method; }
+        // A game's start: the ability menu's presentation, the shadow the character drops on, the tutorial's buttons
+        // (hidden until it runs) and its keeper, who comes out at the store's spawn point.
+        gm.abilityMenu = ability; gm.shadow.AddComponent<SpriteRenderer>(); scripts.AddComponent<UIIndicatorCop>();
+        gm.storeSpawnPos = At(0, 6); gm.storeTargetPos = At(0, 2); gm.tutScript.introStorePrefab = IntroKeeper();
+        foreach (var (button, method) in new[] { (gm.tutScript.abilityButton, "OnAbilityBtnHit"), (gm.tutScript.exitButton, "OnExitBtnHit") })
+        { button.ClickTarget = gm.tutScript; button.ClickMethod = method; button.IsVisible = false; }
         menus.SetActive(true);
         StandIn.Step(0.02f);
+    }
+
+    /// <summary>The tutorial's keeper's pooled prefab: a body that paths, his store circle, his marker and speech bubble.</summary>
+    public static Transform IntroKeeper()
+    {
+        var go = StandIn.Prefab(new GameObject("IntroMan") { tag = "Store" });
+        go.AddComponent<Rigidbody2D>();
+        var k = go.AddComponent<IntroOldManStore>();
+        k.targetMod = go.AddComponent<TargetMod>(); go.AddComponent<AIPathing>().speed = 2; k.pathFindMod = go.AddComponent<PathFindMod>();
+        k.aicontrol = go.AddComponent<AIController>(); k.anim = go.AddComponent<Animator>();
+        var st = go.AddComponent<storeTrigger>();
+        st.trigger = go.AddComponent<CircleCollider2D>(); st.trigger.isTrigger = true; st.ioms = k;
+        k.indicatorPrefab = Marker("Indicator"); k.speechBubble = Marker("SpeechBubble");
+        new GameObject("Text").AddComponent<dfLabel>().transform.SetParent(k.speechBubble, false);
+        return go.transform;
+    }
+
+    /// <summary>A play scene's ability menu (on an inactive object, which wakes with the scene), for the presentation that
+    /// opens each game: the quest window, then the character's drop-in on its shadow. Filled, with the intro character's parts.</summary>
+    public static AbilityMenu PlayMenu(GameObject at, UnlockManager unlocks)
+    {
+        new GameObject("MMRoot") { tag = "MMRoot" }.AddComponent<MainMenuSounds>();
+        new GameObject("GoldStore") { tag = "GoldStore" }.AddComponent<GoldStoreScript>();
+        var menu = Fill(at.AddComponent<AbilityMenu>());
+        menu.unlockMan = unlocks; unlocks.abilityMenu = menu;
+        menu.gameDr = menu.gameCharIntro.AddComponent<DisableRendering>();
+        menu.gameCharAnim = menu.gameCharIntro.AddComponent<Animator>();
+        menu.gameReskin = menu.gameCharIntro.AddComponent<PlayerSpriteSwap>();
+        menu.introShadow = new GameObject("IntroShadow").AddComponent<SpriteRenderer>().transform;
+        var uiSword = new GameObject("UISword");
+        uiSword.SetActive(false);
+        menu.sword = menu.mainSword = uiSword.AddComponent<RotateSword>();
+        return menu;
+    }
+
+    /// <summary>A UI prefab that flashes and follows its keeper.</summary>
+    static Transform Marker(string name)
+    {
+        var go = StandIn.Prefab(new GameObject(name));
+        go.AddComponent<dfSprite>(); go.AddComponent<dfTweenFloat>(); go.AddComponent<dfFollowObject>();
+        return go.transform;
     }
 
     /// <summary>Runs frames until the condition holds (at most the given seconds).</summary>

@@ -19,6 +19,8 @@ static class PlayScene
         Console.WriteLine("== Play");
         AppOptions.controls = 3;
         AppOptions.enableBotStat = true;
+        // A later game of the session: the first one's tutorial was left by its exit, which sets TutorialSkip.
+        AppOptions.TutorialSkip = true;
         var spin = new Sprite[16];
         for (int i = 0; i < 16; i++) spin[i] = new Sprite("spin" + i);
         Resources.Register("Characters/char_knight01_spin", spin);
@@ -58,6 +60,8 @@ static class PlayScene
         store.events = events;
         store.storePanel = Control<dfPanel>(ui, "StorePanel");
         store.deathOfferPanel = Control<dfPanel>(ui, "DeathOffer");
+        var storeClose = Control<dfButton>(ui, "StoreClose");
+        storeClose.ClickTarget = store; storeClose.ClickMethod = "CloseStore";
         store.storePanel.IsVisible = store.deathOfferPanel.IsVisible = false;
         var hud = Obj("HUD").AddComponent<HUDIntro>();
         hud.hudRoot = Control<dfPanel>(ui, "HudRoot");
@@ -180,6 +184,15 @@ static class PlayScene
         ph.unlockMan.qcl = qcl;
         ph.unlockMan.questStartBackground = Control<dfSprite>(ui, "QuestWindow");
         ph.unlockMan.tapToDismissLabel = Control<dfLabel>(ui, "TapToDismiss");
+        var quests = ph.unlockMan.questStartBackground;
+        quests.ClickTarget = ph.unlockMan; quests.ClickMethod = "Dismiss";
+
+        // The ability menu, whose presentation opens the game: the quest window, then the character's drop-in on its shadow.
+        var menuObj = new GameObject("AbilityMenu");
+        menuObj.SetActive(false); // it wakes after the player, whom it looks up
+        var menu = MenuWorld.PlayMenu(menuObj, ph.unlockMan);
+        menu.doTweenTime = 0.5f;
+        gm.abilityMenu = menu;
         for (int i = 0; i < 8; i++) ph.hearts[i] = Control<dfSprite>(ui, "Heart" + i);
         inv.ph = ph;
 
@@ -202,16 +215,21 @@ static class PlayScene
         // The scene loads: every object wakes in order, the player last, and the game starts.
         foreach (var go in scene.Where(g => g != player)) go.SetActive(true);
         player.SetActive(true);
+        menuObj.SetActive(true);
         int kills = 0, broken = 0;
         GameEvents.monsterKilled += (id, t) => kills++;
         GameEvents.objBroken += (id, p) => broken++;
         StandIn.Step(1f / 60f);
         gm.StartGame();
 
-        bool storeOpened = false;
+        bool storeOpened = false, storeClosed = false, questsUp = false;
+        float storeOpenFor = 0;
         for (float t = 0; t < 60f; t += 1f / 60f)
         {
             Deliver();
+            // The player taps the quest window away once it is up, and closes the store a second after it opened.
+            if (!questsUp && quests.IsVisible) { questsUp = true; quests.DoClick(); }
+            if (StoreScript.storeActive && (storeOpenFor += 1f / 60f) > 1f) { storeClose.DoClick(); storeClosed = true; storeOpenFor = 0; }
             StandIn.Step(1f / 60f);
             storeOpened |= StoreScript.storeActive;
         }
@@ -219,7 +237,9 @@ static class PlayScene
         Console.WriteLine("After {0:F0} s of play ({1} frames):", Time.realtimeSinceStartup, Time.frameCount);
         Console.WriteLine("  level {0} of {1}, area {2}, music {3}", EnemySpawner.currentLevelNumber, spawner.levels.Count, TileFadeOut.currentEnviron, MasterAudio.currentPlaylist);
         Console.WriteLine("  slimes killed: {0}, still out: {1}; urns broken: {2}", kills, PoolBoss.PrefabSpawnedCount(slime.transform), broken);
-        Console.WriteLine("  player hp {0}/{1}, dead: {2}; score {3}; store opened: {4}", hs.hp, hs.maxHP, hs.dead, score.score, storeOpened);
+        Console.WriteLine("  player hp {0}/{1}, dead: {2}; score {3}; store opened: {4}, closed with its button: {5}, open now: {6}", hs.hp, hs.maxHP, hs.dead, score.score, storeOpened, storeClosed, StoreScript.storeActive);
+        Console.WriteLine("  game start: quest window up {0}, tapped away {1}; the character dropped in on its shadow {2}, the UI player off {3}", questsUp, !quests.IsVisible,
+            menu.gameCharIntro.transform.position == gm.shadow.transform.position + menu.gameShadowOffset, !menu.UIPlayer.gameObject.activeSelf);
         Console.WriteLine("  sword at {0:F0} degrees, player pose {1}, clock {2:F0} s", rs.heading, ph.sr.sprite?.name, stats.timer);
         StandIn.Clear();
         scene.Clear();

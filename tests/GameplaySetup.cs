@@ -22,7 +22,7 @@ public class PlayWorld
         StoreScript.storeActive = GameplayManager.inGame = Tutorial.inTutorial = pauseButton.isPaused = false;
         EnemySpawner.okToEngage = EndlessSpawner.okToEngage = true;
         AppOptions.controls = 3; AppOptions.playerSpecial = 0; AppOptions.isGodMode = AppOptions.demoMode = AppOptions.endless = AppOptions.enableBotStat = false;
-        AppOptions.bGlobalIsMale = true; AppOptions.mode = 2;
+        AppOptions.bGlobalIsMale = true; AppOptions.mode = 2; AppOptions.TutorialSkip = true; // a later game, past the tutorial
         TouchManager.Device.Direction.X = TouchManager.Device.Direction.Y = 0;
         TestingBot.enemyTarget = null;
         PlayerControl.xCalibration = PlayerControl.yCalibration = 0;
@@ -193,6 +193,10 @@ public class PlayWorld
         ph.unlockMan.qcl = qcl; ph.unlockMan.questStartBackground = Ui<dfSprite>("QuestWindow"); ph.unlockMan.tapToDismissLabel = Ui<dfLabel>("TapToDismiss");
         ph.resWaitTime = 0.1f;
         for (int i = 0; i < 8; i++) ph.hearts[i] = Ui<dfSprite>("Heart" + i);
+        // The ability menu, whose presentation opens each game; it wakes after the player, whom it looks up.
+        var menu = new GameObject("AbilityMenu");
+        menu.SetActive(false);
+        gm.abilityMenu = MenuWorld.PlayMenu(menu, ph.unlockMan);
         inv.ph = ph;
     }
 
@@ -201,6 +205,7 @@ public class PlayWorld
     {
         foreach (var go in made) if (go != player) go.SetActive(true);
         player.SetActive(true);
+        gm.abilityMenu.gameObject.SetActive(true);
         StandIn.Step(0.02f);
         return this;
     }

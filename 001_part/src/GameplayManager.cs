@@ -16,6 +16,7 @@ public class GameplayManager : MonoBehaviour
 	public HUDIntro hudIntro;
 	public StoreScript storeScript;
 	public Tutorial tutScript;
+	public AbilityMenu abilityMenu;
 	public GameStats stats;
 	public TileFadeOut tileFade;
 
@@ -106,6 +107,14 @@ public class GameplayManager : MonoBehaviour
 		{
 			Camera.main.transform.position = cameraStart;
 		}
+		// A game starts in the tutorial until its exit (or a level past the forest) skips it; the
+		// ability menu's presentation opens every game.
+		bool tutorial = !AppOptions.TutorialSkip;
+		if (tutorial)
+		{
+			Timing.RunCoroutine(tutScript.StartTutorial(storeSpawnPos), GetInstanceID());
+		}
+		Timing.RunCoroutine(abilityMenu.GamplayWithUnlocks(tutorial), GetInstanceID());
 		Timing.RunCoroutine(StartingGame(), GetInstanceID());
 	}
 

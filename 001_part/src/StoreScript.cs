@@ -43,7 +43,10 @@ public class StoreScript : MonoBehaviour
 		CloseStore();
 	}
 
-	void CloseStore()
+	/// <summary>
+	/// The store panel's close button (and the reset) close the store.
+	/// </summary>
+	public void CloseStore()
 	{
 		storeActive = false;
 		storePanel.IsVisible = false;

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using UnityEngine;
+using MEC;
 
 /// <summary>
 /// The tutorial's state, shared with the scripts it guides: whether it runs (inTutorial), whether
@@ -13,11 +15,30 @@ public class Tutorial : MonoBehaviour
 	public dfButton abilityButton;
 	public dfButton exitButton;
 	public PlayerControl pc;
+	public Transform introStorePrefab;
 
 	public bool moveOnFromControls;
 	public bool okToProceed;
 	public bool slimeJumped;
 	public int tutorialAdvance;
+
+	/// <summary>
+	/// A game that starts in the tutorial: its buttons show, and the intro keeper comes out of his
+	/// pool at the store's spawn point with his marker and shows the player the store.
+	/// </summary>
+	public IEnumerator<float> StartTutorial(Transform storeSpawnPos)
+	{
+		inTutorial = true;
+		abilityButton.IsVisible = true;
+		exitButton.IsVisible = true;
+		Transform keeper = PoolBoss.SpawnInPool(introStorePrefab, storeSpawnPos.position, Quaternion.identity);
+		// The keeper finds the UI root and the game's state in his Start, before his first frame.
+		yield return Timing.WaitForOneFrame;
+		IntroOldManStore ioms = keeper.GetComponent<IntroOldManStore>();
+		ioms.DeployIndicator();
+		// Tagged with his instance ID, so that his DisableTutorial and IndicatorOff stop it.
+		Timing.RunCoroutine(ioms.NewFlowIntro().CancelWith(keeper.gameObject), keeper.gameObject.GetInstanceID());
+	}
 
 	/// <summary>
 	/// The on-screen ability button uses the player's special.
