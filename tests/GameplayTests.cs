@@ -506,35 +506,62 @@ public class StoreTests : Scene
         Assert.False((bool)nextWave.GetValue(st));
         StandIn.Run(0.6f);
         Assert.True((bool)nextWave.GetValue(st));
+        // The store panel's close button, wired as the Inspector does, closes it.
+        var close = PlayWorld.Ui<dfButton>("StoreClose");
+        close.ClickTarget = w.store; close.ClickMethod = "CloseStore";
+        close.DoClick();
+        Assert.False(StoreScript.storeActive || w.store.storePanel.IsVisible);
 
         StandIn.Run(12f);
         Assert.False(keeper.gameObject.activeSelf);
         Assert.Equal(0, PoolBoss.PrefabSpawnedCount(keeper.indicatorPrefab));
+        // The next keeper's store opens again.
+        var next = PoolBoss.SpawnInPool(prefab.transform, new Vector3(0, 6, -1), Quaternion.identity).GetComponent<OldManStore>();
+        StandIn.Run(0.2f);
+        next.SendMessage("OnTriggerEnter2D", w.player.GetComponent<CircleCollider2D>());
+        Assert.True(StoreScript.storeActive && w.store.storePanel.IsVisible && next.bStoreVisited);
     }
 
     [Fact]
-    public void TheTutorialKeeperComesInTypesHisLinesAndGoes()
+    public void AFirstGameStartsInTheTutorialWhoseKeeperShowsTheStoreUntilItsExit()
     {
         Resources.Register("Dialog/english", new TextAsset("8130\tHello!\n8090\tThis is the store.\n8095\tBuy\\wthings.\n8100\tBye"));
-        var w = new PlayWorld().Start();
-        w.gm.storeTargetPos = new GameObject("StoreSpot").transform;
-        w.gm.storeSpawnPos = new GameObject("StoreDoor").transform;
-        w.gm.storeSpawnPos.position = new Vector3(0, 6, -1);
-        var keeper = PoolBoss.SpawnInPool(Keeper<IntroOldManStore>("IntroMan").transform, w.gm.storeSpawnPos.position, Quaternion.identity).GetComponent<IntroOldManStore>();
-        StandIn.Step(0.02f);
-        MEC.Timing.RunCoroutine(keeper.NewFlowIntro());
+        var w = new MenuWorld();
+        var tut = w.gm.tutScript;
+        Assert.False(tut.exitButton.IsVisible);
+        w.mm.mmState = mainMenuState.ability;
+        w.chars.OnContButtonHit();
+        Assert.True(Tutorial.inTutorial && tut.abilityButton.IsVisible && tut.exitButton.IsVisible);
+        var keeper = Object.FindObjectOfType<IntroOldManStore>();
+        Assert.Equal(w.gm.storeSpawnPos.position, keeper.transform.position);
         StandIn.Run(1.5f);
+        var marker = w.gm.GetComponent<UIIndicatorCop>().storeIndicator;
+        Assert.True(marker.IsVisible && marker.transform.parent == GameObject.FindGameObjectWithTag("UIManager").transform);
         var label = GameObject.Find("Text").GetComponent<dfLabel>();
         Assert.Equal("Hello!", label.Text);
-        StandIn.Run(4.5f);
-        Assert.Equal(Vector3.zero, keeper.transform.position);
+        // The tutorial's game opens with the quest window too, but the character does not drop in.
+        Assert.True(w.unlocks.questStartBackground.IsVisible);
+        w.unlocks.questStartBackground.DoClick();
+        StandIn.Run(1f);
+        Assert.False(w.unlocks.questStartBackground.IsVisible || w.ability.gameCharAnim.IsTriggerSet("Intro"));
+        Assert.True(w.uiPlayer.gameObject.activeSelf);
+
+        StandIn.Run(3.5f);
+        Assert.Equal(w.gm.storeTargetPos.position, keeper.transform.position);
         Assert.Equal("This is the store.", label.Text);
+        // Walked into, he opens the store and his marker goes off; in the tutorial he stays to finish.
+        keeper.SendMessage("OnTriggerEnter2D", GameObject.Find("Character").AddComponent<CircleCollider2D>());
+        Assert.True(StoreScript.storeActive && keeper.bStoreVisited && !marker.enabled);
         StandIn.Run(1.8f);
         Assert.Equal("Buythings.", label.Text);
         StandIn.Run(1.1f);
         Assert.Equal("Bye", label.Text);
         StandIn.Run(3f);
         Assert.False(keeper.gameObject.activeSelf);
+
+        tut.exitButton.DoClick();
+        Assert.False(Tutorial.inTutorial || tut.abilityButton.IsVisible || tut.exitButton.IsVisible);
+        Assert.True(AppOptions.TutorialSkip);
     }
 
     [Fact]

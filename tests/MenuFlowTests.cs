@@ -146,7 +146,9 @@ public class MenuFlowTests : Scene
     [Fact]
     public void LevelSelectWithPremiumPicksTheWorldAndStartsThere()
     {
+        SPrefs.SetInt("HighestLevelEndless", 4);
         var w = new MenuWorld();
+        w.gm.shadow.transform.position = new Vector3(1, -2, 0);
         DKUnityIAP.hasPremium = true;
         w.level.dungeonNum = 9;
         w.mm.mmState = mainMenuState.ability;
@@ -170,6 +172,17 @@ public class MenuFlowTests : Scene
         var gargoyle = GameObject.Find("Gargoyle");
         StandIn.Run(1.1f);
         Assert.False(gargoyle.activeSelf);
+
+        // Past the tutorial, the game opens with the quest window; tapped away, the character drops in on its shadow
+        // and the highest level reached shows.
+        Assert.False(Tutorial.inTutorial);
+        Assert.True(w.unlocks.questStartBackground.IsVisible && w.uiPlayer.gameObject.activeSelf);
+        w.unlocks.questStartBackground.DoClick();
+        StandIn.Run(0.6f);
+        Assert.False(w.unlocks.questStartBackground.IsVisible || w.uiPlayer.gameObject.activeSelf);
+        Assert.True(w.ability.gameCharAnim.IsTriggerSet("Intro") && w.gm.highestLevelLabel.IsVisible);
+        Assert.Equal("4", w.gm.highestLevelLabel.Text);
+        Assert.Equal(w.gm.shadow.transform.position, w.ability.gameCharIntro.transform.position);
     }
 
     static void Hit(Component target, Vector3 from)
