@@ -60,6 +60,7 @@ class MenuWorld
     public GameEvents events; public GameplayManager gm; public MainMenuScript mm; public CharSelectMenu chars; public ModeMenu mode;
     public AbilityMenu ability; public LevelSelectMenu level; public UnlockManager unlocks; public CoinDoublerScript cds;
     public EnemySpawner spawner; public Transform uiPlayer;
+    public MenuCameraPosition pans; public EndlessSpawner endless; public PlayerHealth ph; public ScoreCalculator score;
     static readonly string[] Keys = { "BlockUnlock", "ShotUnlock", "DashUnlock", "BombUnlock", "TeleUnlock", "AdvancedUnlock", "EndlessUnlock" };
 
     public static T Fill<T>(T c) where T : Component
@@ -246,14 +247,88 @@ class MenuWorld
             (ability.bombButton, "OnBombHit"), (ability.dashButton, "OnDashHit"), (ability.teleportButton, "OnTeleportHit") })
         { button.ClickTarget = ability; button.ClickMethod = method; }
         menus.SetActive(true);
+        IntroAndGame(scripts);
         StandIn.Step(0.02f);
+    }
+
+    /// <summary>What the main menu's intro and a game use, wired as the Inspector would: the camera the intro places and
+    /// pans, the knight it shows, the areas; both spawners, the campaign's first level sending six bikes from the spawn
+    /// point nearest the player; the field's walls; the player's health and sword, the death offer, the results and the
+    /// score screen with its final buttons.</summary>
+    void IntroAndGame(GameObject scripts)
+    {
+        var follow = Camera.main.gameObject.AddComponent<FollowCamera>();
+        follow.xMin = -9; follow.xMax = 9; follow.yMin = -6; follow.yMax = 6;
+        mm.mainCamera = follow.transform; mm.character = new GameObject("Knight").transform;
+        pans = Fill(mm.gameObject.AddComponent<MenuCameraPosition>());
+        pans.cameraPoints = new[] { At(-6, 3), At(6, -3), At(0, 4) };
+        foreach (var point in pans.cameraPoints) point.position += new Vector3(0, 0, -10);
+        chars.mainMenu.mmScript = mm; chars.mainMenu.menuCamera = pans; chars.mainMenu.mainMenuRoot = chars.mainMenuRoot = mm.mainMenuRoot;
+        gm.tileFade = Fill(scripts.AddComponent<TileFadeOut>());
+
+        var bike = Bike().gameObject;
+        spawner.forestSpawners = spawner.townSpawners = spawner.dungeonSpawners = spawner.throneSpawners = new[] { At(-6, 3), At(6, 3), At(-6, -3), At(6, -3) };
+        spawner.ghostSpawners = spawner.bossMinSpawners = spawner.safetySpawns = spawner.forestSpawners;
+        spawner.levelLabel = Fill(spawner.gameObject.AddComponent<LevelLabel>()); spawner.levelChange = gm.tileFade;
+        spawner.spawnTester = Prefab<PlayerSpawnTester>("SpawnTester", "Untagged").transform;
+        var level = ScriptableObject.CreateInstance<SpawnLevel>();
+        level.levelNumber = 1; level.requireKillAll = true; level.initialWaveDelay = 1;
+        level.enemyList = new() { bike }; level.maxEnemies = new() { 6 }; level.enemyDelayTimes = new() { 0f }; level.interSpawnDelays = new() { 1f };
+        level.isGhost = new() { false }; level.closeSpawns = new() { true }; level.isStoreGuy = new() { false };
+        spawner.levels.Add(level);
+        endless = Fill(spawner.gameObject.AddComponent<EndlessSpawner>());
+        endless.spawner = spawner; endless.stats = gm.stats; endless.am = spawner.gameObject.AddComponent<AchievementManager>(); endless.startPos = spawner.forestSpawners;
+        endless.EndlessData = ScriptableObject.CreateInstance<EndlessData>();
+        endless.EndlessData.enemyLvl0 = bike; endless.EndlessData.fullEnemyList.Add(bike);
+        endless.EndlessData.maxEnemies = endless.EndlessData.totalEnemies = new[] { 20 };
+
+        new GameObject("PLC") { tag = "PLC" }.AddComponent<DarkTonic.MasterAudio.PlaylistController>();
+        Fill(new GameObject("Inventory") { tag = "Inventory" }.AddComponent<InventoryManager>());
+        scripts.AddComponent<UIIndicatorCop>(); scripts.AddComponent<SpawnCop>();
+        gm.stats.gameObject.tag = "Scripts"; gm.storeScript.gameObject.tag = "StoreUI";
+        score = Fill(scripts.AddComponent<ScoreCalculator>());
+        score.finalButtons = new[] { Add<dfButton>("PlayAgain"), Add<dfButton>("Menu") };
+        foreach (var button in score.finalButtons) { button.IsVisible = false; button.ClickTarget = score; button.ClickMethod = "FinalButtonHit"; }
+        score.finalScoreLabel.IsVisible = unlocks.questStartBackground.IsVisible = false;
+
+        foreach (var (x, y, width, height) in new[] { (0f, 5.5f, 18f, 1f), (0f, -5.5f, 18f, 1f), (8.5f, 0f, 1f, 12f), (-8.5f, 0f, 1f, 12f) })
+            At(x, y).gameObject.AddComponent<BoxCollider2D>().size = new Vector2(width, height);
+        var player = GameObject.FindGameObjectWithTag("Player");
+        player.layer = 16;
+        player.AddComponent<SpriteRenderer>(); player.AddComponent<CircleCollider2D>();
+        var hs = player.AddComponent<HealthScript>();
+        hs.hp = hs.maxHP = hs.baseMaxHP = 6; hs.isEnemy = false;
+        var sword = GameObject.FindGameObjectWithTag("Weapon");
+        sword.transform.parent = player.transform; sword.transform.localPosition = new Vector3(0, 1.5f, 0);
+        sword.AddComponent<SpriteRenderer>();
+        var rs = Fill(sword.AddComponent<RotateSword>());
+        rs.ws = sword.GetComponent<WeaponStats>(); rs.blockSprite = new GameObject("Hands").AddComponent<SpriteRenderer>();
+        rs.blockSprite.transform.parent = sword.transform;
+        ph = Fill(player.AddComponent<PlayerHealth>());
+        ph.hscript = hs; ph.healthMod = player.AddComponent<HealthMod>(); ph.anim = player.AddComponent<Animator>();
+        ph.sr = player.GetComponent<SpriteRenderer>(); ph.hud = gm.hudIntro; ph.unlockMan = unlocks; ph.gifRecorder = player.AddComponent<Moments.Recorder>();
+        ph.auic = Fill(Add<ActiveUIControl>("UIControl"));
+        ph.shadow = gm.shadow.transform; ph.shadowSR = gm.shadow.AddComponent<SpriteRenderer>();
+        ph.deathsplosion.AddComponent<SpriteRenderer>();
+        ph.resDeathSplosion.AddComponent<SpriteRenderer>(); ph.resDeathSplosion.AddComponent<Animator>();
+        for (int i = 0; i < ph.hearts.Length; i++) ph.hearts[i] = Add<dfSprite>("Heart" + i);
     }
 
     /// <summary>Runs frames until the condition holds (at most the given seconds).</summary>
     public static bool Until(Func<bool> done, float seconds = 10f)
     {
-        for (float t = 0; t < seconds && !done(); t += 1f / 60f) StandIn.Step(1f / 60f);
+        for (float t = 0; t < seconds && !done(); t += 1f / 60f) { ClipEvents(); StandIn.Step(1f / 60f); }
         return done();
+    }
+
+    /// <summary>Unity's clip events: the tutorial slime's JumpPrep clip ends with AnimDone.</summary>
+    static void ClipEvents()
+    {
+        foreach (var slime in StandIn.Objects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<CinemaSlime>()).Where(s => s != null && s.anim.IsTriggerSet("JumpPrep")).ToList())
+        {
+            slime.anim.ResetTrigger("JumpPrep");
+            slime.SendMessage("AnimDone");
+        }
     }
 }
 

@@ -4,22 +4,6 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The start's menu world (example/MenuFlow.cs), with the player's health some tests add.</summary>
-static class MenuWorldHealth
-{
-    /// <summary>The player's health (for the quest results' hand-over), with the objects it looks up.</summary>
-    public static PlayerHealth Health(this MenuWorld world)
-    {
-        new GameObject("PLC") { tag = "PLC" }.AddComponent<DarkTonic.MasterAudio.PlaylistController>();
-        new GameObject("Scripts") { tag = "Scripts" }.AddComponent<GameStats>();
-        MenuWorld.Fill(new GameObject("StoreUI") { tag = "StoreUI" }.AddComponent<StoreScript>());
-        new GameObject("Inventory") { tag = "Inventory" }.AddComponent<InventoryManager>().enabled = false;
-        var ph = GameObject.Find("Character").AddComponent<PlayerHealth>();
-        ph.enabled = false;
-        return ph;
-    }
-}
-
 public class MenuFlowTests : Scene
 {
     [Fact]
@@ -91,7 +75,15 @@ public class MenuFlowTests : Scene
         SPrefs.SetInt("DefaultMode", 2);
         SPrefs.SetInt("EndlessUnlock", 1);
         var w = new MenuWorld();
+        // The main menu's intro runs by itself, its camera panning, until play brings in the mode menu.
+        Vector3 at = Camera.main.transform.position;
+        StandIn.Run(2f);
+        Assert.True(w.pans.bCameraIntro && w.mm.character.gameObject.activeSelf && w.mm.HUD.Opacity == 0);
+        Assert.NotEqual(at, Camera.main.transform.position);
         w.mode.ModeSelectIn();
+        Assert.False(w.pans.bCameraIntro);
+        StandIn.Run(10f);
+        at = Camera.main.transform.position;
         Assert.True(MenuWorld.Until(() => AppOptions.modeSet));
         Assert.Equal(1, AppOptions.mode);
         Assert.True(w.mode.btnEndSprite.IsVisible && !w.mode.btnEndless.IsVisible);
@@ -107,6 +99,8 @@ public class MenuFlowTests : Scene
 
         w.chars.OnContButtonHit();
         Assert.True(MenuWorld.Until(() => w.mm.mmState == mainMenuState.gender && AppOptions.bGenderSet));
+        StandIn.Run(10f);
+        Assert.Equal(at, Camera.main.transform.position);
     }
 
     [Fact]
@@ -141,6 +135,44 @@ public class MenuFlowTests : Scene
         w.chars.OnContButtonHit();
         Assert.True(w.gm.startingGame);
         Assert.Equal(mainMenuState.ability, w.mm.mmState);
+    }
+
+    [Fact]
+    public void AFinalButtonResetsTheGameAndTheMainMenuComesBackForANextGameAtLevelOneWithNoScore()
+    {
+        var w = new MenuWorld();
+        AppOptions.endless = true;
+        w.endless.enemiesToKill = 3;
+        void Play()
+        {
+            w.mm.mmState = mainMenuState.ability;
+            w.ability.BringInAbilities();
+            Assert.True(MenuWorld.Until(() => w.ability.contButton));
+            w.chars.OnContButtonHit();
+            Assert.True(MenuWorld.Until(() => GameplayManager.inGame && w.endless.enemyNumbers == 4));
+        }
+        Play();
+        var bikes = StandIn.Objects.Select(g => g.GetComponent<BikeAI>()).Where(b => b != null && b.gameObject.activeInHierarchy).ToList();
+        foreach (var bike in bikes.Take(3))
+            for (int i = 0; i < 3; i++) { Hit(bike, -bike.direction); StandIn.Run(0.2f); }
+        Assert.True(MenuWorld.Until(() => w.endless.levelNumber == 2 && w.score.score == 60));
+
+        // The player's end: the results, then the score screen; a final button leads back to the main menu.
+        w.ph.hscript.hp = 1;
+        w.ph.SendMessage("OnCollisionEnter2D", new Collision2D(w.ph.gameObject, bikes[3].gameObject));
+        Assert.True(MenuWorld.Until(() => w.unlocks.questStartBackground.IsVisible, 20f));
+        w.unlocks.questStartBackground.DoClick();
+        Assert.True(MenuWorld.Until(() => w.score.finalButtons[1].IsVisible));
+        Assert.Equal("60", w.score.finalScoreLabel.Text);
+        w.score.finalButtons[1].DoClick();
+        Assert.False(GameplayManager.inGame || PlayerHealth.playerIsDead || StoreScript.storeActive || w.score.finalButtons[0].IsVisible || w.score.finalScoreLabel.IsVisible);
+        Assert.True(w.mm.mainMenuRoot.IsVisible && w.pans.bCameraIntro && !w.chars.mainMenu.logo.lockRotation);
+        Assert.Equal(0, PoolBoss.PrefabSpawnedCount(w.endless.EndlessData.enemyLvl0.transform));
+
+        Play();
+        Assert.Equal(1, w.endless.levelNumber);
+        Assert.Equal(0, w.score.score);
+        Assert.Equal(6, w.ph.hscript.hp);
     }
 
     [Fact]
@@ -186,8 +218,6 @@ public class MenuFlowTests : Scene
         new GameObject("Scripts").AddComponent<GameEvents>();
         var player = GameObject.Find("Character");
         player.transform.position = new Vector3(3, 0, 0);
-        player.layer = 16;
-        player.AddComponent<CircleCollider2D>();
         var bike = PoolBoss.SpawnInPool(MenuWorld.Bike().transform, Vector3.zero, Quaternion.identity).GetComponent<BikeAI>();
         StandIn.Run(0.3f);
         Assert.Equal(2, bike.anim.GetInteger("Direction"));
@@ -273,7 +303,6 @@ public class MenuFlowTests : Scene
     public void CoinDoublerIsOfferedOnAVerifiedNetworkOnlyAndStaysOffUntilBought()
     {
         var w = new MenuWorld();
-        var ph = w.Health();
         Assert.False(CoinDoublerScript.engaged);
         Assert.DoesNotContain(true, Enumerable.Range(0, 30).Select(i => w.cds.OfferSingleDoubler()));
         InternetReachabilityVerifier.Instance.status = InternetReachabilityVerifier.Status.NetVerified;
@@ -284,9 +313,9 @@ public class MenuFlowTests : Scene
         w.unlocks.questStartBackground.DoClick();
         Assert.True(w.cds.offerBackground.IsVisible && w.cds.offerVisible);
         Assert.Equal(ActiveMenu.CoinDouble, MenuState.mState);
-        Assert.False(w.unlocks.questStartBackground.IsVisible || ph.questResultsOver);
+        Assert.False(w.unlocks.questStartBackground.IsVisible || w.ph.questResultsOver);
         w.cds.OfferOut();
-        Assert.True(ph.questResultsOver);
+        Assert.True(w.ph.questResultsOver);
         StandIn.Run(1.1f);
         Assert.False(w.cds.offerBackground.IsVisible || CoinDoublerScript.engaged);
 
@@ -335,7 +364,6 @@ public class MenuFlowTests : Scene
     {
         SPrefs.SetInt("BlockUnlock", 1);
         var w = new MenuWorld();
-        var ph = w.Health();
         Quest[] q = w.unlocks.questArray;
         q[1].type = questType.item; q[1].itemIndex = 0; q[1].itemGoal = 2;
         q[2].type = questType.level; q[2].levelGoal = 3;
@@ -350,7 +378,7 @@ public class MenuFlowTests : Scene
         Assert.True(w.unlocks.questLabels[0].IsVisible && !w.unlocks.questLabels[1].IsVisible);
 
         w.unlocks.questStartBackground.DoClick();
-        Assert.True(ph.questResultsOver && !w.unlocks.questStartBackground.IsVisible);
+        Assert.True(w.ph.questResultsOver && !w.unlocks.questStartBackground.IsVisible);
         w.events.ScoreChanged(40);
         EnemySpawner.currentLevelNumber = 3;
         w.unlocks.BringInResults();

@@ -1,6 +1,8 @@
+using UnityEngine;
+
 /// <summary>
 /// Which menu has the controller's focus, and the control focused in it; the last one is kept so a
-/// prompt can hand the focus back.
+/// prompt can hand the focus back. A menu chosen from the main menu stops its camera pans.
 /// </summary>
 public static class MenuState {
 
@@ -10,6 +12,9 @@ public static class MenuState {
 	private static dfControl lastFocused;
 
 	public static void UpdateMenuState (ActiveMenu menu, dfControl focus = null) {
+		MenuCameraPosition pans = Object.FindObjectOfType<MenuCameraPosition>();
+		if (pans != null)
+			pans.Stop();
 		lastState = mState;
 		lastFocused = focused;
 		mState = menu;

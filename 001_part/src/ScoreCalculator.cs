@@ -6,7 +6,7 @@ using UnityEngine;
 public class ScoreCalculator : MonoBehaviour {
 
 	/// <summary>
-	/// The score screen's final buttons (play again, menu, share).
+	/// The score screen's final buttons (play again, menu, share); each one's Click is FinalButtonHit.
 	/// </summary>
 	public dfButton[] finalButtons;
 
@@ -34,8 +34,12 @@ public class ScoreCalculator : MonoBehaviour {
 		GetComponent<GameEvents>().ScoreChanged(points);
 	}
 
+	/// <summary>
+	/// The score starts again from 0 and the score screen goes.
+	/// </summary>
 	void HandleGameReset () {
 		score = 0;
+		HandleResurrection();
 	}
 
 	/// <summary>
@@ -57,6 +61,14 @@ public class ScoreCalculator : MonoBehaviour {
 		finalScoreLabel.IsVisible = false;
 		foreach (dfButton button in finalButtons)
 			button.IsVisible = false;
+	}
+
+	/// <summary>
+	/// A final button leads back: the game is reset, and the reset brings the main menu back for the
+	/// next game.
+	/// </summary>
+	public void FinalButtonHit () {
+		GetComponent<GameEvents>().GameReset();
 	}
 
 	public void FinalButtonPos () {
