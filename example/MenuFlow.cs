@@ -1,6 +1,8 @@
 // The menu flow's host part: the main menu scene's menus built as the Inspector would wire them, then
 // driven from the main menu through mode, character, controls and ability to play by calling the
-// button handlers as the UI would; everything in between is the game's own code.
+// button handlers as the UI would, through a game to the player's death, its results and score
+// screen, and from a final button back to the main menu for a second game; everything in between
+// is the game's own code.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -13,9 +15,12 @@ static class MenuFlow
         Console.WriteLine("== Menu flow");
         var w = new MenuWorld();
         var said = new System.Collections.Generic.List<string>();
+        MenuWorld.Until(() => false, 5f);
+        said.Add(string.Format("main menu: its intro runs (camera pans {0}, the camera at {1}, the knight shown {2})", w.pans.bCameraIntro, Camera.main.transform.position, w.mm.character.gameObject.activeSelf));
 
         // The main menu's play button brings in the mode menu; with no saved mode it offers campaign.
         w.mode.ModeSelectIn();
+        said.Add("play: the camera pans " + (w.pans.bCameraIntro ? "go on" : "stop"));
         MenuWorld.Until(() => w.mode.btnEndless.IsVisible);
         w.mode.CampaignPressed();
         said.Add(string.Format("mode: campaign (AppOptions.mode {0}, endless {1}, saved DefaultMode {2})", AppOptions.mode, AppOptions.endless, SPrefs.GetInt("DefaultMode")));
@@ -37,18 +42,63 @@ static class MenuFlow
         said.Add(string.Format("controls: tilt (AppOptions.controls {0}), calibrated at x {1:F2}, y {2:F2}", AppOptions.controls, PlayerControl.xCalibration, PlayerControl.yCalibration));
 
         MenuWorld.Until(() => w.mm.mmState == mainMenuState.ability && w.ability.contButton);
-        StandIn.Run(4f);
+        MenuWorld.Until(() => false, 4f);
         var a = w.ability;
         var locked = new[] { ("block", a.blockDisabled), ("shot", a.shotDisabled), ("bomb", a.bombDisabled), ("dash", a.dashDisabled), ("teleport", a.teleportDisabled) };
         said.Add(string.Format("ability: {0} (playerSpecial {1}), its demo fired {2} bolt(s); still locked by their quests: {3}", a.skillNameLabel.Text, AppOptions.playerSpecial,
             PoolBoss.PrefabSpawnedCount(a.boltPrefab), string.Join(", ", locked.Where(l => l.Item2.IsVisible).Select(l => l.Item1))));
+        said.Add("ability demo: its tutorial slimes jump from their spawn points; now at " + string.Join(", ", StandIn.Objects.Where(g => g.activeInHierarchy && g.GetComponent<CinemaSlime>() != null).Select(g => g.transform.position)));
         w.chars.OnContButtonHit();
         said.Add("level select: " + (w.mm.mmState == mainMenuState.level ? "shown" : "not offered (it comes with premium, which is not owned)"));
 
         StandIn.Run(w.gm.startDelay + 0.5f);
         said.Add(string.Format("play: game started {0}, world {1}, the HUD {2}", GameplayManager.inGame, w.spawner.worldToStartWith, w.gm.hudIntro.hudRoot.IsVisible ? "in" : "out"));
+
+        // The first level's bikes charge the player and Unity reports each touch, until the player dies. The results
+        // are dismissed, a final button is pressed, and a second game is played from the menus that came back.
+        var touching = new System.Collections.Generic.HashSet<GameObject>();
+        MenuWorld.Until(() => { Contacts(w.ph.gameObject, touching); return PlayerHealth.playerIsDead; }, 30f);
+        said.Add(string.Format("death: {0} bikes out at level {1}, the player is hit down to hp {2} and dies after {3:F0} s", PoolBoss.PrefabSpawnedCount(w.endless.EndlessData.enemyLvl0.transform),
+            EnemySpawner.currentLevelNumber, w.ph.hscript.hp, w.gm.stats.timer));
+        MenuWorld.Until(() => w.unlocks.questStartBackground.IsVisible, 20f);
+        w.unlocks.questStartBackground.DoClick();
+        said.Add("results: dismissed; the quests done unlocked " + string.Join(", ", w.unlocks.rewardStorageKeys.Where(k => SPrefs.GetInt(k) == 1)));
+        MenuWorld.Until(() => w.score.finalButtons[0].IsVisible);
+        said.Add(string.Format("score screen: final score {0}, the final buttons up", w.score.finalScoreLabel.Text));
+        w.score.finalButtons[1].DoClick();
+        said.Add(string.Format("final button: game on {0}, score screen up {1}, store open {2}; the main menu back (its root shown {3}, camera pans {4})",
+            GameplayManager.inGame, w.score.finalButtons[0].IsVisible, StoreScript.storeActive, w.mm.mainMenuRoot.IsVisible, w.pans.bCameraIntro));
+
+        w.mode.ModeSelectIn();
+        MenuWorld.Until(() => w.mode.btnEndless.IsVisible);
+        w.mode.EndlessPressed();
+        w.chars.OnContButtonHit();
+        MenuWorld.Until(() => w.mm.mmState == mainMenuState.gender && AppOptions.bGenderSet);
+        w.chars.OnContButtonHit();
+        MenuWorld.Until(() => w.mm.mmState == mainMenuState.controls && AppOptions.controlsSet);
+        w.chars.OnContButtonHit();
+        MenuWorld.Until(() => w.mm.mmState == mainMenuState.ability && w.ability.contButton);
+        w.chars.OnContButtonHit();
+        MenuWorld.Until(() => GameplayManager.inGame);
+        MenuWorld.Until(() => false, 3f);
+        said.Add(string.Format("second game: endless {0}, level {1}, score {2}, player hp {3}, bikes out {4}, camera pans {5}", AppOptions.endless, w.endless.levelNumber, w.score.score,
+            w.ph.hscript.hp, PoolBoss.PrefabSpawnedCount(w.endless.EndlessData.enemyLvl0.transform), w.pans.bCameraIntro));
         foreach (var line in said) Console.WriteLine("  " + line);
         StandIn.Clear();
+    }
+
+    /// <summary>What Unity's physics reports: a collision, told to both, when an enemy starts to touch the player.</summary>
+    static void Contacts(GameObject player, System.Collections.Generic.HashSet<GameObject> touching)
+    {
+        foreach (var enemy in StandIn.Objects.Where(g => g.activeInHierarchy && g.tag == "Enemy" && g.GetComponent<Collider2D>() != null).ToList())
+        {
+            if (Vector2.Distance(enemy.transform.position, player.transform.position) >= 1f || !player.GetComponent<Collider2D>().enabled) touching.Remove(enemy);
+            else if (touching.Add(enemy))
+            {
+                enemy.SendMessage("OnCollisionEnter2D", new Collision2D(enemy, player));
+                player.SendMessage("OnCollisionEnter2D", new Collision2D(player, enemy));
+            }
+        }
     }
 }
 

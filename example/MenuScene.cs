@@ -1,5 +1,5 @@
 // The main menu scene's host part: the objects the menu scripts look up, wired as the Inspector
-// would, then the menu's own intro run for some seconds.
+// would, then frames run while the menu's own intro plays.
 using System;
 using UnityEngine;
 
@@ -28,6 +28,7 @@ static class MenuScene
         menu.events = events;
         menu.mainCamera = camera.transform;
         menu.character = new GameObject("Knight").transform;
+        menu.character.gameObject.SetActive(false);
         menu.HUD = Control<dfSprite>(ui, "HUD");
         menu.mainMenuRoot = Control<dfSprite>(ui, "MenuRoot");
         var strings = menu.gameObject.AddComponent<MainMenuStrings>();
@@ -40,15 +41,20 @@ static class MenuScene
         var pans = menu.gameObject.AddComponent<MenuCameraPosition>();
         pans.cameraCover = Control<dfSprite>(ui, "CameraCover");
         pans.cameraPoints = new[] { Point(-6, 3), Point(6, -3), Point(0, 4) };
+        var logo = new GameObject("Logo").AddComponent<LogoRotateTweens>();
+        logo.events = events; logo.mmScript = menu; logo.menuCamera = pans; logo.mainMenuRoot = menu.mainMenuRoot;
+        logo.logo = new GameObject("LogoSpin").AddComponent<RotateTween>();
+        logo.logo.parent = new GameObject("LogoRoot");
+        logo.logo.transform.parent = logo.logo.parent.transform;
+        logo.logo.logoBackground = Control<dfSprite>(ui, "LogoBackground");
+        logo.logo.constantRotSpeed = 2; logo.logo.delayTime = 0.5f; logo.logo.rotationTime = 1f;
 
-        StandIn.Step(1f / 60f);
-        menu.MenuIntro();
-        pans.StartMCP();
         StandIn.Run(30f);
-        pans.Stop();
 
         Console.WriteLine("  labels: {0} / {1} / {2} / {3}", strings.selectLabel.Text, strings.knightLabel.Text, strings.controlsLabel.Text, strings.skillsLabel.Text);
         Console.WriteLine("  camera at {0}, area {1}, music {2}", camera.transform.position, TileFadeOut.currentEnviron, DarkTonic.MasterAudio.MasterAudio.currentPlaylist);
+        Console.WriteLine("  intro: knight shown {0}, HUD opacity {1}, camera pans running {2}, logo grown to {3}, spinning at {4:F0} degrees",
+            menu.character.gameObject.activeSelf, menu.HUD.Opacity, pans.bCameraIntro, logo.logo.parent.transform.localScale, logo.logo.transform.localEulerAngles.z);
         StandIn.Clear();
     }
 
