@@ -1,6 +1,8 @@
 // The menu flow's host part: the main menu scene's menus built as the Inspector would wire them, then
 // driven from the main menu through mode, character, controls and ability to play by calling the
-// button handlers as the UI would; everything in between is the game's own code.
+// button handlers as the UI would, through a game to the player's death, its results and score
+// screen, and from a final button back to the main menu for a second game; everything in between
+// is the game's own code.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -15,9 +17,12 @@ static class MenuFlow
         Resources.Register("Dialog/english", new TextAsset(Resources.Load<TextAsset>("Dialog/english").text + "8130\t(hello)\n8090\t(this is the store)\n8095\t(its wares)\n8100\t(goodbye)\n"));
         var w = new MenuWorld();
         var said = new System.Collections.Generic.List<string>();
+        MenuWorld.Until(() => false, 5f);
+        said.Add(string.Format("main menu: its intro runs (camera pans {0}, the camera at {1}, the knight shown {2})", w.pans.bCameraIntro, Camera.main.transform.position, w.mm.character.gameObject.activeSelf));
 
         // The main menu's play button brings in the mode menu; with no saved mode it offers campaign.
         w.mode.ModeSelectIn();
+        said.Add("play: the camera pans " + (w.pans.bCameraIntro ? "go on" : "stop"));
         MenuWorld.Until(() => w.mode.btnEndless.IsVisible);
         w.mode.CampaignPressed();
         said.Add(string.Format("mode: campaign (AppOptions.mode {0}, endless {1}, saved DefaultMode {2})", AppOptions.mode, AppOptions.endless, SPrefs.GetInt("DefaultMode")));
@@ -39,11 +44,12 @@ static class MenuFlow
         said.Add(string.Format("controls: tilt (AppOptions.controls {0}), calibrated at x {1:F2}, y {2:F2}", AppOptions.controls, PlayerControl.xCalibration, PlayerControl.yCalibration));
 
         MenuWorld.Until(() => w.mm.mmState == mainMenuState.ability && w.ability.contButton);
-        StandIn.Run(4f);
+        MenuWorld.Until(() => false, 4f);
         var a = w.ability;
         var locked = new[] { ("block", a.blockDisabled), ("shot", a.shotDisabled), ("bomb", a.bombDisabled), ("dash", a.dashDisabled), ("teleport", a.teleportDisabled) };
         said.Add(string.Format("ability: {0} (playerSpecial {1}), its demo fired {2} bolt(s); still locked by their quests: {3}", a.skillNameLabel.Text, AppOptions.playerSpecial,
             PoolBoss.PrefabSpawnedCount(a.boltPrefab), string.Join(", ", locked.Where(l => l.Item2.IsVisible).Select(l => l.Item1))));
+        said.Add("ability demo: its tutorial slimes jump from their spawn points; now at " + string.Join(", ", StandIn.Objects.Where(g => g.activeInHierarchy && g.GetComponent<CinemaSlime>() != null).Select(g => g.transform.position)));
         w.chars.OnContButtonHit();
         said.Add("level select: " + (w.mm.mmState == mainMenuState.level ? "shown" : "not offered (it comes with premium, which is not owned)"));
 
@@ -68,8 +74,52 @@ static class MenuFlow
         tut.exitButton.DoClick();
         said.Add(string.Format("  the keeper said {0} and {1}; after the exit: tutorial on {2}, later games skip it {3}, its buttons {4}",
             string.Join(", ", lines), keeper.gameObject.activeSelf ? "stayed out" : "went back to his pool", Tutorial.inTutorial, AppOptions.TutorialSkip, tut.exitButton.IsVisible ? "shown" : "hidden"));
+
+        // The first level's bikes charge the player and Unity reports each touch, until the player dies. The results
+        // are dismissed, a final button is pressed, and a second game is played from the menus that came back.
+        var touching = new System.Collections.Generic.HashSet<GameObject>();
+        MenuWorld.Until(() => { Contacts(w.ph.gameObject, touching); return PlayerHealth.playerIsDead; }, 120f);
+        said.Add(string.Format("death: {0} bikes out at level {1}, the player is hit down to hp {2} and dies after {3:F0} s", PoolBoss.PrefabSpawnedCount(w.endless.EndlessData.enemyLvl0.transform),
+            EnemySpawner.currentLevelNumber, w.ph.hscript.hp, w.gm.stats.timer));
+        MenuWorld.Until(() => w.unlocks.questStartBackground.IsVisible, 20f);
+        w.unlocks.questStartBackground.DoClick();
+        said.Add("results: dismissed; the quests done unlocked " + string.Join(", ", w.unlocks.rewardStorageKeys.Where(k => SPrefs.GetInt(k) == 1)));
+        MenuWorld.Until(() => w.score.finalButtons[0].IsVisible);
+        said.Add(string.Format("score screen: final score {0}, the final buttons up", w.score.finalScoreLabel.Text));
+        w.score.finalButtons[1].DoClick();
+        said.Add(string.Format("final button: game on {0}, score screen up {1}, store open {2}; the main menu back (its root shown {3}, camera pans {4})",
+            GameplayManager.inGame, w.score.finalButtons[0].IsVisible, StoreScript.storeActive, w.mm.mainMenuRoot.IsVisible, w.pans.bCameraIntro));
+
+        w.mode.ModeSelectIn();
+        MenuWorld.Until(() => w.mode.btnEndless.IsVisible);
+        w.mode.EndlessPressed();
+        w.chars.OnContButtonHit();
+        MenuWorld.Until(() => w.mm.mmState == mainMenuState.gender && AppOptions.bGenderSet);
+        w.chars.OnContButtonHit();
+        MenuWorld.Until(() => w.mm.mmState == mainMenuState.controls && AppOptions.controlsSet);
+        w.chars.OnContButtonHit();
+        MenuWorld.Until(() => w.mm.mmState == mainMenuState.ability && w.ability.contButton);
+        w.chars.OnContButtonHit();
+        MenuWorld.Until(() => GameplayManager.inGame);
+        MenuWorld.Until(() => false, 3f);
+        said.Add(string.Format("second game: endless {0}, level {1}, score {2}, player hp {3}, bikes out {4}, camera pans {5}", AppOptions.endless, w.endless.levelNumber, w.score.score,
+            w.ph.hscript.hp, PoolBoss.PrefabSpawnedCount(w.endless.EndlessData.enemyLvl0.transform), w.pans.bCameraIntro));
         foreach (var line in said) Console.WriteLine("  " + line);
         StandIn.Clear();
+    }
+
+    /// <summary>What Unity's physics reports: a collision, told to both, when an enemy starts to touch the player.</summary>
+    static void Contacts(GameObject player, System.Collections.Generic.HashSet<GameObject> touching)
+    {
+        foreach (var enemy in StandIn.Objects.Where(g => g.activeInHierarchy && g.tag == "Enemy" && g.GetComponent<Collider2D>() != null).ToList())
+        {
+            if (Vector2.Distance(enemy.transform.position, player.transform.position) >= 1f || !player.GetComponent<Collider2D>().enabled) touching.Remove(enemy);
+            else if (touching.Add(enemy))
+            {
+                enemy.SendMessage("OnCollisionEnter2D", new Collision2D(enemy, player));
+                player.SendMessage("OnCollisionEnter2D", new Collision2D(player, enemy));
+            }
+        }
     }
 }
 
@@ -81,6 +131,7 @@ class MenuWorld
     public GameEvents events; public GameplayManager gm; public MainMenuScript mm; public CharSelectMenu chars; public ModeMenu mode;
     public AbilityMenu ability; public LevelSelectMenu level; public UnlockManager unlocks; public CoinDoublerScript cds;
     public EnemySpawner spawner; public Transform uiPlayer;
+    public MenuCameraPosition pans; public EndlessSpawner endless; public PlayerHealth ph; public ScoreCalculator score;
     static readonly string[] Keys = { "BlockUnlock", "ShotUnlock", "DashUnlock", "BombUnlock", "TeleUnlock", "AdvancedUnlock", "EndlessUnlock" };
 
     public static T Fill<T>(T c) where T : Component
@@ -273,6 +324,7 @@ class MenuWorld
         foreach (var (button, method) in new[] { (gm.tutScript.abilityButton, "OnAbilityBtnHit"), (gm.tutScript.exitButton, "OnExitBtnHit") })
         { button.ClickTarget = gm.tutScript; button.ClickMethod = method; button.IsVisible = false; }
         menus.SetActive(true);
+        IntroAndGame(scripts);
         StandIn.Step(0.02f);
     }
 
@@ -317,11 +369,84 @@ class MenuWorld
         return go.transform;
     }
 
+    /// <summary>What the main menu's intro and a game use, wired as the Inspector would: the camera the intro places and
+    /// pans, the knight it shows, the areas; both spawners, the campaign's first level sending six bikes from the spawn
+    /// point nearest the player; the field's walls; the player's health and sword, the death offer, the results and the
+    /// score screen with its final buttons.</summary>
+    void IntroAndGame(GameObject scripts)
+    {
+        var follow = Camera.main.gameObject.AddComponent<FollowCamera>();
+        follow.xMin = -9; follow.xMax = 9; follow.yMin = -6; follow.yMax = 6;
+        mm.mainCamera = follow.transform; mm.character = new GameObject("Knight").transform;
+        pans = Fill(mm.gameObject.AddComponent<MenuCameraPosition>());
+        pans.cameraPoints = new[] { At(-6, 3), At(6, -3), At(0, 4) };
+        foreach (var point in pans.cameraPoints) point.position += new Vector3(0, 0, -10);
+        chars.mainMenu.mmScript = mm; chars.mainMenu.menuCamera = pans; chars.mainMenu.mainMenuRoot = chars.mainMenuRoot = mm.mainMenuRoot;
+        gm.tileFade = Fill(scripts.AddComponent<TileFadeOut>());
+
+        var bike = Bike().gameObject;
+        spawner.forestSpawners = spawner.townSpawners = spawner.dungeonSpawners = spawner.throneSpawners = new[] { At(-6, 3), At(6, 3), At(-6, -3), At(6, -3) };
+        spawner.ghostSpawners = spawner.bossMinSpawners = spawner.safetySpawns = spawner.forestSpawners;
+        spawner.levelLabel = Fill(spawner.gameObject.AddComponent<LevelLabel>()); spawner.levelChange = gm.tileFade;
+        spawner.spawnTester = Prefab<PlayerSpawnTester>("SpawnTester", "Untagged").transform;
+        var level = ScriptableObject.CreateInstance<SpawnLevel>();
+        level.levelNumber = 1; level.requireKillAll = true; level.initialWaveDelay = 1;
+        level.enemyList = new() { bike }; level.maxEnemies = new() { 6 }; level.enemyDelayTimes = new() { 0f }; level.interSpawnDelays = new() { 1f };
+        level.isGhost = new() { false }; level.closeSpawns = new() { true }; level.isStoreGuy = new() { false };
+        spawner.levels.Add(level);
+        endless = Fill(spawner.gameObject.AddComponent<EndlessSpawner>());
+        endless.spawner = spawner; endless.stats = gm.stats; endless.am = spawner.gameObject.AddComponent<AchievementManager>(); endless.startPos = spawner.forestSpawners;
+        endless.EndlessData = ScriptableObject.CreateInstance<EndlessData>();
+        endless.EndlessData.enemyLvl0 = bike; endless.EndlessData.fullEnemyList.Add(bike);
+        endless.EndlessData.maxEnemies = endless.EndlessData.totalEnemies = new[] { 20 };
+
+        new GameObject("PLC") { tag = "PLC" }.AddComponent<DarkTonic.MasterAudio.PlaylistController>();
+        Fill(new GameObject("Inventory") { tag = "Inventory" }.AddComponent<InventoryManager>());
+        scripts.AddComponent<SpawnCop>();
+        gm.stats.gameObject.tag = "Scripts"; gm.storeScript.gameObject.tag = "StoreUI";
+        score = Fill(scripts.AddComponent<ScoreCalculator>());
+        score.finalButtons = new[] { Add<dfButton>("PlayAgain"), Add<dfButton>("Menu") };
+        foreach (var button in score.finalButtons) { button.IsVisible = false; button.ClickTarget = score; button.ClickMethod = "FinalButtonHit"; }
+        score.finalScoreLabel.IsVisible = unlocks.questStartBackground.IsVisible = false;
+
+        foreach (var (x, y, width, height) in new[] { (0f, 5.5f, 18f, 1f), (0f, -5.5f, 18f, 1f), (8.5f, 0f, 1f, 12f), (-8.5f, 0f, 1f, 12f) })
+            At(x, y).gameObject.AddComponent<BoxCollider2D>().size = new Vector2(width, height);
+        var player = GameObject.FindGameObjectWithTag("Player");
+        player.layer = 16;
+        player.AddComponent<SpriteRenderer>(); player.AddComponent<CircleCollider2D>();
+        var hs = player.AddComponent<HealthScript>();
+        hs.hp = hs.maxHP = hs.baseMaxHP = 6; hs.isEnemy = false;
+        var sword = GameObject.FindGameObjectWithTag("Weapon");
+        sword.transform.parent = player.transform; sword.transform.localPosition = new Vector3(0, 1.5f, 0);
+        sword.AddComponent<SpriteRenderer>();
+        var rs = Fill(sword.AddComponent<RotateSword>());
+        rs.ws = sword.GetComponent<WeaponStats>(); rs.blockSprite = new GameObject("Hands").AddComponent<SpriteRenderer>();
+        rs.blockSprite.transform.parent = sword.transform;
+        ph = Fill(player.AddComponent<PlayerHealth>());
+        ph.hscript = hs; ph.healthMod = player.AddComponent<HealthMod>(); ph.anim = player.AddComponent<Animator>();
+        ph.sr = player.GetComponent<SpriteRenderer>(); ph.hud = gm.hudIntro; ph.unlockMan = unlocks; ph.gifRecorder = player.AddComponent<Moments.Recorder>();
+        ph.auic = Fill(Add<ActiveUIControl>("UIControl"));
+        ph.shadow = gm.shadow.transform; ph.shadowSR = gm.shadow.GetComponent<SpriteRenderer>();
+        ph.deathsplosion.AddComponent<SpriteRenderer>();
+        ph.resDeathSplosion.AddComponent<SpriteRenderer>(); ph.resDeathSplosion.AddComponent<Animator>();
+        for (int i = 0; i < ph.hearts.Length; i++) ph.hearts[i] = Add<dfSprite>("Heart" + i);
+    }
+
     /// <summary>Runs frames until the condition holds (at most the given seconds).</summary>
     public static bool Until(Func<bool> done, float seconds = 10f)
     {
-        for (float t = 0; t < seconds && !done(); t += 1f / 60f) StandIn.Step(1f / 60f);
+        for (float t = 0; t < seconds && !done(); t += 1f / 60f) { ClipEvents(); StandIn.Step(1f / 60f); }
         return done();
+    }
+
+    /// <summary>Unity's clip events: the tutorial slime's JumpPrep clip ends with AnimDone.</summary>
+    static void ClipEvents()
+    {
+        foreach (var slime in StandIn.Objects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<CinemaSlime>()).Where(s => s != null && s.anim.IsTriggerSet("JumpPrep")).ToList())
+        {
+            slime.anim.ResetTrigger("JumpPrep");
+            slime.SendMessage("AnimDone");
+        }
     }
 }
 
