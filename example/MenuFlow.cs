@@ -241,7 +241,7 @@ class MenuWorld
         var logo = Add<LogoRotateTweens>("Logo");
         gm.events = mm.events = logo.events = events;
         gm.hudIntro = Add<HUDIntro>("HUD"); gm.storeScript = Add<StoreScript>("Store"); gm.storeScript.events = events;
-        gm.tutScript = Add<Tutorial>("Tutorial", "Tutorial"); gm.stats = Add<GameStats>("Stats"); gm.tileFade = Add<TileFadeOut>("Tiles");
+        gm.tutScript = Add<Tutorial>("Tutorial", "Tutorial"); gm.stats = Add<GameStats>("Stats");
         logo.logo = Add<RotateTween>("LogoSpin");
         var buttons = Add<GenericButtonPositions>("Buttons");
         chars = Add<CharSelectMenu>("CharSelect");
