@@ -41,6 +41,7 @@ public class BossTests : Scene, IDisposable
         playerHealth = p.AddComponent<HealthMod>();
         playerHealth.maxHealth = playerHealth.currentHealth = 5;
         p.AddComponent<CircleCollider2D>();
+        p.AddComponent<Rigidbody2D>().drag = 2;
         p.AddComponent<PlayerControl>().enabled = false;
         weapon = new GameObject("Sword") { tag = "Weapon" };
         weapon.AddComponent<BoxCollider2D>();
@@ -152,6 +153,9 @@ public class BossTests : Scene, IDisposable
     public void BossKnightPursuesDashesIsStunnedSearchesPatrolsAndDies()
     {
         player.position = new Vector3(-5, 0, 0);
+        var wall = new GameObject("Wall") { tag = "Blocker", layer = 8 };
+        wall.AddComponent<BoxCollider2D>().size = new Vector2(1, 20);
+        wall.transform.position = new Vector3(-8.5f, 0, 0);
         var k = PoolBoss.SpawnInPool(BossKnightPrefab(), new Vector3(5, 0, 0), Quaternion.identity).GetComponent<BossKnight>();
         StandIn.Run(0.3f);
         Assert.True(k.moveToTargetMod.isMoving);
@@ -161,8 +165,7 @@ public class BossTests : Scene, IDisposable
         Assert.True(k.attackableMod.Invulnerable);
         Assert.True(Until(() => k.attackState.dashing, 2));
         Assert.True(k.GetComponent<Rigidbody2D>().velocity.x < 0);
-        var wall = new GameObject("Wall") { tag = "Blocker" };
-        wall.AddComponent<BoxCollider2D>();
+        Assert.True(Until(() => k.transform.position.x < -7.4f, 3));
         k.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(k.gameObject, wall));
         StandIn.Run(0.5f);
         Assert.False(k.attackState.dashing);
@@ -173,6 +176,9 @@ public class BossTests : Scene, IDisposable
         Assert.False(k.attackState.attacking);
         Assert.True(k.attackableMod.Invulnerable);
         StandIn.Run(0.5f);
+        // Hit at the wall, it is not left inside it, where it would see nothing.
+        Assert.True(k.transform.position.x > -7.5f);
+        Assert.True(k.losMod.HaveSight);
 
         k.targetMod.target = null;
         StandIn.Run(0.1f);

@@ -466,7 +466,7 @@ public class StoreTests : Scene
     {
         var keeper = PlayWorld.Prefab(name, "Store");
         keeper.AddComponent<Rigidbody2D>();
-        keeper.AddComponent<CircleCollider2D>();
+        keeper.AddComponent<CircleCollider2D>().isTrigger = true;
         keeper.AddComponent<TargetMod>();
         keeper.AddComponent<AIPathing>().speed = 2;
         keeper.AddComponent<PathFindMod>();

@@ -1,4 +1,4 @@
-// Stand-in for Unity's 2D physics: Rigidbody2D moves by its velocity each fixed step and walls stop it (no other collision response); Physics2D queries answer from the active colliders by plain geometry.
+// Stand-in for Unity's 2D physics: Rigidbody2D moves by its velocity each fixed step, walls stop it and push it out when it is inside (no other collision response); Physics2D queries answer from the active colliders by plain geometry.
 using System;
 using System.Linq;
 
@@ -31,18 +31,27 @@ namespace UnityEngine
             var own = GetComponents<Collider2D>().Where(c => c.enabled && !c.isTrigger).ToList();
             if (own.Count == 0) { transform.position += (Vector3)move; return; }
             // A wall (an enabled non-trigger collider with no body) stops the body: along each axis it moves only as far as
-            // it can without going into a wall it was not in, coming to rest against it, and its velocity along that axis goes.
+            // it can without going into a wall, coming to rest against it, and its velocity along that axis goes.
             var walls = StandIn.objects.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Collider2D>())
                 .Where(w => w.enabled && !w.isTrigger && w.attachedRigidbody == null).ToList();
+            // A body that overlaps a wall is first pushed out of it the shortest way, and its velocity into it goes.
+            foreach (var w in walls) foreach (var c in own)
+            {
+                Vector2 push = c.PushOut(w);
+                if (push == Vector2.zero) continue;
+                transform.position += (Vector3)push;
+                Vector2 n = push.normalized;
+                velocity -= n * Math.Min(0f, Vector2.Dot(velocity, n));
+                move -= n * Math.Min(0f, Vector2.Dot(move, n));
+            }
             for (int axis = 0; axis < 2; axis++)
             {
                 Vector3 step = axis == 0 ? new Vector3(move.x, 0) : new Vector3(0, move.y), from = transform.position;
                 if (step == Vector3.zero) continue;
-                var inside = walls.Where(w => own.Any(c => c.Overlaps(w))).ToList();
                 bool Blocked(float part)
                 {
                     transform.position = from + step * part;
-                    return walls.Any(w => !inside.Contains(w) && own.Any(c => c.Overlaps(w)));
+                    return walls.Any(w => own.Any(c => c.Overlaps(w)));
                 }
                 if (!Blocked(1f)) continue;
                 float free = 0f, hit = 1f;
@@ -72,6 +81,28 @@ namespace UnityEngine
             return a.xMin < b.xMax && b.xMin < a.xMax && a.yMin < b.yMax && b.yMin < a.yMax;
         }
         internal virtual Rect Bounds() => new Rect(Center.x - Reach, Center.y - Reach, 2 * Reach, 2 * Reach);
+        /// <summary>The shortest move that takes this collider just out of <paramref name="wall"/>; zero when they do not overlap.</summary>
+        internal Vector2 PushOut(Collider2D wall)
+        {
+            const float margin = 1e-3f;
+            if (!Overlaps(wall)) return Vector2.zero;
+            if (this is CircleCollider2D)
+            {
+                Vector2 p = Center, q = wall.Closest(p);
+                if (q != p) return (p - q).normalized * (Reach - (p - q).magnitude + margin);
+                if (wall is CircleCollider2D) return (p == wall.Center ? Vector2.right : (p - wall.Center).normalized) * (wall.Reach + Reach - (p - wall.Center).magnitude + margin);
+                return Out(new Rect(p.x, p.y, 0, 0), wall.Bounds(), Reach + margin);
+            }
+            if (wall is CircleCollider2D) return -wall.PushOut(this);
+            return Out(Bounds(), wall.Bounds(), margin);
+        }
+
+        /// <summary>The shortest of the four axis moves that take rect a out of rect b, and on by the margin.</summary>
+        static Vector2 Out(Rect a, Rect b, float margin) => new[]
+        {
+            new Vector2(b.xMax - a.xMin + margin, 0), new Vector2(b.xMin - a.xMax - margin, 0),
+            new Vector2(0, b.yMax - a.yMin + margin), new Vector2(0, b.yMin - a.yMax - margin),
+        }.OrderBy(v => v.magnitude).First();
         /// <summary>Distance along the ray to the collider's edge, or -1 when it misses.</summary>
         internal virtual float RayDistance(Vector2 origin, Vector2 dir, out Vector2 normal) { normal = -dir; return -1f; }
     }
