@@ -104,20 +104,25 @@ static class MenuFlow
         MenuWorld.Until(() => false, 3f);
         said.Add(string.Format("second game: endless {0}, level {1}, score {2}, player hp {3}, bikes out {4}, camera pans {5}", AppOptions.endless, w.endless.levelNumber, w.score.score,
             w.ph.hscript.hp, PoolBoss.PrefabSpawnedCount(w.endless.EndlessData.enemyLvl0.transform), w.pans.bCameraIntro));
+        var sword = GameObject.FindGameObjectWithTag("Weapon").transform;
+        Vector3 before = sword.position - w.ph.transform.position;
+        MenuWorld.Until(() => false, 0.5f);
+        Vector3 after = sword.position - w.ph.transform.position;
+        said.Add(string.Format("  its sword: {0} from the player, under it {1}, {2:F0} degrees further around it after 0.5 s", after, sword.parent == w.ph.transform, Vector3.Angle(before, after)));
         foreach (var line in said) Console.WriteLine("  " + line);
         StandIn.Clear();
     }
 
-    /// <summary>What Unity's physics reports: a collision, told to both, when an enemy starts to touch the player.</summary>
-    static void Contacts(GameObject player, System.Collections.Generic.HashSet<GameObject> touching)
+    /// <summary>What Unity's physics reports: a collision, told to both, when an enemy starts to touch the player or its sword.</summary>
+    internal static void Contacts(GameObject body, System.Collections.Generic.HashSet<GameObject> touching)
     {
         foreach (var enemy in StandIn.Objects.Where(g => g.activeInHierarchy && g.tag == "Enemy" && g.GetComponent<Collider2D>() != null).ToList())
         {
-            if (Vector2.Distance(enemy.transform.position, player.transform.position) >= 1f || !player.GetComponent<Collider2D>().enabled) touching.Remove(enemy);
+            if (Vector2.Distance(enemy.transform.position, body.transform.position) >= 1f || !body.GetComponent<Collider2D>().enabled) touching.Remove(enemy);
             else if (touching.Add(enemy))
             {
-                enemy.SendMessage("OnCollisionEnter2D", new Collision2D(enemy, player));
-                player.SendMessage("OnCollisionEnter2D", new Collision2D(player, enemy));
+                enemy.SendMessage("OnCollisionEnter2D", new Collision2D(enemy, body));
+                body.SendMessage("OnCollisionEnter2D", new Collision2D(body, enemy));
             }
         }
     }
@@ -421,6 +426,7 @@ class MenuWorld
         sword.AddComponent<SpriteRenderer>();
         var rs = Fill(sword.AddComponent<RotateSword>());
         rs.ws = sword.GetComponent<WeaponStats>(); rs.blockSprite = new GameObject("Hands").AddComponent<SpriteRenderer>();
+        rs.rotating = true; rs.ws.radius = 1.5f; rs.ws.defaultSpin = 180;
         rs.blockSprite.transform.parent = sword.transform;
         ph = Fill(player.AddComponent<PlayerHealth>());
         ph.hscript = hs; ph.healthMod = player.AddComponent<HealthMod>(); ph.anim = player.AddComponent<Animator>();

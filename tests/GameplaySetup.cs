@@ -191,7 +191,7 @@ public class PlayWorld
         ph.auic.scorePanel = Obj("ScorePanel");
         ph.unlockMan = Obj("Unlocks").AddComponent<UnlockManager>();
         ph.unlockMan.qcl = qcl; ph.unlockMan.questStartBackground = Ui<dfSprite>("QuestWindow"); ph.unlockMan.tapToDismissLabel = Ui<dfLabel>("TapToDismiss");
-        ph.resWaitTime = 0.1f;
+        ph.resWaitTime = 0.1f; ph.startPoint = Obj("StartPoint").transform;
         for (int i = 0; i < 8; i++) ph.hearts[i] = Ui<dfSprite>("Heart" + i);
         // The ability menu, whose presentation opens each game; it wakes after the player, whom it looks up.
         var menu = new GameObject("AbilityMenu");

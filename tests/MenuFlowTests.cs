@@ -175,6 +175,12 @@ public class MenuFlowTests : Scene
         Assert.Equal(1, w.endless.levelNumber);
         Assert.Equal(0, w.score.score);
         Assert.Equal(6, w.ph.hscript.hp);
+        // The sword thrown away at the death is back, orbiting the player: a bike set beside the player, its back to the sword, is hit.
+        var sword = GameObject.FindGameObjectWithTag("Weapon");
+        var next = StandIn.Objects.First(g => g.activeInHierarchy && g.GetComponent<BikeAI>() != null).GetComponent<BikeAI>();
+        next.transform.position = w.ph.transform.position + (sword.transform.position - w.ph.transform.position).normalized * 1.5f + next.direction * 0.5f;
+        var touching = new System.Collections.Generic.HashSet<GameObject>();
+        Assert.True(MenuWorld.Until(() => { MenuFlow.Contacts(sword, touching); return next.healthscript.hp < 3; }, 0.2f));
     }
 
     [Fact]

@@ -211,6 +211,18 @@ public class PlayerHealth : MonoBehaviour {
 		Start ();
 		pc.EnableControls();
 
+		//bring the player back, and the sword thrown at death back above it, shown and orbiting again
+		ResetPosition();
+		GameObject weapon = GameObject.FindGameObjectWithTag("Weapon");
+		RotateSword rs = weapon.GetComponent<RotateSword>();
+		iTween.Stop(weapon);
+		weapon.transform.parent = transform;
+		weapon.transform.localPosition = Vector3.up * rs.radius;
+		weapon.transform.localRotation = Quaternion.identity;
+		weapon.GetComponent<SpriteRenderer>().enabled = true;
+		weapon.GetComponent<Collider2D>().enabled = true;
+		rs.rotating = true;
+
 		//reset lin drag
 		GetComponent<Rigidbody2D>().drag = originalDrag;
 

@@ -148,6 +148,8 @@ public class iTween
     /// <summary>Stops every tween, without their callbacks.</summary>
     public static void Stop() => StopWhere(t => true);
 
+    public static void Stop(GameObject target) => StopWhere(t => t.target == target);
+
     public static void StopByName(string name) => StopWhere(t => t.name == name);
 
     public static void StopByName(GameObject target, string name) => StopWhere(t => t.target == target && t.name == name);
