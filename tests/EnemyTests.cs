@@ -263,6 +263,27 @@ public class EnemyTests : EnemyField
     }
 
     [Fact]
+    public void ASwordHitRestartsOnlyTheStunOfTheEnemyItHits()
+    {
+        var prefab = KnightPrefab();
+        prefab.GetComponent<HealthMod>().maxHealth = 3;
+        var a = Spawn<AttackableMod>(prefab, -6, 2);
+        var b = Spawn<AttackableMod>(prefab, -6, -2);
+        var sword = new GameObject("Sword") { tag = "Weapon" };
+        sword.AddComponent<CircleCollider2D>();
+        sword.AddComponent<WeaponStats>().hitEffect = Prefab("SwordHit").transform;
+        StandIn.Run(0.2f);
+        b.SendMessage("OnCollisionEnter2D", new Collision2D(b.gameObject, sword));
+        a.SendMessage("OnCollisionEnter2D", new Collision2D(a.gameObject, sword));
+        StandIn.Run(0.2f);
+        a.SendMessage("OnCollisionEnter2D", new Collision2D(a.gameObject, sword));
+        Assert.True(a.stunned && b.stunned);
+        StandIn.Run(0.4f);
+        Assert.False(b.stunned);
+        Assert.NotEqual("KnightGotHitState", State(b));
+    }
+
+    [Fact]
     public void KnightSearchesALostTargetAttacksOnlyInSightAndPatrolsOnceThePlayerDies()
     {
         var k = Spawn<Knight>(KnightPrefab(), -7, 0);

@@ -48,6 +48,7 @@ public class AttackableMod : MonoBehaviour {
 	public int addForceInvuln = 500;
 	private EnemySounds sounds;
 	public HitByAbility hitAbility;
+	private CoroutineHandle stunHandle;
 	
 	private void Start(){
 		gm = GameObject.FindGameObjectWithTag("Scripts2").GetComponent<GameplayManager>();
@@ -100,10 +101,8 @@ public class AttackableMod : MonoBehaviour {
 			UpdateAbilityHit(ability);
 
 			if(sounds != null)	MasterAudio.PlaySoundAndForget(sounds.damageSound);
-			// Stun coroutines are tagged "BeStunned" globally, so this kill stops stuns on every
-			// enemy using the tag, not just this one.
-			if(stunned)	Timing.KillCoroutines("BeStunned");
-			Timing.RunCoroutine(BeStunned(stunDuration), "BeStunned");
+			if(stunned)	Timing.KillCoroutines(stunHandle);
+			stunHandle = Timing.RunCoroutine(BeStunned(stunDuration), "BeStunned");
 
 		}
 	}
@@ -126,8 +125,8 @@ public class AttackableMod : MonoBehaviour {
 			}
 			healthMod.RegisterDamage(ff);
 			if(sounds != null)	MasterAudio.PlaySoundAndForget(sounds.damageSound);
-			if(stunned)	Timing.KillCoroutines("BeStunned");
-			Timing.RunCoroutine(BeStunned(ws.stunDuration), "BeStunned");
+			if(stunned)	Timing.KillCoroutines(stunHandle);
+			stunHandle = Timing.RunCoroutine(BeStunned(ws.stunDuration), "BeStunned");
 		}
 	}
 
@@ -145,10 +144,10 @@ public class AttackableMod : MonoBehaviour {
 			UpdateAbilityHit(ability);
 
 			if(sounds != null)	MasterAudio.PlaySoundAndForget(sounds.damageSound);
-			if(stunned)	Timing.KillCoroutines("BeStunned");
+			if(stunned)	Timing.KillCoroutines(stunHandle);
 			
 			// Projectile hits always stun for a fixed 0.5 s regardless of the weapon.
-			Timing.RunCoroutine(BeStunned(.5f), "BeStunned");
+			stunHandle = Timing.RunCoroutine(BeStunned(.5f), "BeStunned");
 		}
 	}
 
@@ -323,8 +322,8 @@ public class AttackableMod : MonoBehaviour {
 					}
 				}
 				
-				if(stunned)	Timing.KillCoroutines("BeStunned");
-				Timing.RunCoroutine(BeStunned(.5f), "BeStunned");
+				if(stunned)	Timing.KillCoroutines(stunHandle);
+				stunHandle = Timing.RunCoroutine(BeStunned(.5f), "BeStunned");
 			}
 
 			// Runs even when invulnerable, so an invulnerable enemy still plays the hit animation
@@ -386,10 +385,12 @@ public class AttackableMod : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Fixed 1 damage with a 0.5 s stun; weaponStats is used without the lazy lookup ProjectileHit
-	/// performs.
+	/// Fixed 1 damage with a 0.5 s stun; weaponStats is looked up lazily as in ProjectileHit.
 	/// </summary>
 	public void ExternalHit(Collider2D coll, bool ability=false) {
+		if(weaponStats == null){
+			weaponStats = GameObject.FindGameObjectWithTag("Weapon").GetComponent<WeaponStats>();
+		}
 		if(!Invulnerable) {
 			hit = true;
 			baseTime = hitDelay;
@@ -410,8 +411,8 @@ public class AttackableMod : MonoBehaviour {
 				}
 			}
 
-			if(stunned)	Timing.KillCoroutines("BeStunned");
-			Timing.RunCoroutine(BeStunned(.5f), "BeStunned");
+			if(stunned)	Timing.KillCoroutines(stunHandle);
+			stunHandle = Timing.RunCoroutine(BeStunned(.5f), "BeStunned");
 
 			if (healthMod.currentHealth > 0)
 			{
@@ -455,8 +456,8 @@ public class AttackableMod : MonoBehaviour {
 				}
 			}
 
-			if(stunned)	Timing.KillCoroutines("BeStunned");
-			Timing.RunCoroutine(BeStunned(.5f), "BeStunned");
+			if(stunned)	Timing.KillCoroutines(stunHandle);
+			stunHandle = Timing.RunCoroutine(BeStunned(.5f), "BeStunned");
 
 			if (healthMod.currentHealth > 0)
 			{
