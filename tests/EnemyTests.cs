@@ -284,6 +284,17 @@ public class EnemyTests : EnemyField
     }
 
     [Fact]
+    public void WizardLosingItsTargetWhileHiddenInATeleportIsShownAgain()
+    {
+        var w = Spawn<TeleportingWizard>(WizardPrefab(), 3, 0);
+        Assert.True(RunUntil(() => !w.spriteObj.activeSelf, 3f));
+        w.targetMod.target = null;
+        StandIn.Run(2f);
+        Assert.Equal("TeleportingWizardSearchState", State(w));
+        Assert.True(w.spriteObj.activeSelf && w.shadow.activeSelf && w.cir2d.enabled);
+    }
+
+    [Fact]
     public void KnightSearchesALostTargetAttacksOnlyInSightAndPatrolsOnceThePlayerDies()
     {
         var k = Spawn<Knight>(KnightPrefab(), -7, 0);

@@ -91,6 +91,10 @@ public class TeleportingWizardTeleportState : MonoBehaviour, AIState {
 		engaging = false;
 
 		Timing.KillCoroutines (gameObject.GetInstanceID());
+		// A sequence stopped while hidden never reaches its appear step, so show the wizard again.
+		spriteObj.gameObject.SetActive(true);
+		shadow.SetActive(true);
+		collider2D.enabled = true;
 	}
 	
 	private void TryTeleportSequence() 
