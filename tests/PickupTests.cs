@@ -536,6 +536,16 @@ public class SimplerHitTests : Scene
         StandIn.Run(1.1f);
         mod.RegisterHit(3, 0.1f);
         Assert.Equal(2f, mod.healthMod.currentHealth);
+
+        // A sword hit during a stun restarts it: the earlier stun's end does not let the enemy go.
+        StandIn.Run(0.2f);
+        enemy.SendMessage("OnCollisionEnter2D", new Collision2D(enemy, sword.gameObject));
+        StandIn.Run(0.2f);
+        enemy.SendMessage("OnCollisionEnter2D", new Collision2D(enemy, sword.gameObject));
+        StandIn.Run(0.4f);
+        Assert.True(mod.stunned);
+        StandIn.Run(0.2f);
+        Assert.False(mod.stunned);
     }
 }
 

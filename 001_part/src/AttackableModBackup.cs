@@ -27,6 +27,7 @@ public class AttackableModBackup : MonoBehaviour {
 	public bool revertAfterStunned = true;
 	public int postStunnedState;
 	public int addForce = 100;
+	private CoroutineHandle stunHandle;
 
 	void Update(){
 		baseTime -= Time.deltaTime;
@@ -47,10 +48,8 @@ public class AttackableModBackup : MonoBehaviour {
 		if (!Invulnerable)
 		{
 			healthMod.RegisterDamage(damage);
-			if(stunned)	Timing.KillCoroutines("BeStunned");
-			// Runs under the instance id tag, so the "BeStunned" kill above never matches it and
-			// stuns can overlap.
-			Timing.RunCoroutine(BeStunned(stunDuration), gameObject.GetInstanceID());
+			if(stunned)	Timing.KillCoroutines(stunHandle);
+			stunHandle = Timing.RunCoroutine(BeStunned(stunDuration), gameObject.GetInstanceID());
 		}
 	}
 
@@ -59,8 +58,8 @@ public class AttackableModBackup : MonoBehaviour {
 		if (!Invulnerable)
 		{
 			healthMod.RegisterDamage(ws.Damage());
-			if(stunned)	Timing.KillCoroutines("BeStunned");
-			Timing.RunCoroutine(BeStunned(ws.stunDuration), gameObject.GetInstanceID());
+			if(stunned)	Timing.KillCoroutines(stunHandle);
+			stunHandle = Timing.RunCoroutine(BeStunned(ws.stunDuration), gameObject.GetInstanceID());
 		}
 	}
 
@@ -112,6 +111,6 @@ public class AttackableModBackup : MonoBehaviour {
 		yield return Timing.WaitForSeconds(.25f);
 		
 		// Stops all movement 0.25 s after the push, cutting off any velocity gained meanwhile.
-		GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+		if(rb2d  != null) rb2d.velocity = Vector2.zero;
 	}
 }
