@@ -282,6 +282,27 @@ public class MenuFlowTests : Scene
     }
 
     [Fact]
+    public void BikeKilledRightAfterBumpingABreakableChargesAgainInItsNextLife()
+    {
+        new MenuWorld();
+        new GameObject("Scripts").AddComponent<GameEvents>();
+        GameObject.Find("Character").transform.position = new Vector3(3, 0, 0);
+        var prefab = MenuWorld.Bike().transform;
+        var bike = PoolBoss.SpawnInPool(prefab, Vector3.zero, Quaternion.identity).GetComponent<BikeAI>();
+        StandIn.Run(0.1f);
+        var crate = new GameObject("Crate") { tag = "Breakable" };
+        crate.AddComponent<CircleCollider2D>();
+        bike.SendMessage("OnCollisionEnter2D", new Collision2D(bike.gameObject, crate));
+        for (int i = 0; i < 3; i++) { StandIn.Run(0.12f); Hit(bike, Vector3.up); }
+        StandIn.Run(1.2f);
+        Assert.False(bike.gameObject.activeSelf);
+
+        Assert.Same(bike, PoolBoss.SpawnInPool(prefab, Vector3.zero, Quaternion.identity).GetComponent<BikeAI>());
+        StandIn.Run(0.3f);
+        Assert.Equal(new Vector2(6, 0), bike.GetComponent<Rigidbody2D>().velocity);
+    }
+
+    [Fact]
     public void TutorialSlimeJumpsToItsPointTakesASwordHitAndGoesBackToItsPool()
     {
         var w = new MenuWorld();

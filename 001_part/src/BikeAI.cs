@@ -101,6 +101,8 @@ public class BikeAI : MonoBehaviour {
 		}
 		hit = false;
 		aboutToDie = false;
+		safeToMove = true;
+		hitBreakable = false;
 		GetComponent<Renderer>().material.color = Color.white;
         breaker.enabled = false;
         sr.enabled = false;
