@@ -201,7 +201,7 @@ public class GhostAttackState : MonoBehaviour, AIState
                 DLog.Log("Hit");
                 anim.SetTrigger("Hit");
                 //play sound
-                MasterAudio.PlaySound3DAtTransform(sounds.damageSound, null);
+                MasterAudio.PlaySound3DAtTransform(sounds.damageSound, transform);
             }
 
             Timing.RunCoroutine(DoKnockback(hitCollider.transform), gameObject.GetInstanceID());
