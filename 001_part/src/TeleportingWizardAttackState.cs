@@ -64,6 +64,8 @@ public class TeleportingWizardAttackState : MonoBehaviour, AIState {
 		// Kills the attack coroutine too, so an interrupted attack never reaches the switch to
 		// teleporting.
 		Timing.KillCoroutines (gameObject.GetInstanceID ());
+		if(attacking) anim.SetTrigger("AttackDone");
+		attacking = false;
 	}
 
 	IEnumerator<float> Attack()
