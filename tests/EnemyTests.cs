@@ -263,6 +263,38 @@ public class EnemyTests : EnemyField
     }
 
     [Fact]
+    public void ASwordHitRestartsOnlyTheStunOfTheEnemyItHits()
+    {
+        var prefab = KnightPrefab();
+        prefab.GetComponent<HealthMod>().maxHealth = 3;
+        var a = Spawn<AttackableMod>(prefab, -6, 2);
+        var b = Spawn<AttackableMod>(prefab, -6, -2);
+        var sword = new GameObject("Sword") { tag = "Weapon" };
+        sword.AddComponent<CircleCollider2D>();
+        sword.AddComponent<WeaponStats>().hitEffect = Prefab("SwordHit").transform;
+        StandIn.Run(0.2f);
+        b.SendMessage("OnCollisionEnter2D", new Collision2D(b.gameObject, sword));
+        a.SendMessage("OnCollisionEnter2D", new Collision2D(a.gameObject, sword));
+        StandIn.Run(0.2f);
+        a.SendMessage("OnCollisionEnter2D", new Collision2D(a.gameObject, sword));
+        Assert.True(a.stunned && b.stunned);
+        StandIn.Run(0.4f);
+        Assert.False(b.stunned);
+        Assert.NotEqual("KnightGotHitState", State(b));
+    }
+
+    [Fact]
+    public void WizardLosingItsTargetWhileHiddenInATeleportIsShownAgain()
+    {
+        var w = Spawn<TeleportingWizard>(WizardPrefab(), 3, 0);
+        Assert.True(RunUntil(() => !w.spriteObj.activeSelf, 3f));
+        w.targetMod.target = null;
+        StandIn.Run(2f);
+        Assert.Equal("TeleportingWizardSearchState", State(w));
+        Assert.True(w.spriteObj.activeSelf && w.shadow.activeSelf && w.cir2d.enabled);
+    }
+
+    [Fact]
     public void KnightSearchesALostTargetAttacksOnlyInSightAndPatrolsOnceThePlayerDies()
     {
         var k = Spawn<Knight>(KnightPrefab(), -7, 0);
