@@ -288,7 +288,7 @@ public class EnemyTests : EnemyField
     {
         var w = Spawn<TeleportingWizard>(WizardPrefab(), 3, 0);
         Assert.True(RunUntil(() => !w.spriteObj.activeSelf, 3f));
-        w.targetMod.target = null;
+        UnityEngine.Object.Destroy(player);
         StandIn.Run(2f);
         Assert.Equal("TeleportingWizardSearchState", State(w));
         Assert.True(w.spriteObj.activeSelf && w.shadow.activeSelf && w.cir2d.enabled);
