@@ -304,6 +304,27 @@ public class MenuFlowTests : Scene
         Assert.False(slime.gameObject.activeSelf);
     }
 
+    [Fact]
+    public void ASlimeShrunkInTheLevelSelectComesBackFullSizeAndJumpsStraightUp()
+    {
+        var w = new MenuWorld();
+        var prefab = MenuWorld.Slime().transform;
+        w.level.LevelSelectIn();
+        Assert.True(MenuWorld.Until(() => w.level.inMenu));
+        var slime = PoolBoss.SpawnInPool(prefab, new Vector3(-3, 0, 0), Quaternion.identity).GetComponent<CinemaSlime>();
+        StandIn.Run(0.1f);
+        Assert.Equal(0.65f, slime.transform.localScale.x, 2);
+        Hit(slime, Vector3.up);
+        StandIn.Run(1.2f);
+        Assert.False(slime.gameObject.activeSelf);
+
+        w.level.LevelSelectOut();
+        Assert.Same(slime, PoolBoss.SpawnInPool(prefab, new Vector3(-3, 0, 0), Quaternion.identity).GetComponent<CinemaSlime>());
+        slime.initialJumpPos = new Vector3(-3, 2, 0);
+        Assert.True(MenuWorld.Until(() => slime.transform.position == new Vector3(-3, 2, 0), 3f));
+        Assert.Equal(Vector3.one, slime.transform.localScale);
+    }
+
     /// <summary>A shot from the pool aimed at the enemy from where it lands on it, and the contact Unity reports.</summary>
     static Transform ShotInto(PlayerShotMoveScript prefab, Component enemy, Vector3 from)
     {

@@ -105,6 +105,7 @@ public class CinemaSlime : MonoBehaviour
         if(menu != null && !GameObject.Find("LevelSelect").GetComponent<LevelSelectMenu>().inMenu)
         {
             transform.localScale = Vector3.one;
+            abilitySlime = false;
             anim.SetTrigger("JumpPrep");
             Timing.RunCoroutine(JumpNowInitial(), gameObject.GetInstanceID());
         }
@@ -229,9 +230,9 @@ public class CinemaSlime : MonoBehaviour
                 // plus a parabola that is zero at both ends and arcHeight at the midpoint. With
                 // start x 0, end x 4 and arcHeight 1, x=2 gives 2*(-2)/(-4)=1.
                 float nextX = Mathf.MoveTowards(transform.position.x, x1, speed * Time.deltaTime);
-                // If start and end share the same x, dist is zero and this divides by zero.
-                float baseY = Mathf.Lerp(startPos.y, end.y, (nextX - x0) / dist);
-                float arc = arcHeight * (nextX - x0) * (nextX - x1) / (-0.25f * dist * dist);
+                // If start and end share the same x, dist is zero and the slime lands at once.
+                float baseY = dist == 0 ? end.y : Mathf.Lerp(startPos.y, end.y, (nextX - x0) / dist);
+                float arc = dist == 0 ? 0 : arcHeight * (nextX - x0) * (nextX - x1) / (-0.25f * dist * dist);
                 Vector3 nextPos = new Vector3(nextX, baseY + arc, transform.position.z);
 
                 transform.position = nextPos;
