@@ -571,8 +571,11 @@ public class CinemaSlimeTests : Scene
         StandIn.Step(1f / 60f);
         Vector3 stopped = slime.transform.position;
         Assert.True(cs.anim.IsTriggerSet("Hit"));
-        StandIn.Run(3f);
+        StandIn.Run(1f);
         Assert.Equal(stopped, slime.transform.position);
+        // After the hit's pause it jumps on again.
+        StandIn.Run(2f);
+        Assert.NotEqual(stopped, slime.transform.position);
 
         cs.damageScript.ReceiveDamage(2);
         StandIn.Run(0.5f);

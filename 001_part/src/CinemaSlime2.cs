@@ -160,9 +160,9 @@ public class CinemaSlime2 : MonoBehaviour
         if (!healthscript.dead)
         {
             anim.SetTrigger("Hit");
-            // A surviving hit cancels the jump loop, including the WaitAndJump loop, which
-            // restarts only on the next OnEnable.
+            // A surviving hit cancels the current jump and restarts the WaitAndJump loop.
             Timing.KillCoroutines(gameObject.GetInstanceID());
+            Timing.RunCoroutine(WaitAndJump().CancelWith(gameObject), gameObject.GetInstanceID());
         }
     }
 
