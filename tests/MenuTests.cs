@@ -341,7 +341,12 @@ public class PointerTests : Scene
         StandIn.Step(0.02f);
         Assert.Equal(0f, area.pointer.eulerAngles.z, 1);
 
+        // Unregistering one of two enemies takes away its own pointer, not the last one spawned.
+        var other = Enemy("Knight", new Vector3(-8, 0, 0));
+        area.SendMessage("OnTriggerExit2D", other.GetComponent<Collider2D>());
         area.UnregisterPointer(enemy.transform);
+        Assert.Same(other.transform, player.GetComponentInChildren<CompassPointer>().target);
+        area.UnregisterPointer(other.transform);
         Assert.Equal(0, PoolBoss.PrefabSpawnedCount(pointerPrefab.transform));
     }
 
@@ -371,6 +376,17 @@ public class PointerTests : Scene
         PoolBoss.Despawn(second.transform);
         Assert.Equal(0, cop.count);
         second.SendMessage("OnBecameInvisible");
+        Assert.Equal(0, cop.count);
+
+        // Despawned while its distance check ran, then respawned unseen and come near: its pointer goes.
+        first.transform.position = new Vector3(6, 0, 0);
+        first.SendMessage("OnBecameVisible");
+        PoolBoss.Despawn(first.transform);
+        StandIn.Step(0.02f);
+        Assert.Same(first, PoolBoss.SpawnInPool(enemyPrefab.transform, new Vector3(6, 0, 0), Quaternion.identity).GetComponent<UIindicator>());
+        Assert.Equal(1, cop.count);
+        first.transform.position = new Vector3(1, 0, 0);
+        first.SendMessage("OnBecameVisible");
         Assert.Equal(0, cop.count);
     }
 

@@ -76,12 +76,15 @@ public class UIIndicatorArea : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Despawns whichever pointer was spawned last, not one looked up for trans.
+	/// Despawns the pointers under the player that aim at trans.
 	/// </summary>
 	public void UnregisterPointer (Transform trans) {
 		if (trans != null && trans.tag == "Enemy" && transformList.Contains (trans)) {	
 			transformList.Remove	(trans);
-			PoolBoss.Despawn (pointer);
+			foreach (CompassPointer cp in player.GetComponentsInChildren <CompassPointer>()) {
+				if (cp.target == trans)
+					PoolBoss.Despawn (cp.transform);
+			}
 		}
 	}
 }

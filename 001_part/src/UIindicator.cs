@@ -52,6 +52,7 @@ public class UIindicator : MonoBehaviour {
         dead = false;
         inPlay = true;
         computedDistance = 0;
+        checkingDistance = false;
 
         if (!GetComponent<Renderer>().isVisible)
         {
