@@ -121,6 +121,21 @@ public class SwordTests : Scene
     }
 
     [Fact]
+    public void TheSwordsTestTurnStopsAtALowerAngleToo()
+    {
+        var w = new PlayWorld().Start();
+        w.rs.rotating = false;
+        w.rs.testAnimation(270);
+        StandIn.Run(1f);
+        w.rs.testAnimation(10);
+        StandIn.Run(1f);
+        float heading = w.rs.heading;
+        Assert.InRange(heading + 180f, 10f, 20f);
+        StandIn.Run(0.2f);
+        Assert.Equal(heading, w.rs.heading);
+    }
+
+    [Fact]
     public void AnInvulnerableEnemyTakesNoHitAndPushesTheAttackerBack()
     {
         var w = new PlayWorld().Start();

@@ -438,7 +438,7 @@ public class RotateSword : MonoBehaviour {
 			float deltaAngle = angularSpeed * Time.deltaTime;
 			DLog.Log("Current Angle: " + currentRotationAngle + " /delta: " + deltaAngle + " /Target: " + deg);
 			// Increment the angle
-			while (currentRotationAngle + deltaAngle >= deg){
+			while (currentRotationAngle - deltaAngle >= deg){
 				transform.RotateAround(character.transform.position, Vector3.forward, -deltaAngle);
 				heading = Mathf.Atan2(transform.right.y, transform.right.x) * Mathf.Rad2Deg;
 				currentRotationAngle = Mathf.Abs(heading + 180f);
