@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Reflection;
 using System.Linq;
 using InControl;
 using UnityEngine;
@@ -451,6 +453,24 @@ public class SlimeTests : Scene
         Assert.False(slime.gameObject.activeSelf);
         Assert.Equal(10, w.score.score);
     }
+
+    [Fact]
+    public void ASlimeHitWhileCrawlingStopsItsCrawlSounds()
+    {
+        var w = new PlayWorld().Start();
+        var slime = PoolBoss.SpawnInPool(PlayWorld.SlimePrefab().transform, new Vector3(3, 2, -1), Quaternion.identity).GetComponent<SlimeAI>();
+        var moving = typeof(SlimeAI).GetField("moving", BindingFlags.Instance | BindingFlags.NonPublic);
+        for (float t = 0; t < 20f && !(bool)moving.GetValue(slime); t += 1f / 60f) PlayWorld.Run(1f / 60f);
+        Assert.Equal(1, Routines(slime));
+        PlayWorld.Touch(slime.gameObject, w.sword);
+        PlayWorld.Run(0.5f);
+        Assert.Equal(0, Routines(slime));
+    }
+
+    /// <summary>The Unity coroutines (the crawl's sound loop) the stand-in runs for this script.</summary>
+    static int Routines(MonoBehaviour owner) =>
+        ((IEnumerable)typeof(StandIn).GetField("coroutines", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Cast<Coroutine>()
+            .Count(c => typeof(Coroutine).GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c) == (object)owner);
 
     [Fact]
     public void ASlimeWaitsUntilTheSpawnerLetsItEngage()

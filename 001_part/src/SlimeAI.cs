@@ -337,6 +337,7 @@ public class SlimeAI : MonoBehaviour
 			// The jump and crawl coroutines are killed before the effects, so no move starts on a
 			// dead slime.
 			Timing.KillCoroutines (gameObject.GetInstanceID ());
+			StopCoroutine ("ChainSounds");
 			DLog.Log ("Disabling cir col");
 			CircleCollider2D cir = GetComponent<CircleCollider2D> ();
 			if (cir != null)
@@ -634,6 +635,7 @@ public class SlimeAI : MonoBehaviour
 			if (coll.gameObject.tag == "Blocker" || coll.gameObject.tag == "Enemy" || coll.gameObject.tag == "Breakable") {
 				colliderStop = true;
 				Timing.KillCoroutines (gameObject.GetInstanceID ());
+				StopCoroutine ("ChainSounds");
 				Timing.RunCoroutine (JumpNowInitial().CancelWith(gameObject), gameObject.GetInstanceID ());
 			}
 		}
@@ -721,6 +723,7 @@ public class SlimeAI : MonoBehaviour
 			// A hit restarts the behaviour from JumpNowInitial with fromHit set, so the slime
 			// pauses 1 second before jumping again.
 			Timing.KillCoroutines (gameObject.GetInstanceID ());
+			StopCoroutine ("ChainSounds");
 			fromHit = true;
 			Timing.RunCoroutine (JumpNowInitial().CancelWith(gameObject), gameObject.GetInstanceID ());
 		}
