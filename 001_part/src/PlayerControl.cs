@@ -327,7 +327,7 @@ public class PlayerControl : MonoBehaviour
 	{
 		DLog.Log ("Picking nearest enemy");
 		GameObject[] allEnemies = GameObject.FindGameObjectsWithTag ("Enemy");
-		GameObject nearestObj = new GameObject ();
+		GameObject nearestObj = null;
 		float nearestDist = Mathf.Infinity;
 
 		if (allEnemies.Length > 0) {
