@@ -482,7 +482,8 @@ public class MayhemTest : MonoBehaviour
             // The waypoint counts as reached within 0.5 units; it then snaps to the exact point.
             while (Vector2.Distance(ObjectToMove.transform.position, waypoints[i]) > 0.5f && inMayhem)
             {
-                if (i > 0)
+                // The hit sound plays once per bounce, on leaving the previous waypoint.
+                if (i > 0 && ObjectToMove.position == waypoints[i - 1])
                 {
                     MasterAudio.PlaySoundAndForget(soundMayhemHit);
                 }
