@@ -225,6 +225,27 @@ public class MenuFlowTests : Scene
         Assert.Equal(w.gm.shadow.transform.position, w.ability.gameCharIntro.transform.position);
     }
 
+    [Fact]
+    public void LevelSelectReopenedOnASavedWorldShowsOnlyThatWorldsBackdrop()
+    {
+        SPrefs.SetInt("DefaultLevel", 3);
+        var w = new MenuWorld();
+        DKUnityIAP.hasPremium = true;
+        w.mm.mmState = mainMenuState.ability;
+        w.ability.BringInAbilities();
+        Assert.True(MenuWorld.Until(() => w.ability.teleportButton.IsVisible));
+        w.chars.OnContButtonHit();
+        Assert.True(MenuWorld.Until(() => w.level.inMenu));
+        w.level.ButtonForest();
+        w.chars.OnBackButtonHit();
+        Assert.True(MenuWorld.Until(() => !w.level.inMenu && w.ability.teleportButton.IsVisible));
+        w.chars.OnContButtonHit();
+        Assert.True(MenuWorld.Until(() => w.level.inMenu));
+        StandIn.Run(0.6f);
+        Assert.Equal(1f, w.level.backDungeon.Opacity);
+        Assert.Equal(0f, w.level.backForest.Opacity);
+    }
+
     static void Hit(Component target, Vector3 from)
     {
         var sword = GameObject.FindGameObjectWithTag("Weapon");

@@ -196,7 +196,8 @@ public class LevelSelectMenu : MonoBehaviour {
         }
 
         // LsmInDone shows the continue button only when no selection call has shown it already.
-        DOTween.To(() => backForest.Opacity, x => backForest.Opacity = x, 1, .5f).OnComplete(LsmInDone);
+        // The forest backdrop fades in only when the forest is the world chosen.
+        DOTween.To(() => backForest.Opacity, x => backForest.Opacity = x, bState == backState.forest ? 1 : 0, .5f).OnComplete(LsmInDone);
         // From() makes the button row start offset units higher and tween back down to where it is
         // now.
         DOTween.To(() => buttonRootSprite.Position, x => buttonRootSprite.Position = x, new Vector3(buttonRootSprite.Position.x, buttonRootSprite.Position.y + offset, buttonRootSprite.Position.z), .5f).From(); 
