@@ -240,6 +240,16 @@ public class MenuCameraAndLogoTests : Scene
     }
 
     [Fact]
+    public void EachPanStartsFromANewRandomPoint()
+    {
+        var camPos = typeof(MenuCameraPosition).GetField("camPos", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        pans.StartMCP();
+        var first = camPos.GetValue(pans);
+        StandIn.Run(14f);
+        Assert.NotEqual(first, camPos.GetValue(pans));
+    }
+
+    [Fact]
     public void LogoGrowsInAndGetsItsScaleBackOnReset()
     {
         var logo = Add<dfSprite>("Logo");

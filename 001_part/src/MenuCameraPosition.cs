@@ -72,6 +72,7 @@ public class MenuCameraPosition : MonoBehaviour {
 			k++;
 			//To prevent the  level black level background image becoming visible and that the camera doesn't try to go out of bounds
 			//there is a 2 check system where a while loop is used when the generated location is out of bounds.
+			safePos = false; //the previous call left this true, so reset it for a new start position
 			while (!safePos)
 			{
 				//First generate a random location within the length and height of the level.
