@@ -296,6 +296,7 @@ public class MenuCameraAndLogoTests : Scene
         Assert.Equal(0f, spin.transform.localEulerAngles.z, 1);
         spin.MainMoveIn();
         StandIn.Run(0.6f);
+        Assert.Equal(new Vector3(2, 1, 0), spin.transform.localPosition);
         Assert.False(spin.lockRotation);
         Assert.True(spin.tweenDone);
 

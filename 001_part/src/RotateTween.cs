@@ -17,6 +17,7 @@ public class RotateTween : MonoBehaviour {
 	/// </summary>
 	public int constantRotSpeed = 0;
 	Vector3 backgroundOrigPos;
+	Vector3 logoOrigPos;
 	bool velocityZero;
 	public bool lockRotation;
 	public dfSprite whiteCover;
@@ -92,9 +93,8 @@ public class RotateTween : MonoBehaviour {
 
 		IEnumerator<float> MoveToChar(){
 		DLog.Log ("Move to char 1");
-			// This value is where MoveToChar2 moves this object back to. It also replaces the
-			// position that StartMenuRestart restores.
-			backgroundOrigPos = logoBackground.transform.localPosition;
+			// This value is where MoveToChar2 moves this object back to.
+			logoOrigPos = transform.localPosition;
 		transform.DOLocalMove(Vector3.zero, 0.25f);
 		yield return Timing.WaitForSeconds (0.25f);
 
@@ -113,7 +113,7 @@ public class RotateTween : MonoBehaviour {
 
 		IEnumerator<float> MoveToChar2(){
 			DLog.Log ("Move to char 2");
-			iTween.MoveTo (this.gameObject, iTween.Hash ("position", backgroundOrigPos, "time", 0.5f, "islocal", true));
+			iTween.MoveTo (this.gameObject, iTween.Hash ("position", logoOrigPos, "time", 0.5f, "islocal", true));
 			yield return Timing.WaitForSeconds (0.5f);
 			// Spinning resumes only after the 0.5 s move back has had time to finish.
 			lockRotation = false;
