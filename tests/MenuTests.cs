@@ -265,6 +265,20 @@ public class MenuCameraAndLogoTests : Scene
     }
 
     [Fact]
+    public void LogoListensForTheGameStartOnlyWhileEnabled()
+    {
+        var spin = Add<RotateTween>("Logo");
+        var gameStart = typeof(GameEvents).GetField("gameStart", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+        int Handlers() => ((System.Delegate)gameStart.GetValue(null))?.GetInvocationList().Count(h => h.Target == spin) ?? 0;
+        spin.gameObject.SetActive(false);
+        Assert.Equal(0, Handlers());
+        spin.gameObject.SetActive(true);
+        Assert.Equal(1, Handlers());
+        Add<GameEvents>().GameStart(1);
+        Assert.True(spin.lockRotation);
+    }
+
+    [Fact]
     public void LogoSpinsPopsInMovesAndFades()
     {
         var parent = new GameObject("LogoRoot");

@@ -41,6 +41,10 @@ public class RotateTween : MonoBehaviour {
 		GameEvents.gameStart += HandleGameStarted;
 	}
 
+	void OnDisable(){
+		GameEvents.gameStart -= HandleGameStarted;
+	}
+
 
 	void HandleGameStarted (int level)
 	{
