@@ -313,12 +313,11 @@ public class LevelSelectMenu : MonoBehaviour {
         MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
         levelNum = 0;
 
-        // Stops the running Typewriter so two level names never type into the label at once. This
-        // only works if these coroutines are tagged with this instance ID; RunCoroutine here
-        // passes no tag.
+        // Stops the running Typewriter, which runs on this instance ID's layer, so two level names
+        // never type into the label at once.
         Timing.KillCoroutines(gameObject.GetInstanceID());
 
-        Timing.RunCoroutine(Typewriter(forestLvl));
+        Timing.RunCoroutine(Typewriter(forestLvl), gameObject.GetInstanceID());
         if (AppOptions.controls == 1) {
             btnForestPress.Focus();
 
@@ -345,7 +344,7 @@ public class LevelSelectMenu : MonoBehaviour {
 
         Timing.KillCoroutines(gameObject.GetInstanceID());
 
-        Timing.RunCoroutine(Typewriter(townLvl));
+        Timing.RunCoroutine(Typewriter(townLvl), gameObject.GetInstanceID());
         if (AppOptions.controls == 1) {
             btnTownPress.Focus();
             DLog.Log("Active control: " + dfGUIManager.ActiveControl.name);
@@ -372,7 +371,7 @@ public class LevelSelectMenu : MonoBehaviour {
 
         Timing.KillCoroutines(gameObject.GetInstanceID());
 
-        Timing.RunCoroutine(Typewriter(dungeonLvl));
+        Timing.RunCoroutine(Typewriter(dungeonLvl), gameObject.GetInstanceID());
         if (AppOptions.controls == 1) {
             btnDungeonPress.Focus();
 
@@ -397,7 +396,7 @@ public class LevelSelectMenu : MonoBehaviour {
 
         Timing.KillCoroutines(gameObject.GetInstanceID());
 
-        Timing.RunCoroutine(Typewriter(throneLvl));
+        Timing.RunCoroutine(Typewriter(throneLvl), gameObject.GetInstanceID());
 
         if (AppOptions.controls == 1) {
             btnThronePress.Focus();
