@@ -473,12 +473,12 @@ public class LevelSelectMenu : MonoBehaviour {
             Vector2 textSize = renderer.MeasureString(text).RoundToInt();
             Vector2 adjusted = new Vector2(textSize.x, textSize.y);
             float fitScaleFactor = 0f;
-            // When both width and height overflow, the height ratio replaces the width ratio, even
-            // if it is the larger of the two.
+            // When both width and height overflow, the smaller of the two ratios is kept, so the
+            // text fits both.
             if (adjusted.x > dialog.Size.x) {
                 fitScaleFactor = (dialog.Size.x / adjusted.x);
             }
-            if (adjusted.y > dialog.Size.y) {
+            if (adjusted.y > dialog.Size.y && (fitScaleFactor == 0 || dialog.Size.y / adjusted.y < fitScaleFactor)) {
                 fitScaleFactor = (dialog.Size.y / adjusted.y);
             }
             if (fitScaleFactor != 0) {
