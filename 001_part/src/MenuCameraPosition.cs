@@ -41,8 +41,8 @@ public class MenuCameraPosition : MonoBehaviour {
             DLog.Log("Yes I am");
             //If so then run the camera functions for the intro and random level location
             bCameraIntro = true;
-			// The "CameraPosition" tag lets OnDisable kill this coroutine by name.
-			Timing.RunCoroutine(CameraPosition(), "CameraPosition");
+			// The "CameraPosition" tag lets OnDisable kill this coroutine by name, the layer lets Stop kill it.
+			Timing.RunCoroutine(CameraPosition(), gameObject.GetInstanceID(), "CameraPosition");
 		}
 	}
 	//This stop the MenuCameraPosition from throwing errors when the coroutine AKA IEnumerator is still running
