@@ -240,6 +240,16 @@ public class MenuCameraAndLogoTests : Scene
     }
 
     [Fact]
+    public void EachPanStartsFromANewRandomPoint()
+    {
+        var camPos = typeof(MenuCameraPosition).GetField("camPos", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        pans.StartMCP();
+        var first = camPos.GetValue(pans);
+        StandIn.Run(14f);
+        Assert.NotEqual(first, camPos.GetValue(pans));
+    }
+
+    [Fact]
     public void LogoGrowsInAndGetsItsScaleBackOnReset()
     {
         var logo = Add<dfSprite>("Logo");
@@ -252,6 +262,20 @@ public class MenuCameraAndLogoTests : Scene
         Assert.Equal(Vector3.one, logo.transform.localScale);
         Add<GameEvents>().GameReset();
         Assert.Equal(new Vector3(0.2f, 0.2f, 1), logo.transform.localScale);
+    }
+
+    [Fact]
+    public void LogoListensForTheGameStartOnlyWhileEnabled()
+    {
+        var spin = Add<RotateTween>("Logo");
+        var gameStart = typeof(GameEvents).GetField("gameStart", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+        int Handlers() => ((System.Delegate)gameStart.GetValue(null))?.GetInvocationList().Count(h => h.Target == spin) ?? 0;
+        spin.gameObject.SetActive(false);
+        Assert.Equal(0, Handlers());
+        spin.gameObject.SetActive(true);
+        Assert.Equal(1, Handlers());
+        Add<GameEvents>().GameStart(1);
+        Assert.True(spin.lockRotation);
     }
 
     [Fact]
@@ -286,6 +310,7 @@ public class MenuCameraAndLogoTests : Scene
         Assert.Equal(0f, spin.transform.localEulerAngles.z, 1);
         spin.MainMoveIn();
         StandIn.Run(0.6f);
+        Assert.Equal(new Vector3(2, 1, 0), spin.transform.localPosition);
         Assert.False(spin.lockRotation);
         Assert.True(spin.tweenDone);
 

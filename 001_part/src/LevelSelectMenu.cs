@@ -196,7 +196,8 @@ public class LevelSelectMenu : MonoBehaviour {
         }
 
         // LsmInDone shows the continue button only when no selection call has shown it already.
-        DOTween.To(() => backForest.Opacity, x => backForest.Opacity = x, 1, .5f).OnComplete(LsmInDone);
+        // The forest backdrop fades in only when the forest is the world chosen.
+        DOTween.To(() => backForest.Opacity, x => backForest.Opacity = x, bState == backState.forest ? 1 : 0, .5f).OnComplete(LsmInDone);
         // From() makes the button row start offset units higher and tween back down to where it is
         // now.
         DOTween.To(() => buttonRootSprite.Position, x => buttonRootSprite.Position = x, new Vector3(buttonRootSprite.Position.x, buttonRootSprite.Position.y + offset, buttonRootSprite.Position.z), .5f).From(); 
@@ -312,12 +313,11 @@ public class LevelSelectMenu : MonoBehaviour {
         MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
         levelNum = 0;
 
-        // Stops the running Typewriter so two level names never type into the label at once. This
-        // only works if these coroutines are tagged with this instance ID; RunCoroutine here
-        // passes no tag.
+        // Stops the running Typewriter, which runs on this instance ID's layer, so two level names
+        // never type into the label at once.
         Timing.KillCoroutines(gameObject.GetInstanceID());
 
-        Timing.RunCoroutine(Typewriter(forestLvl));
+        Timing.RunCoroutine(Typewriter(forestLvl), gameObject.GetInstanceID());
         if (AppOptions.controls == 1) {
             btnForestPress.Focus();
 
@@ -344,7 +344,7 @@ public class LevelSelectMenu : MonoBehaviour {
 
         Timing.KillCoroutines(gameObject.GetInstanceID());
 
-        Timing.RunCoroutine(Typewriter(townLvl));
+        Timing.RunCoroutine(Typewriter(townLvl), gameObject.GetInstanceID());
         if (AppOptions.controls == 1) {
             btnTownPress.Focus();
             DLog.Log("Active control: " + dfGUIManager.ActiveControl.name);
@@ -371,7 +371,7 @@ public class LevelSelectMenu : MonoBehaviour {
 
         Timing.KillCoroutines(gameObject.GetInstanceID());
 
-        Timing.RunCoroutine(Typewriter(dungeonLvl));
+        Timing.RunCoroutine(Typewriter(dungeonLvl), gameObject.GetInstanceID());
         if (AppOptions.controls == 1) {
             btnDungeonPress.Focus();
 
@@ -396,7 +396,7 @@ public class LevelSelectMenu : MonoBehaviour {
 
         Timing.KillCoroutines(gameObject.GetInstanceID());
 
-        Timing.RunCoroutine(Typewriter(throneLvl));
+        Timing.RunCoroutine(Typewriter(throneLvl), gameObject.GetInstanceID());
 
         if (AppOptions.controls == 1) {
             btnThronePress.Focus();
@@ -473,12 +473,12 @@ public class LevelSelectMenu : MonoBehaviour {
             Vector2 textSize = renderer.MeasureString(text).RoundToInt();
             Vector2 adjusted = new Vector2(textSize.x, textSize.y);
             float fitScaleFactor = 0f;
-            // When both width and height overflow, the height ratio replaces the width ratio, even
-            // if it is the larger of the two.
+            // When both width and height overflow, the smaller of the two ratios is kept, so the
+            // text fits both.
             if (adjusted.x > dialog.Size.x) {
                 fitScaleFactor = (dialog.Size.x / adjusted.x);
             }
-            if (adjusted.y > dialog.Size.y) {
+            if (adjusted.y > dialog.Size.y && (fitScaleFactor == 0 || dialog.Size.y / adjusted.y < fitScaleFactor)) {
                 fitScaleFactor = (dialog.Size.y / adjusted.y);
             }
             if (fitScaleFactor != 0) {
