@@ -219,6 +219,29 @@ public class PotionTests : Scene
     }
 }
 
+public class ReusedPickupTests : Scene
+{
+    [Theory]
+    [InlineData(typeof(CoinPickup), false)]
+    [InlineData(typeof(PickupHeart), false)]
+    [InlineData(typeof(BigHeart), false)]
+    [InlineData(typeof(PickupScore), false)]
+    [InlineData(typeof(MayhemPotion), true)]
+    public void APickupTakenWhileBlinkingAndSpawnedAgainIsNotTakenAwayByItsOldBlink(System.Type type, bool ownRoot)
+    {
+        var w = Pickups.World();
+        var args = new object[] { null, ownRoot };
+        var prefab = (Transform)typeof(Pickups).GetMethod("Drop").MakeGenericMethod(type).Invoke(null, args);
+        type.GetField("events")?.SetValue(args[0], w.events);
+        var body = PoolBoss.SpawnInPool(prefab, Vector3.right, Quaternion.identity).GetComponentInChildren<BoxCollider2D>();
+        StandIn.Run((float)type.GetField("lifeTimer").GetValue(args[0]) + 0.35f);
+        Pickups.Enter(body, w.player);
+        var again = PoolBoss.SpawnInPool(prefab, Vector3.left, Quaternion.identity);
+        StandIn.Run(1.3f);
+        Assert.True(again.gameObject.activeSelf);
+    }
+}
+
 public class TrapTests : Scene
 {
     static Collider2D Body(string name, string tag) => Add<CircleCollider2D>(name, tag);

@@ -50,6 +50,11 @@ public class BigHeart : MonoBehaviour
 		}
 	}
 
+	private void OnDespawned()
+	{
+		Timing.KillCoroutines(gameObject.GetInstanceID());
+	}
+
 	private IEnumerator<float> BossCollect()
 	{
 		GetComponent<BoxCollider2D> ().enabled = false;
@@ -63,7 +68,7 @@ public class BigHeart : MonoBehaviour
 		if (timer <= 0 && !blinking)
 		{
 			blinking = true;
-			Timing.RunCoroutine(Blink());
+			Timing.RunCoroutine(Blink(), gameObject.GetInstanceID());
 		}
 	}
 

@@ -74,13 +74,18 @@ public class CoinPickup : MonoBehaviour
 		}
 	}
 
+	private void OnDespawned()
+	{
+		Timing.KillCoroutines(gameObject.GetInstanceID());
+	}
+
 	private void Update()
 	{
 		timer -= Time.deltaTime;
 		if (timer <= 0 && !blinking)
 		{
 			blinking = true;
-			Timing.RunCoroutine(Blink());
+			Timing.RunCoroutine(Blink(), gameObject.GetInstanceID());
 		}
 	}
 

@@ -92,6 +92,11 @@ public class MayhemPotion : MonoBehaviour
         }
     }
 
+    void OnDespawned()
+    {
+        Timing.KillCoroutines(gameObject.GetInstanceID());
+    }
+
     void Update()
     {
         // Unlike the other potion, nothing pauses this timer in the tutorial.
@@ -99,7 +104,7 @@ public class MayhemPotion : MonoBehaviour
         if (timer <= 0 && !blinking)
         {
             blinking = true;
-            Timing.RunCoroutine(Blink());
+            Timing.RunCoroutine(Blink(), gameObject.GetInstanceID());
         }
     }
 

@@ -45,13 +45,18 @@ public class PickupHeart : MonoBehaviour
         sr.color = startColor;
     }
 
+    void OnDespawned()
+    {
+        Timing.KillCoroutines(gameObject.GetInstanceID());
+    }
+
     // Update is called once per frame
     void Update()
     {
         timer -= Time.deltaTime;
         if (timer <= 0 && !blinking) {
             blinking = true;
-            Timing.RunCoroutine(Blink());
+            Timing.RunCoroutine(Blink(), gameObject.GetInstanceID());
         }
     }
 

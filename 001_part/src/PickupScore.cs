@@ -54,6 +54,11 @@ public class PickupScore : MonoBehaviour
         blinking = false;
     }
 
+    void OnDespawned()
+    {
+        Timing.KillCoroutines(gameObject.GetInstanceID());
+    }
+
     void Update()
 	{
         timer -= Time.deltaTime;
@@ -61,7 +66,7 @@ public class PickupScore : MonoBehaviour
 		if (timer <= 0 && !blinking)
 		{
             blinking = true;
-			Timing.RunCoroutine(Blink());
+			Timing.RunCoroutine(Blink(), gameObject.GetInstanceID());
 		}
 
 	}
