@@ -339,9 +339,10 @@ public class TrapTests : Scene
         Assert.Equal(0, PoolBoss.PrefabSpawnedCount(prefab));
         Assert.False(trap.bombAnim.enabled);
 
-        // Spawned again, it is armed again.
+        // Spawned again, it is armed again, and its breakable part can be broken again.
         Assert.Same(trap.transform, PoolBoss.SpawnInPool(prefab, Vector3.zero, Quaternion.identity));
         Assert.True(trap.box.enabled && trap.bombAnim.enabled && trap.bombSR.enabled);
+        Assert.True(trap.ts.breakCollider.enabled);
     }
 
     [Fact]

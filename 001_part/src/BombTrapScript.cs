@@ -35,6 +35,7 @@ public class BombTrapScript : MonoBehaviour {
 		bombAnim.SetTrigger ("ResetToIdle");
 		explosion.GetComponent<CircleCollider2D> ().enabled = true;
 		bombSR.enabled = true;
+		ts.Setup ();
 	}
 
 	public void Setup(){
@@ -44,6 +45,7 @@ public class BombTrapScript : MonoBehaviour {
 		DLog.Log (""+sr.color);	
 		explosion.GetComponent<CircleCollider2D> ().enabled = true;
 		bombSR.enabled = true;
+		ts.Setup ();
 	}
 
 	void OnDespawned(){
