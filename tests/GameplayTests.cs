@@ -392,6 +392,18 @@ public class BreakableTests : Scene
     }
 
     [Fact]
+    public void AHitPushesThePlayerAwayFromTheUrnWhereverItStands()
+    {
+        var w = new PlayWorld().Start();
+        var urn = Urn(w, 1f);
+        urn.backForce = 10;
+        w.player.transform.position = new Vector3(5, 0, -2); // right of the urn at x 2
+        PlayWorld.Touch(urn.gameObject, w.sword);
+        StandIn.Step(0.02f);
+        Assert.True(w.player.GetComponent<Rigidbody2D>().velocity.x > 0f);
+    }
+
+    [Fact]
     public void AnUrnWithoutRespawnGoesBackToItsPool()
     {
         var w = new PlayWorld().Start();

@@ -132,9 +132,8 @@ public class BreakableScript : MonoBehaviour {
 			if (!deathChecked){
 				MasterAudio.PlaySoundAndForget(hitSoundName);
 			}
-			// Pushes the player by a force built from the colliding object's position and this
-			// object's position multiplied by backForce.
-			player.GetComponent<Rigidbody2D>().AddForce(coll.transform.position - (transform.position * backForce));
+			// Pushes the player away from this object, toward the colliding object, by backForce.
+			player.GetComponent<Rigidbody2D>().AddForce((coll.transform.position - transform.position) * backForce);
 		}else if (baseTime <= 0 && (coll.contacts[0].collider.tag == "Player") && PowerUpManager.isInvulnerable){
 			PoolBoss.SpawnInPool(hitFX, coll.contacts[0].point, Quaternion.identity);
 			int dmg = 1;
@@ -144,7 +143,7 @@ public class BreakableScript : MonoBehaviour {
 			if (!deathChecked){
 				MasterAudio.PlaySoundAndForget(hitSoundName);
 			}
-			player.GetComponent<Rigidbody2D>().AddForce(coll.transform.position - (transform.position * backForce));
+			player.GetComponent<Rigidbody2D>().AddForce((coll.transform.position - transform.position) * backForce);
 		}
 	}
 	
