@@ -197,6 +197,19 @@ public class PotionTests : Scene
     }
 
     [Fact]
+    public void TwoPotionsTakenInOneFlightEachLandAsThemselves()
+    {
+        var w = Pickups.World();
+        var invuln = PoolBoss.SpawnInPool(Pickups.Drop<InvulnerablePotion>(out _, true), Vector3.right, Quaternion.identity).GetComponent<InvulnerablePotion>();
+        var mayhem = PoolBoss.SpawnInPool(Pickups.Drop<MayhemPotion>(out _, true), Vector3.left, Quaternion.identity).GetComponent<MayhemPotion>();
+        StandIn.Step(0.02f);
+        Pickups.Enter(invuln, w.player);
+        Pickups.Enter(mayhem, w.player);
+        StandIn.Run(0.6f);
+        Assert.Equal(new[] { 4, 1 }, InventoryManager.heldItems);
+    }
+
+    [Fact]
     public void UntakenPotionsBlinkAndGoBackToThePoolButTheTutorialKeepsTheInvulnerableOne()
     {
         var w = Pickups.World();

@@ -404,8 +404,6 @@ public class InventoryManager : MonoBehaviour {
     /// </summary>
     public void AcquirePotion(int id, Transform location) {
         DLog.Log("Acquiring potion " + id, Color.cyan);
-        // Kept in a single field, so a second pickup during a flight overwrites it, and both
-        // completions grant the later potion.
         potionID = id;
         if (heldItems[0] == 0) {
             motionTarget = GameObject.FindGameObjectWithTag("InvTarg1").transform;
@@ -435,7 +433,7 @@ public class InventoryManager : MonoBehaviour {
 
         // The local path is built from world positions, and Catmull-Rom gives the curved flight.
         // Completion grants the effect via events.
-        heartItem.transform.DOLocalPath(path, travelTime, PathType.CatmullRom, PathMode.Ignore, 10, Color.green).OnComplete(PickupAtDestinationPotion);
+        heartItem.transform.DOLocalPath(path, travelTime, PathType.CatmullRom, PathMode.Ignore, 10, Color.green).OnComplete(() => PickupAtDestinationPotion(id));
     }
 
     public void AcquireCoinOrScore(Transform location, bool isCoin, int val = 0) {
@@ -469,7 +467,7 @@ public class InventoryManager : MonoBehaviour {
             path[0] = new Vector3(halfway.x, halfway.y + yVariance, halfway.z);
             path[1] = itemSlot.transform.position;
 
-            // isCoin and val are captured per call, unlike the potion's shared potionID.
+            // isCoin and val are captured per call, as the potion's id is.
             heartItem.transform.DOLocalPath(path, travelTime, PathType.CatmullRom, PathMode.Ignore, 10, Color.green).OnComplete(() => PickupAtDestinationCoin(isCoin, val));
         } catch (System.Exception ex) {
             DLog.Log("Exception caught: " + ex);
@@ -547,12 +545,12 @@ public class InventoryManager : MonoBehaviour {
         }
     }
 
-    private void PickupAtDestinationPotion() {
+    private void PickupAtDestinationPotion(int id) {
         MasterAudio.PlaySoundAndForget("Item - Potion Collect 01");
         DLog.Log("PickupAtDestination()");
         // Potion id is converted to an event, whose handler adds item key id+1. Ids outside 0 to 5
         // grant nothing but still despawn.
-        switch (potionID) {
+        switch (id) {
             case 0:
                 events.MayhemGain(1);
                 break;
