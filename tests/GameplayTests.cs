@@ -259,6 +259,29 @@ public class PowerUpTests : Scene
     }
 
     [Fact]
+    public void ASecondInvulnerabilityPotionKeepsItOnUntilItsOwnEnd()
+    {
+        var w = Pickups.World();
+        var prefab = Pickups.Drop<InvulnerablePotion>(out _, true);
+        var potions = new[] { PoolBoss.SpawnInPool(prefab, Vector3.right, Quaternion.identity), PoolBoss.SpawnInPool(prefab, Vector3.left, Quaternion.identity) };
+        StandIn.Step(0.02f);
+        foreach (var p in potions) { Pickups.Enter(p, w.player); StandIn.Run(0.6f); }
+        GameplayManager.inGame = true;
+        InputManager.ActiveDevice = new InputDevice();
+        foreach (var button in new[] { InputControlType.Action2, InputControlType.Action3 })
+        {
+            InputManager.ActiveDevice.SetControl(button, true);
+            StandIn.Step(0.02f);
+            InputManager.ActiveDevice.SetControl(button, false);
+            StandIn.Run(5f);
+        }
+        StandIn.Run(1f); // 11 s after the first, 6 s after the second
+        Assert.True(PowerUpManager.isInvulnerable && w.rs.isInvulnerable);
+        StandIn.Run(5f);
+        Assert.False(PowerUpManager.isInvulnerable || w.rs.isInvulnerable);
+    }
+
+    [Fact]
     public void BulletTimeSlowsTimeAndRestoresIt()
     {
         var w = new PlayWorld().Start();

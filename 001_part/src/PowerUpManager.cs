@@ -14,7 +14,7 @@ public class PowerUpManager : MonoBehaviour {
 
     /// <summary>
     /// Static, so it is shared by every instance; it is set only while an invulnerability run is
-    /// active and cleared when its countdown reaches zero.
+    /// active and cleared when the last running countdown reaches zero.
     /// </summary>
     public static bool isInvulnerable = false;
 
@@ -87,6 +87,7 @@ public class PowerUpManager : MonoBehaviour {
 
     public float invulnTime = 1.4f;
     bool invulnWindDown;
+    int invulnRuns;
 
     [SoundGroupAttribute]
     public string soundInvulnLoop;
@@ -515,9 +516,9 @@ public class PowerUpManager : MonoBehaviour {
         Timing.RunCoroutine(InvulnSounds(), gameObject.GetInstanceID());
 
         isInvulnerable = true;
-        // EngageInvulnerability is called again when the countdown ends, so it is expected to
-        // toggle the sword's state.
-        sword.EngageInvulnerability();
+        // EngageInvulnerability toggles the sword's state, so the first of overlapping runs turns
+        // it on and the last one to end turns it off.
+        if (invulnRuns++ == 0) sword.EngageInvulnerability();
         bool ending = false;
         Transform spawnEffect = PoolBoss.Spawn(invulnFX.transform, player.transform.position, Quaternion.identity, player.transform);
         ParticleSystem[] ps = spawnEffect.GetComponentsInChildren<ParticleSystem>();
@@ -537,9 +538,12 @@ public class PowerUpManager : MonoBehaviour {
                 {
                     ps[i].enableEmission = false;
                 }
-                isInvulnerable = false;
-                StopInvulnSounds();
-                sword.EngageInvulnerability();
+                if (--invulnRuns == 0)
+                {
+                    isInvulnerable = false;
+                    StopInvulnSounds();
+                    sword.EngageInvulnerability();
+                }
             }
             time -= Time.deltaTime;
 
@@ -553,7 +557,7 @@ public class PowerUpManager : MonoBehaviour {
         // The loop sound is fully stopped and the effect despawned after the fade started in
         // StopInvulnSounds.
         yield return Timing.WaitForSeconds(1.0f);
-        MasterAudio.StopAllOfSound(soundInvulnLoop);
+        if (invulnRuns == 0) MasterAudio.StopAllOfSound(soundInvulnLoop);
         PoolBoss.Despawn(spawnEffect);
         yield return Timing.WaitForOneFrame;
     }
