@@ -18,7 +18,7 @@ public class ProximitySpikeTrap : MonoBehaviour {
 	
 	void OnTriggerEnter2D(Collider2D coll){
 		if (coll.transform.tag == "Player" && !triggered) {
-			MasterAudio.PlaySound3DAtTransformAndForget(spikesOutSound, null);
+			MasterAudio.PlaySound3DAtTransformAndForget(spikesOutSound, transform);
 			triggered = true;
 			anim.SetTrigger("SpikeTriggered");
         }
@@ -26,7 +26,7 @@ public class ProximitySpikeTrap : MonoBehaviour {
 	
 	void OnTriggerExit2D(Collider2D coll){
 		if (coll.transform.tag == "Player" && triggered) {
-			MasterAudio.PlaySound3DAtTransformAndForget(spikesInSound, null);
+			MasterAudio.PlaySound3DAtTransformAndForget(spikesInSound, transform);
 			triggered = false;
 			anim.SetTrigger("SpikeReset");
         }	
