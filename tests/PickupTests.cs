@@ -197,6 +197,19 @@ public class PotionTests : Scene
     }
 
     [Fact]
+    public void TwoPotionsTakenInOneFlightEachLandAsThemselves()
+    {
+        var w = Pickups.World();
+        var invuln = PoolBoss.SpawnInPool(Pickups.Drop<InvulnerablePotion>(out _, true), Vector3.right, Quaternion.identity).GetComponent<InvulnerablePotion>();
+        var mayhem = PoolBoss.SpawnInPool(Pickups.Drop<MayhemPotion>(out _, true), Vector3.left, Quaternion.identity).GetComponent<MayhemPotion>();
+        StandIn.Step(0.02f);
+        Pickups.Enter(invuln, w.player);
+        Pickups.Enter(mayhem, w.player);
+        StandIn.Run(0.6f);
+        Assert.Equal(new[] { 4, 1 }, InventoryManager.heldItems);
+    }
+
+    [Fact]
     public void UntakenPotionsBlinkAndGoBackToThePoolButTheTutorialKeepsTheInvulnerableOne()
     {
         var w = Pickups.World();
@@ -216,6 +229,29 @@ public class PotionTests : Scene
         Tutorial.inTutorial = false;
         StandIn.Run(7f);
         Assert.False(invuln.gameObject.activeSelf);
+    }
+}
+
+public class ReusedPickupTests : Scene
+{
+    [Theory]
+    [InlineData(typeof(CoinPickup), false)]
+    [InlineData(typeof(PickupHeart), false)]
+    [InlineData(typeof(BigHeart), false)]
+    [InlineData(typeof(PickupScore), false)]
+    [InlineData(typeof(MayhemPotion), true)]
+    public void APickupTakenWhileBlinkingAndSpawnedAgainIsNotTakenAwayByItsOldBlink(System.Type type, bool ownRoot)
+    {
+        var w = Pickups.World();
+        var args = new object[] { null, ownRoot };
+        var prefab = (Transform)typeof(Pickups).GetMethod("Drop").MakeGenericMethod(type).Invoke(null, args);
+        type.GetField("events")?.SetValue(args[0], w.events);
+        var body = PoolBoss.SpawnInPool(prefab, Vector3.right, Quaternion.identity).GetComponentInChildren<BoxCollider2D>();
+        StandIn.Run((float)type.GetField("lifeTimer").GetValue(args[0]) + 0.35f);
+        Pickups.Enter(body, w.player);
+        var again = PoolBoss.SpawnInPool(prefab, Vector3.left, Quaternion.identity);
+        StandIn.Run(1.3f);
+        Assert.True(again.gameObject.activeSelf);
     }
 }
 
@@ -316,9 +352,10 @@ public class TrapTests : Scene
         Assert.Equal(0, PoolBoss.PrefabSpawnedCount(prefab));
         Assert.False(trap.bombAnim.enabled);
 
-        // Spawned again, it is armed again.
+        // Spawned again, it is armed again, and its breakable part can be broken again.
         Assert.Same(trap.transform, PoolBoss.SpawnInPool(prefab, Vector3.zero, Quaternion.identity));
         Assert.True(trap.box.enabled && trap.bombAnim.enabled && trap.bombSR.enabled);
+        Assert.True(trap.ts.breakCollider.enabled);
     }
 
     [Fact]
