@@ -70,6 +70,22 @@ public class MenuFlowTests : Scene
     }
 
     [Fact]
+    public void TheControlMenuGoesBackToThePadWhenTheControllerLeaves()
+    {
+        var w = new MenuWorld();
+        var menu = MenuWorld.Fill(w.chars.gameObject.AddComponent<NewControlMenu>());
+        StandIn.Step(0.02f);
+        menu.OnVpadPress();
+        Input.joystickNames = new[] { "Pad" };
+        menu.ControllerConnected();
+        Assert.Equal(1, AppOptions.controls);
+        Input.joystickNames = new[] { "" };
+        menu.ControllerDisconnected();
+        Assert.Equal(3, AppOptions.controls);
+        Assert.True(menu.vpadSprite.IsVisible && !menu.joystickSprite.IsVisible && !menu.joystickButton.IsInteractive);
+    }
+
+    [Fact]
     public void ModeLoadsTheSavedModeAndTakesCampaignOrEndless()
     {
         SPrefs.SetInt("DefaultMode", 2);

@@ -260,7 +260,7 @@ public class NewControlMenu : MonoBehaviour {
 		tiltButton.IsInteractive = false;
 		tiltSprite.IsVisible = true;
 		joystickButton.IsVisible = true;
-		joystickButton.IsInteractive = true;
+		joystickButton.IsInteractive = CheckForController ();
 		joystickSprite.IsVisible = false;
 		vpadButton.IsVisible = true;
 		vpadButton.IsInteractive = true;
@@ -297,7 +297,7 @@ public class NewControlMenu : MonoBehaviour {
 		tiltButton.IsInteractive = true;
 		tiltSprite.IsVisible = false;
 		joystickButton.IsVisible = true;
-		joystickButton.IsInteractive = true;
+		joystickButton.IsInteractive = CheckForController ();
 		joystickSprite.IsVisible = false;
 		if (!contButton) {
 			contButtonIn.Play ();
@@ -326,7 +326,7 @@ public class NewControlMenu : MonoBehaviour {
 		tiltButton.IsInteractive = true;
 		tiltSprite.IsVisible = false;
 		joystickButton.IsVisible = true;
-		joystickButton.IsInteractive = true;
+		joystickButton.IsInteractive = CheckForController ();
 		joystickSprite.IsVisible = false;
 		vpadButton.IsVisible = true;
 		vpadButton.IsInteractive = true;
@@ -501,7 +501,7 @@ public class NewControlMenu : MonoBehaviour {
 		joystickButton.IsVisible = false;
 		joystickButton.IsInteractive = false;
 		joystickSprite.IsVisible = true;
-		SPrefs.SetInt ("DefaultControls", 1);
+		SPrefs.SetInt ("DefaultControls", 0);
 		AppOptions.controlsSet = true;
 		AppOptions.controls = 1;
 		vpadButton.State = dfButton.ButtonState.Disabled;
@@ -526,16 +526,17 @@ public class NewControlMenu : MonoBehaviour {
 		tiltButton.IsInteractive = true;
 		//check default controls, if not switch to the next chosen
 		if (SPrefs.HasKey ("DefaultControls")) {
-			// Only stored values 2 and 3 switch the selection. Other values leave it as is.
+			// Stored tilt (1) and vpad (2) are selected again; a stored joystick (0) falls back to the vpad.
 			int controlType = SPrefs.GetInt ("DefaultControls");
 			switch (controlType) {
 			case 1:
+				OnTiltPress ();
 				break;
 			case 2:
 				OnVpadPress ();
 				break;
-			case 3:
-				OnTiltPress ();
+			case 0:
+				OnVpadPress ();
 				break;
 			default:
 				break;
