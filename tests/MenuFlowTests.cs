@@ -53,12 +53,13 @@ public class MenuFlowTests : Scene
         Input.joystickNames = new[] { "" };
         w.chars.ControllerDisconnected();
         Assert.True(w.chars.vpadButton.IsInteractive && !w.chars.joystickButton.IsInteractive);
+        Assert.Equal(2, AppOptions.controls);
 
         var menu = w.chars.gameObject.AddComponent<NewControlMenu>();
         MenuWorld.Fill(menu).mainScript = w.mm;
         StandIn.Step(0.02f);
         menu.ControlMenuIn2();
-        Assert.True(menu.labelVpad.IsVisible && menu.vpadSprite.IsVisible);
+        Assert.True(menu.labelTilt.IsVisible && menu.tiltSprite.IsVisible);
         menu.OnTiltPress();
         Assert.Equal(2, AppOptions.controls);
         Assert.Equal(1, SPrefs.GetInt("DefaultControls"));
@@ -67,6 +68,35 @@ public class MenuFlowTests : Scene
         Assert.False(menu.tiltButton.IsInteractive);
         menu.ControllerDisconnected();
         Assert.True(menu.tiltButton.IsInteractive && !menu.joystickButton.IsInteractive);
+    }
+
+    [Fact]
+    public void ReopenedControlsKeepTheLastChoiceAndASavedJoystickFallsBackToThePadWhenTheControllerLeaves()
+    {
+        var w = new MenuWorld();
+        AppOptions.bGenderSet = true;
+        Input.joystickNames = new[] { "Pad" };
+        w.chars.ControlMenuIn();
+        Assert.True(MenuWorld.Until(() => AppOptions.controlsSet));
+        void Reopen(bool joystick)
+        {
+            w.chars.OnBackButtonHit();
+            Assert.True(MenuWorld.Until(() => w.mm.mmState == mainMenuState.gender && w.chars.maleSprite.IsVisible && w.chars.femaleButton.IsVisible));
+            w.chars.OnContButtonHit();
+            Assert.True(MenuWorld.Until(() => w.mm.mmState == mainMenuState.controls && w.chars.joystickSprite.IsVisible == joystick && w.chars.vpadSprite.IsVisible != joystick));
+        }
+        w.chars.OnJoystickPress();
+        Reopen(true);
+        Assert.Equal(1, AppOptions.controls);
+        w.chars.OnVpadPress();
+        Reopen(false);
+        Assert.Equal(3, AppOptions.controls);
+
+        w.chars.OnJoystickPress();
+        Input.joystickNames = new[] { "" };
+        w.chars.ControllerDisconnected();
+        Assert.Equal(3, AppOptions.controls);
+        Assert.True(w.chars.vpadSprite.IsVisible && !w.chars.joystickButton.IsInteractive);
     }
 
     [Fact]

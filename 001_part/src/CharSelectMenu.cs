@@ -819,9 +819,15 @@ public class CharSelectMenu : MonoBehaviour {
 		// touch pad is selected.
 		if(SPrefs.HasKey("DefaultControls") == true) {
 			DLog.Log("DefaultControls found: " + SPrefs.GetInt("DefaultControls"));
-			// A saved value not listed here selects nothing beyond the button states set above.
+			// A saved value not listed here selects nothing beyond the button states set above. A
+			// saved joystick falls back to touch pad while no controller is present.
 			switch(SPrefs.GetInt("DefaultControls")) {
 				case 0:
+				if(CheckForController()) {
+					PreviousSelection(joystickButton, joystickSprite, ctrlTextLabel);
+					JoyPressDefault();
+					break;
+				}
 				PreviousSelection(vpadButton, vpadSprite, ctrlTextLabel);
 				vpadPressDefault();
 				break;
@@ -1019,6 +1025,7 @@ public class CharSelectMenu : MonoBehaviour {
 	}
 
 	private void TiltPressDefault() {
+		SPrefs.SetInt("DefaultControls", 1);
 		AppOptions.controlsSet = true;
 
 		//Tween out other visible things
@@ -1076,6 +1083,7 @@ public class CharSelectMenu : MonoBehaviour {
 	}
 
 	private void vpadPressDefault() {
+		SPrefs.SetInt("DefaultControls", 2);
 		AppOptions.controlsSet = true;
 
 		// Must run before AppOptions.controls is set to 3 further down.
@@ -1370,18 +1378,18 @@ public class CharSelectMenu : MonoBehaviour {
 		tiltButton.State = dfButton.ButtonState.Default;
 		vpadButton.IsInteractive = true;
 		tiltButton.IsInteractive = true;
-		// Value 1 leaves the current selection as it is. Value 2 reselects touch pad and 3
-		// reselects tilt, each with a click sound.
+		// Value 1 reselects tilt and 2 touch pad; a saved joystick (0) falls back to touch pad, each
+		// with a click sound.
 		if(SPrefs.HasKey("DefaultControls") == true) {
 			switch(SPrefs.GetInt("DefaultControls")) {
 				case 1:
-				//On mobile
+				OnTiltPress();
 				break;
 				case 2:
 				OnVpadPress();
 				break;
-				case 3:
-				OnTiltPress();
+				case 0:
+				OnVpadPress();
 				break;
 			}
 		}
