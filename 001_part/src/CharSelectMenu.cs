@@ -1401,6 +1401,7 @@ public class CharSelectMenu : MonoBehaviour {
 		// repeated fits do not shrink the text again and again.
 		if(origTextScale == 0 || (dialog != lastLabel)) {
 			origTextScale = dialog.TextScale;
+			lastLabel = dialog;
 		} else {
 			dialog.TextScale = origTextScale;
 		}

@@ -553,6 +553,7 @@ public class NewControlMenu : MonoBehaviour {
 		// reset before measuring, so repeated shrinking does not compound.
 		if (origTextScale == 0 || dialog != lastLabel) {
 			origTextScale = dialog.TextScale;
+			lastLabel = dialog;
 		} else {
 			dialog.TextScale = origTextScale;
 		}
