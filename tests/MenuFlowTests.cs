@@ -184,6 +184,29 @@ public class MenuFlowTests : Scene
     }
 
     [Fact]
+    public void AnotherAbilityChosenAfterTheUnlockPanelStopsTheDemoThatCameBackWithIt()
+    {
+        SPrefs.SetInt("ShotUnlock", 1);
+        var w = new MenuWorld();
+        var a = w.ability;
+        a.blockDisabled.ClickTarget = a.unlockExitBtn.ClickTarget = a;
+        a.blockDisabled.ClickMethod = "DisabledBlock"; a.unlockExitBtn.ClickMethod = "DismissUnlock";
+        w.mm.mmState = mainMenuState.ability;
+        a.BringInAbilities();
+        Assert.True(MenuWorld.Until(() => a.contButton && a.blockDisabled.IsVisible));
+        a.blockDisabled.DoClick();
+        Assert.True(a.unlockSprite.IsVisible);
+        int bolts = PoolBoss.PrefabSpawnedCount(a.boltPrefab);
+        a.unlockExitBtn.DoClick();
+        Assert.True(MenuWorld.Until(() => PoolBoss.PrefabSpawnedCount(a.boltPrefab) > bolts));
+        a.shotButton.DoClick();
+        bolts = PoolBoss.PrefabSpawnedCount(a.boltPrefab);
+        Assert.True(MenuWorld.Until(() => PoolBoss.PrefabSpawnedCount(a.shotPrefab) > 0));
+        MenuWorld.Until(() => false, 5f);
+        Assert.Equal(bolts, PoolBoss.PrefabSpawnedCount(a.boltPrefab));
+    }
+
+    [Fact]
     public void AFinalButtonResetsTheGameAndTheMainMenuComesBackForANextGameAtLevelOneWithNoScore()
     {
         var w = new MenuWorld();

@@ -969,6 +969,7 @@ public class AbilityMenu : MonoBehaviour
 			ButtonsInteractive();
 			DLog.Log("Coming out of purchase menu and playerspecial: " + AppOptions.playerSpecial, Color.magenta);
 			purchaseOut = false;
+			demoRunning = true;
 			// Returning from purchase, the saved ability's demo starts here and the selection is
 			// saved again. For bolt, the selected sprite name is not changed.
 			switch (AppOptions.playerSpecial)
