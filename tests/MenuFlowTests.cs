@@ -207,6 +207,36 @@ public class MenuFlowTests : Scene
     }
 
     [Fact]
+    public void AnAbilityAQuestUnlockedShowsItsOwnSpriteWhenChosenInTheNextGamesMenu()
+    {
+        var w = new MenuWorld();
+        var a = w.ability;
+        a.shotEnStr = "Shot"; a.shotDisStr = "ShotLocked";
+        AppOptions.endless = AppOptions.TutorialSkip = true;
+        w.mm.mmState = mainMenuState.ability;
+        a.BringInAbilities();
+        Assert.True(MenuWorld.Until(() => a.contButton && a.shotDisabled.IsVisible));
+        w.chars.OnContButtonHit();
+        Assert.True(MenuWorld.Until(() => w.unlocks.questStartBackground.IsVisible));
+        w.unlocks.questStartBackground.DoClick();
+        Assert.True(MenuWorld.Until(() => GameplayManager.inGame && w.endless.enemyNumbers == 4));
+        var bike = StandIn.Objects.First(g => g.activeInHierarchy && g.GetComponent<BikeAI>() != null);
+        w.ph.hscript.hp = 1;
+        w.ph.SendMessage("OnCollisionEnter2D", new Collision2D(w.ph.gameObject, bike));
+        Assert.True(MenuWorld.Until(() => w.unlocks.questStartBackground.IsVisible, 20f));
+        w.unlocks.questStartBackground.DoClick();
+        Assert.True(MenuWorld.Until(() => w.score.finalButtons[1].IsVisible));
+        w.score.finalButtons[1].DoClick();
+
+        w.mm.mmState = mainMenuState.ability;
+        a.BringInAbilities();
+        Assert.True(MenuWorld.Until(() => a.contButton && a.shotButton.IsVisible));
+        a.shotButton.DoClick();
+        Assert.True(a.shotSprite.IsVisible);
+        Assert.Equal("Shot", a.shotSprite.SpriteName);
+    }
+
+    [Fact]
     public void AFinalButtonResetsTheGameAndTheMainMenuComesBackForANextGameAtLevelOneWithNoScore()
     {
         var w = new MenuWorld();

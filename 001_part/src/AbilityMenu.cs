@@ -471,13 +471,15 @@ public class AbilityMenu : MonoBehaviour
 		boltSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
 		yield return Timing.WaitForSeconds(buttonDelayTime);
-		// This shows the disabled sprite when the stored unlock flag is false. AbilityLocked
-		// returns the flag itself, and true means unlocked.
+		// This shows the disabled sprite when the stored unlock flag is false, and the enabled one
+		// otherwise. AbilityLocked returns the flag itself, and true means unlocked.
 		if (!AbilityLocked("BlockUnlock"))
 		{
 			DLog.Log("Block sprite locked");
 			blockSprite.SpriteName = blockDisStr;
 		}
+		else
+			blockSprite.SpriteName = blockEnStr;
 		blockSprite.transform.DOScale(Vector3.zero, buttonScaleUpTime).From().OnComplete(VisibleBlock);
 		blockSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
@@ -486,6 +488,8 @@ public class AbilityMenu : MonoBehaviour
 		{
 			bombSprite.SpriteName = bombDisStr;
 		}
+		else
+			bombSprite.SpriteName = bombEnStr;
 		bombSprite.transform.DOScale(Vector3.zero, buttonScaleUpTime).From().OnComplete(VisibleBomb);
 		bombSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
@@ -494,6 +498,8 @@ public class AbilityMenu : MonoBehaviour
 		{
 			shotSprite.SpriteName = shotDisStr;
 		}
+		else
+			shotSprite.SpriteName = shotEnStr;
 		shotSprite.transform.DOScale(Vector3.zero, buttonScaleUpTime).From().OnComplete(VisibleShot);
 		shotSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
@@ -502,6 +508,8 @@ public class AbilityMenu : MonoBehaviour
 		{
 			dashSprite.SpriteName = dashDisStr;
 		}
+		else
+			dashSprite.SpriteName = dashEnStr;
 		dashSprite.transform.DOScale(Vector3.zero, buttonScaleUpTime).From().OnComplete(VisibleDash);
 		dashSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
@@ -510,6 +518,8 @@ public class AbilityMenu : MonoBehaviour
 		{
 			teleportSprite.SpriteName = teleDisStr;
 		}
+		else
+			teleportSprite.SpriteName = teleEnStr;
 		teleportSprite.transform.DOScale(Vector3.zero, buttonScaleUpTime).From().OnComplete(VisibleTeleport);
 		teleportSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
