@@ -1038,7 +1038,7 @@ public class AbilityMenu : MonoBehaviour
 	public void OnBlockHit()
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 1);
@@ -1061,7 +1061,7 @@ public class AbilityMenu : MonoBehaviour
 	public void OnBoltHit()
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 2);
@@ -1087,7 +1087,7 @@ public class AbilityMenu : MonoBehaviour
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
 		DLog.Log("Bomb button hit");
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 4);
@@ -1111,7 +1111,7 @@ public class AbilityMenu : MonoBehaviour
 	public void OnShotHit()
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 3);
@@ -1134,7 +1134,7 @@ public class AbilityMenu : MonoBehaviour
 	public void OnDashHit()
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 5);
@@ -1157,7 +1157,7 @@ public class AbilityMenu : MonoBehaviour
 	public void OnTeleportHit()
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 6);
