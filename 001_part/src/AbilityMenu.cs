@@ -847,6 +847,7 @@ public class AbilityMenu : MonoBehaviour
 		yield return Timing.WaitForOneFrame;
 		unlockMan.BringInStartUnlocks();
 		float timer = questWaitTime;
+		skipQuests = false;
 		skippable = true;
 		// The quest presentation shows for questWaitTime seconds unless it is skipped earlier by
 		// touch (skipQuests) or by skipQuestPresentation.
