@@ -53,12 +53,13 @@ public class MenuFlowTests : Scene
         Input.joystickNames = new[] { "" };
         w.chars.ControllerDisconnected();
         Assert.True(w.chars.vpadButton.IsInteractive && !w.chars.joystickButton.IsInteractive);
+        Assert.Equal(2, AppOptions.controls);
 
         var menu = w.chars.gameObject.AddComponent<NewControlMenu>();
         MenuWorld.Fill(menu).mainScript = w.mm;
         StandIn.Step(0.02f);
         menu.ControlMenuIn2();
-        Assert.True(menu.labelVpad.IsVisible && menu.vpadSprite.IsVisible);
+        Assert.True(menu.labelTilt.IsVisible && menu.tiltSprite.IsVisible);
         menu.OnTiltPress();
         Assert.Equal(2, AppOptions.controls);
         Assert.Equal(1, SPrefs.GetInt("DefaultControls"));
@@ -67,6 +68,51 @@ public class MenuFlowTests : Scene
         Assert.False(menu.tiltButton.IsInteractive);
         menu.ControllerDisconnected();
         Assert.True(menu.tiltButton.IsInteractive && !menu.joystickButton.IsInteractive);
+    }
+
+    [Fact]
+    public void ReopenedControlsKeepTheLastChoiceAndASavedJoystickFallsBackToThePadWhenTheControllerLeaves()
+    {
+        var w = new MenuWorld();
+        AppOptions.bGenderSet = true;
+        Input.joystickNames = new[] { "Pad" };
+        w.chars.ControlMenuIn();
+        Assert.True(MenuWorld.Until(() => AppOptions.controlsSet));
+        void Reopen(bool joystick)
+        {
+            w.chars.OnBackButtonHit();
+            Assert.True(MenuWorld.Until(() => w.mm.mmState == mainMenuState.gender && w.chars.maleSprite.IsVisible && w.chars.femaleButton.IsVisible));
+            w.chars.OnContButtonHit();
+            Assert.True(MenuWorld.Until(() => w.mm.mmState == mainMenuState.controls && w.chars.joystickSprite.IsVisible == joystick && w.chars.vpadSprite.IsVisible != joystick));
+        }
+        w.chars.OnJoystickPress();
+        Reopen(true);
+        Assert.Equal(1, AppOptions.controls);
+        w.chars.OnVpadPress();
+        Reopen(false);
+        Assert.Equal(3, AppOptions.controls);
+
+        w.chars.OnJoystickPress();
+        Input.joystickNames = new[] { "" };
+        w.chars.ControllerDisconnected();
+        Assert.Equal(3, AppOptions.controls);
+        Assert.True(w.chars.vpadSprite.IsVisible && !w.chars.joystickButton.IsInteractive);
+    }
+
+    [Fact]
+    public void TheControlMenuGoesBackToThePadWhenTheControllerLeaves()
+    {
+        var w = new MenuWorld();
+        var menu = MenuWorld.Fill(w.chars.gameObject.AddComponent<NewControlMenu>());
+        StandIn.Step(0.02f);
+        menu.OnVpadPress();
+        Input.joystickNames = new[] { "Pad" };
+        menu.ControllerConnected();
+        Assert.Equal(1, AppOptions.controls);
+        Input.joystickNames = new[] { "" };
+        menu.ControllerDisconnected();
+        Assert.Equal(3, AppOptions.controls);
+        Assert.True(menu.vpadSprite.IsVisible && !menu.joystickSprite.IsVisible && !menu.joystickButton.IsInteractive);
     }
 
     [Fact]
@@ -135,6 +181,59 @@ public class MenuFlowTests : Scene
         w.chars.OnContButtonHit();
         Assert.True(w.gm.startingGame);
         Assert.Equal(mainMenuState.ability, w.mm.mmState);
+    }
+
+    [Fact]
+    public void AnotherAbilityChosenAfterTheUnlockPanelStopsTheDemoThatCameBackWithIt()
+    {
+        SPrefs.SetInt("ShotUnlock", 1);
+        var w = new MenuWorld();
+        var a = w.ability;
+        a.blockDisabled.ClickTarget = a.unlockExitBtn.ClickTarget = a;
+        a.blockDisabled.ClickMethod = "DisabledBlock"; a.unlockExitBtn.ClickMethod = "DismissUnlock";
+        w.mm.mmState = mainMenuState.ability;
+        a.BringInAbilities();
+        Assert.True(MenuWorld.Until(() => a.contButton && a.blockDisabled.IsVisible));
+        a.blockDisabled.DoClick();
+        Assert.True(a.unlockSprite.IsVisible);
+        int bolts = PoolBoss.PrefabSpawnedCount(a.boltPrefab);
+        a.unlockExitBtn.DoClick();
+        Assert.True(MenuWorld.Until(() => PoolBoss.PrefabSpawnedCount(a.boltPrefab) > bolts));
+        a.shotButton.DoClick();
+        bolts = PoolBoss.PrefabSpawnedCount(a.boltPrefab);
+        Assert.True(MenuWorld.Until(() => PoolBoss.PrefabSpawnedCount(a.shotPrefab) > 0));
+        MenuWorld.Until(() => false, 5f);
+        Assert.Equal(bolts, PoolBoss.PrefabSpawnedCount(a.boltPrefab));
+    }
+
+    [Fact]
+    public void AnAbilityAQuestUnlockedShowsItsOwnSpriteWhenChosenInTheNextGamesMenu()
+    {
+        var w = new MenuWorld();
+        var a = w.ability;
+        a.shotEnStr = "Shot"; a.shotDisStr = "ShotLocked";
+        AppOptions.endless = AppOptions.TutorialSkip = true;
+        w.mm.mmState = mainMenuState.ability;
+        a.BringInAbilities();
+        Assert.True(MenuWorld.Until(() => a.contButton && a.shotDisabled.IsVisible));
+        w.chars.OnContButtonHit();
+        Assert.True(MenuWorld.Until(() => w.unlocks.questStartBackground.IsVisible));
+        w.unlocks.questStartBackground.DoClick();
+        Assert.True(MenuWorld.Until(() => GameplayManager.inGame && w.endless.enemyNumbers == 4));
+        var bike = StandIn.Objects.First(g => g.activeInHierarchy && g.GetComponent<BikeAI>() != null);
+        w.ph.hscript.hp = 1;
+        w.ph.SendMessage("OnCollisionEnter2D", new Collision2D(w.ph.gameObject, bike));
+        Assert.True(MenuWorld.Until(() => w.unlocks.questStartBackground.IsVisible, 20f));
+        w.unlocks.questStartBackground.DoClick();
+        Assert.True(MenuWorld.Until(() => w.score.finalButtons[1].IsVisible));
+        w.score.finalButtons[1].DoClick();
+
+        w.mm.mmState = mainMenuState.ability;
+        a.BringInAbilities();
+        Assert.True(MenuWorld.Until(() => a.contButton && a.shotButton.IsVisible));
+        a.shotButton.DoClick();
+        Assert.True(a.shotSprite.IsVisible);
+        Assert.Equal("Shot", a.shotSprite.SpriteName);
     }
 
     [Fact]

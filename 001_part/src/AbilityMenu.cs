@@ -471,13 +471,15 @@ public class AbilityMenu : MonoBehaviour
 		boltSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
 		yield return Timing.WaitForSeconds(buttonDelayTime);
-		// This shows the disabled sprite when the stored unlock flag is false. AbilityLocked
-		// returns the flag itself, and true means unlocked.
+		// This shows the disabled sprite when the stored unlock flag is false, and the enabled one
+		// otherwise. AbilityLocked returns the flag itself, and true means unlocked.
 		if (!AbilityLocked("BlockUnlock"))
 		{
 			DLog.Log("Block sprite locked");
 			blockSprite.SpriteName = blockDisStr;
 		}
+		else
+			blockSprite.SpriteName = blockEnStr;
 		blockSprite.transform.DOScale(Vector3.zero, buttonScaleUpTime).From().OnComplete(VisibleBlock);
 		blockSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
@@ -486,6 +488,8 @@ public class AbilityMenu : MonoBehaviour
 		{
 			bombSprite.SpriteName = bombDisStr;
 		}
+		else
+			bombSprite.SpriteName = bombEnStr;
 		bombSprite.transform.DOScale(Vector3.zero, buttonScaleUpTime).From().OnComplete(VisibleBomb);
 		bombSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
@@ -494,6 +498,8 @@ public class AbilityMenu : MonoBehaviour
 		{
 			shotSprite.SpriteName = shotDisStr;
 		}
+		else
+			shotSprite.SpriteName = shotEnStr;
 		shotSprite.transform.DOScale(Vector3.zero, buttonScaleUpTime).From().OnComplete(VisibleShot);
 		shotSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
@@ -502,6 +508,8 @@ public class AbilityMenu : MonoBehaviour
 		{
 			dashSprite.SpriteName = dashDisStr;
 		}
+		else
+			dashSprite.SpriteName = dashEnStr;
 		dashSprite.transform.DOScale(Vector3.zero, buttonScaleUpTime).From().OnComplete(VisibleDash);
 		dashSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
@@ -510,6 +518,8 @@ public class AbilityMenu : MonoBehaviour
 		{
 			teleportSprite.SpriteName = teleDisStr;
 		}
+		else
+			teleportSprite.SpriteName = teleEnStr;
 		teleportSprite.transform.DOScale(Vector3.zero, buttonScaleUpTime).From().OnComplete(VisibleTeleport);
 		teleportSprite.IsVisible = true;
 		MasterAudio.PlaySoundAndForget(sounds.soundMenuTweenUp);
@@ -837,6 +847,7 @@ public class AbilityMenu : MonoBehaviour
 		yield return Timing.WaitForOneFrame;
 		unlockMan.BringInStartUnlocks();
 		float timer = questWaitTime;
+		skipQuests = false;
 		skippable = true;
 		// The quest presentation shows for questWaitTime seconds unless it is skipped earlier by
 		// touch (skipQuests) or by skipQuestPresentation.
@@ -969,6 +980,7 @@ public class AbilityMenu : MonoBehaviour
 			ButtonsInteractive();
 			DLog.Log("Coming out of purchase menu and playerspecial: " + AppOptions.playerSpecial, Color.magenta);
 			purchaseOut = false;
+			demoRunning = true;
 			// Returning from purchase, the saved ability's demo starts here and the selection is
 			// saved again. For bolt, the selected sprite name is not changed.
 			switch (AppOptions.playerSpecial)
@@ -1027,7 +1039,7 @@ public class AbilityMenu : MonoBehaviour
 	public void OnBlockHit()
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 1);
@@ -1050,7 +1062,7 @@ public class AbilityMenu : MonoBehaviour
 	public void OnBoltHit()
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 2);
@@ -1076,7 +1088,7 @@ public class AbilityMenu : MonoBehaviour
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
 		DLog.Log("Bomb button hit");
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 4);
@@ -1100,7 +1112,7 @@ public class AbilityMenu : MonoBehaviour
 	public void OnShotHit()
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 3);
@@ -1123,7 +1135,7 @@ public class AbilityMenu : MonoBehaviour
 	public void OnDashHit()
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 5);
@@ -1146,7 +1158,7 @@ public class AbilityMenu : MonoBehaviour
 	public void OnTeleportHit()
 	{
 		gm.events.ContinueAvailable(ActiveMenu.Ability);
-		if (skipSound)
+		if (!skipSound)
 			MasterAudio.PlaySoundAndForget(sounds.soundButtonClickMajor);
 		skipSound = false;
 		SPrefs.SetInt("DefaultAbility", 6);
