@@ -204,6 +204,24 @@ public class BossTests : Scene, IDisposable
         Assert.True(Until(() => !k.gameObject.activeSelf, 8));
     }
 
+    [Fact]
+    public void BossKnightLeftMidChargeIsHittableAndItsNextAttackDashesBesideThePlayer()
+    {
+        player.position = new Vector3(-5, 0, 0);
+        var k = PoolBoss.SpawnInPool(BossKnightPrefab(), new Vector3(5, 0, 0), Quaternion.identity).GetComponent<BossKnight>();
+        Assert.True(Until(() => k.attackState.attacking, 3));
+        Assert.True(k.attackableMod.Invulnerable);
+        player.position = new Vector3(-15, 0, 0);
+        StandIn.Run(0.3f);
+        Assert.False(k.attackState.attacking);
+        Assert.False(k.attackableMod.Invulnerable);
+
+        // The second pattern: to its setup spot beside and above the player, then the charge there.
+        Assert.True(Until(() => k.attackState.attacking, 5));
+        StandIn.Run(3f);
+        Assert.Equal(player.position.y + k.attackState.setupOffset.y, k.transform.position.y, 1);
+    }
+
     static Transform GhostPrefab()
     {
         var b = Body("Ghost", 2, false);

@@ -136,6 +136,8 @@ public class BossKnightAttackState: MonoBehaviour, AIState {
     	ResetAttack();
         stateActive = false;
         StopAllCoroutines();
+        owner.attackableMod.StopInvulnerable();
+        flip.disableFlip = false;
         owner.losMod.StopTrackLOS();
         rigidbody2D.velocity = Vector2.zero;
         dashFX.SetActive(false);
@@ -344,6 +346,7 @@ public class BossKnightAttackState: MonoBehaviour, AIState {
 		setupDistance = Vector3.Distance(setupPosition, transform.position);
 		
     	rigidbody2D.velocity = (setupPosition - transform.position).normalized * setupDistance/setupDashSpeed* (.9f + (owner.gotHitState.healthStage/3) ); //faster at higher health
+    	yield return new WaitForSeconds(setupDashSpeed / (.9f + (owner.gotHitState.healthStage/3) ) ); //time to cover setupDistance
     	rigidbody2D.velocity = Vector2.zero; //just in case
 		yield return null;
     }
