@@ -293,7 +293,7 @@ public class BossKnightAttackState: MonoBehaviour, AIState {
     	while (timer <= (stunTime / (.9f + (owner.gotHitState.healthStage/2) ) ) ){ //stun time gets shorter at higher health
     		timer += Time.deltaTime;
     		if (owner.attackableMod.hit) //get it over with
-    			timer = stunTime; 
+    			break;
     		yield return null;
     	}
     	flip.disableFlip = false;
@@ -481,7 +481,7 @@ public class BossKnightAttackState: MonoBehaviour, AIState {
     	while (timer <= (stunTime / (.9f + (owner.gotHitState.healthStage/2) ) ) ){
     		timer += Time.deltaTime;
     		if (owner.attackableMod.hit) //get it over with
-    			timer = stunTime; 
+    			break;
     		yield return null;
     	}
     	flip.disableFlip = false;
