@@ -167,12 +167,12 @@ static class BossScene
         }
     }
 
-    /// <summary>A wall (a long box) counts only while the body moves into it, as it would be pressed against it.</summary>
+    /// <summary>A wall (a long box) counts only while the body moves into it, as it would be pressed against it, from Unity's contact offset (0.01) away.</summary>
     static bool Overlap(GameObject a, GameObject b)
     {
         if (a.tag != "Blocker")
             return Vector2.Distance(a.transform.position, b.transform.position) < Radius(a) + Radius(b);
-        var size = ((BoxCollider2D)a.GetComponent<Collider2D>()).size;
+        var size = ((BoxCollider2D)a.GetComponent<Collider2D>()).size + new Vector2(0.02f, 0.02f);
         Vector2 gap = a.transform.position - b.transform.position;
         Vector2 v = b.GetComponent<Rigidbody2D>()?.velocity ?? Vector2.zero;
         return Mathf.Abs(gap.x) < size.x / 2 + Radius(b) && Mathf.Abs(gap.y) < size.y / 2 + Radius(b) && (size.x > size.y ? gap.y * v.y : gap.x * v.x) > 0;
