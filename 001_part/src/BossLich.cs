@@ -94,6 +94,7 @@ public class BossLich : Enemy{
 		}
 	
 		EnemySpawner.okToEngage = false;
+		preserveGodMode = false;
 
 		weapon = GameObject.FindGameObjectWithTag("Weapon");
 		weaponBox = weapon.GetComponent<BoxCollider2D>();
@@ -192,7 +193,7 @@ public class BossLich : Enemy{
 			count++;
 			// If the tried offsets are all blocked, the tester moves to one of the spawner's
 			// safety spawns.
-			if (count == offsets.Length - 1) {
+			if (count == offsets.Length) {
 				Debug.Log ("Can't find a safe spot");
 				tester.position = spawner.safetySpawns [Random.Range (0, spawner.safetySpawns.Length - 1)].position;
 				break;
@@ -295,6 +296,7 @@ public class BossLich : Enemy{
 		// scale is restored, so shrinks from earlier calls do not compound.
 		if (origTextScale == 0f || dialog != lastLabel) {
 			origTextScale = dialog.TextScale;
+			lastLabel = dialog;
 		} else {
 			dialog.TextScale = origTextScale;
 		}
