@@ -503,6 +503,26 @@ public class BossTests : Scene, IDisposable
         Assert.True(Until(() => !root.gameObject.activeSelf, 3));
     }
 
+    [Fact]
+    public void TwoBossSlimesOutAtOnceBothFindAFreeSpot()
+    {
+        var minion = SlimePrefab();
+        BossSlimeAI a = BossSlimePrefab(minion), b = BossSlimePrefab(minion);
+        a.spawnTester = b.spawnTester = Tester();
+        // Two spots each, swapped by the shuffle: the first's (0, 3) is free, the second's (-3, 0) is walled.
+        a.offsets = new[] { new Vector3(3, 0, 0), new Vector3(0, 3, 0) };
+        b.offsets = new[] { new Vector3(3, 0, 0), new Vector3(-3, 0, 0) };
+        var wall = new GameObject("Wall") { layer = 8 };
+        wall.AddComponent<BoxCollider2D>();
+        wall.transform.position = new Vector3(-3, -0.4f, 0);
+        var first = PoolBoss.SpawnInPool(a.transform.parent, new Vector3(0, -20, 0), Quaternion.identity);
+        StandIn.Run(0.1f);
+        var second = PoolBoss.SpawnInPool(b.transform.parent, new Vector3(0, -20, 0), Quaternion.identity);
+        StandIn.Run(5.5f);
+        Assert.Equal(new Vector3(0, 2.6f, 0), first.position);
+        Assert.Equal(new Vector3(3, -0.4f, 0), second.position);
+    }
+
     /// <summary>Stands in the state table's states, recording the ids switched to.</summary>
     sealed class Probe : AIState
     {

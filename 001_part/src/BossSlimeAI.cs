@@ -129,6 +129,7 @@ public class BossSlimeAI : MonoBehaviour {
         }
         // Other enemies hold off until the intro finishes and sets this back to true.
         EnemySpawner.okToEngage = false;
+        preserveGodMode = false;
         warningSprite.enabled = false;
         runCoroutines = true;
         cir2d.enabled = false;
@@ -245,9 +246,9 @@ public class BossSlimeAI : MonoBehaviour {
                 break;
             }
             i++;
-            // After Length - 1 blocked tries it falls back to a safety spawn. With 5 offsets,
-            // offsets[0] through offsets[3] are tested.
-            if(i == offsets.Length - 1)
+            // After Length blocked tries it falls back to a safety spawn. With 5 offsets,
+            // offsets[0] through offsets[4] are tested.
+            if(i == offsets.Length)
             {
                 DLog.Log("Can't find a safe spot");
                 float timeFromPlayer = 999f;
@@ -271,6 +272,7 @@ public class BossSlimeAI : MonoBehaviour {
             DLog.Log("Moving position");
             PoolBoss.Despawn(tester);
             tester = PoolBoss.SpawnInPool(spawnTester, player.position + offsets[i] + spawnOffset, Quaternion.identity);
+            st = tester.GetComponent<SpawnTester>();
         }
         // The parent carries the encounter position. This transform is the sprite child, which
         // then drops from its local offset to the parent's origin.
@@ -557,6 +559,7 @@ public class BossSlimeAI : MonoBehaviour {
             if (origTextScale == 0  ||  dialog != lastLabel)
             {
                 origTextScale = dialog.TextScale;
+                lastLabel = dialog;
             }
             else
             {
