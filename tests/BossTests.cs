@@ -504,6 +504,16 @@ public class BossTests : Scene, IDisposable
     }
 
     [Fact]
+    public void BossSlimeJumpsToAboveThePlayer()
+    {
+        var boss = PoolBoss.SpawnInPool(BossSlimePrefab(SlimePrefab()).transform.parent, new Vector3(0, -20, 0), Quaternion.identity).GetComponentInChildren<BossSlimeAI>();
+        Assert.True(Until(() => boss.cir2d.enabled, 8));
+        Assert.True(Until(() => !boss.cir2d.enabled, 10));
+        StandIn.Run(0.45f);
+        Assert.True(Vector3.Distance(boss.transform.position, player.position + Vector3.up * boss.jumpHeight) < 0.5f);
+    }
+
+    [Fact]
     public void TwoBossSlimesOutAtOnceBothFindAFreeSpot()
     {
         var minion = SlimePrefab();

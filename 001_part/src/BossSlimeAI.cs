@@ -725,7 +725,7 @@ public class BossSlimeAI : MonoBehaviour {
     {
         startPos = transform.position;
         // snap to above the player        
-        newPos = new Vector3(player.position.x, player.position.y + jumpHeight, transform.localPosition.z);   
+        newPos = new Vector3(player.position.x, player.position.y + jumpHeight, transform.position.z);   
     }
     IEnumerator<float> SampleParabola()
     {
@@ -734,7 +734,7 @@ public class BossSlimeAI : MonoBehaviour {
         {
             // newPos is jumpHeight above the player. Over the same jumpTime the shadow slides
             // under the player and shrinks to nothing.
-            transform.DOLocalMove(newPos, jumpTime);
+            transform.DOMove(newPos, jumpTime);
             shadow.transform.DOMove(player.position, jumpTime);
             shadow.transform.DOScale(Vector3.zero, jumpTime);
             yield return Timing.WaitForSeconds(jumpTime);
