@@ -204,6 +204,24 @@ public class BossTests : Scene, IDisposable
         Assert.True(Until(() => !k.gameObject.activeSelf, 8));
     }
 
+    [Fact]
+    public void BossKnightLeftMidChargeIsHittableAndItsNextAttackDashesBesideThePlayer()
+    {
+        player.position = new Vector3(-5, 0, 0);
+        var k = PoolBoss.SpawnInPool(BossKnightPrefab(), new Vector3(5, 0, 0), Quaternion.identity).GetComponent<BossKnight>();
+        Assert.True(Until(() => k.attackState.attacking, 3));
+        Assert.True(k.attackableMod.Invulnerable);
+        player.position = new Vector3(-15, 0, 0);
+        StandIn.Run(0.3f);
+        Assert.False(k.attackState.attacking);
+        Assert.False(k.attackableMod.Invulnerable);
+
+        // The second pattern: to its setup spot beside and above the player, then the charge there.
+        Assert.True(Until(() => k.attackState.attacking, 5));
+        StandIn.Run(3f);
+        Assert.Equal(player.position.y + k.attackState.setupOffset.y, k.transform.position.y, 1);
+    }
+
     static Transform GhostPrefab()
     {
         var b = Body("Ghost", 2, false);
@@ -363,6 +381,35 @@ public class BossTests : Scene, IDisposable
         Assert.Equal(new[] { 3 }, bossKills);
     }
 
+    [Fact]
+    public void BossLichTriesItsLastSpotAndASecondIntroLeavesGodModeAndItsCaptionAsTheyWere()
+    {
+        var prefab = LichPrefab();
+        // Two spots: the shuffle swaps them, so the walled one on the left is tried first.
+        prefab.GetComponent<BossLich>().offsets = new[] { new Vector3(3, 0, 0), new Vector3(-3, 0, 0) };
+        var wall = new GameObject("Wall") { layer = 8 };
+        wall.AddComponent<BoxCollider2D>();
+        wall.transform.position = new Vector3(-3, -0.4f, 0);
+        // Its caption, "intro", is 40 wide at 16 px: one size down, 15 px, fits.
+        var label = GameObject.FindGameObjectWithTag("BossLabel").GetComponent<dfLabel>();
+        label.Size = new Vector2(37.75f, 32);
+        AppOptions.isGodMode = true;
+        var lich = PoolBoss.SpawnInPool(prefab, new Vector3(0, -20, 0), Quaternion.identity).GetComponent<BossLich>();
+        StandIn.Run(7.5f);
+        Assert.Equal(new Vector3(3, -0.4f, 0), lich.transform.position);
+        StandIn.Run(1.5f);
+        Assert.True(AppOptions.isGodMode);
+        Assert.Equal(15 / 16f, label.TextScale);
+
+        AppOptions.isGodMode = false;
+        lich.healthMod.RegisterDamage(6);
+        Assert.True(Until(() => !lich.gameObject.activeSelf, 8));
+        PoolBoss.SpawnInPool(prefab, new Vector3(0, -20, 0), Quaternion.identity);
+        StandIn.Run(9f);
+        Assert.False(AppOptions.isGodMode);
+        Assert.Equal(15 / 16f, label.TextScale);
+    }
+
     static Transform SlimePrefab()
     {
         var go = StandIn.Prefab(new GameObject("Slime") { tag = "Enemy" });
@@ -454,6 +501,36 @@ public class BossTests : Scene, IDisposable
         Assert.Equal(new[] { 1, 1, 1, 1 }, kills);
         Assert.Equal(0, BossSlimeAI.slimesSpawned);
         Assert.True(Until(() => !root.gameObject.activeSelf, 3));
+    }
+
+    [Fact]
+    public void BossSlimeJumpsToAboveThePlayer()
+    {
+        var boss = PoolBoss.SpawnInPool(BossSlimePrefab(SlimePrefab()).transform.parent, new Vector3(0, -20, 0), Quaternion.identity).GetComponentInChildren<BossSlimeAI>();
+        Assert.True(Until(() => boss.cir2d.enabled, 8));
+        Assert.True(Until(() => !boss.cir2d.enabled, 10));
+        StandIn.Run(0.45f);
+        Assert.True(Vector3.Distance(boss.transform.position, player.position + Vector3.up * boss.jumpHeight) < 0.5f);
+    }
+
+    [Fact]
+    public void TwoBossSlimesOutAtOnceBothFindAFreeSpot()
+    {
+        var minion = SlimePrefab();
+        BossSlimeAI a = BossSlimePrefab(minion), b = BossSlimePrefab(minion);
+        a.spawnTester = b.spawnTester = Tester();
+        // Two spots each, swapped by the shuffle: the first's (0, 3) is free, the second's (-3, 0) is walled.
+        a.offsets = new[] { new Vector3(3, 0, 0), new Vector3(0, 3, 0) };
+        b.offsets = new[] { new Vector3(3, 0, 0), new Vector3(-3, 0, 0) };
+        var wall = new GameObject("Wall") { layer = 8 };
+        wall.AddComponent<BoxCollider2D>();
+        wall.transform.position = new Vector3(-3, -0.4f, 0);
+        var first = PoolBoss.SpawnInPool(a.transform.parent, new Vector3(0, -20, 0), Quaternion.identity);
+        StandIn.Run(0.1f);
+        var second = PoolBoss.SpawnInPool(b.transform.parent, new Vector3(0, -20, 0), Quaternion.identity);
+        StandIn.Run(5.5f);
+        Assert.Equal(new Vector3(0, 2.6f, 0), first.position);
+        Assert.Equal(new Vector3(3, -0.4f, 0), second.position);
     }
 
     /// <summary>Stands in the state table's states, recording the ids switched to.</summary>
