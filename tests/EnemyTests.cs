@@ -53,6 +53,21 @@ public abstract class EnemyField : Scene
         return done();
     }
 
+    /// <summary>A wall on the layer that blocks sight, or, for a cage, low walls that do not.</summary>
+    protected static GameObject Wall(float x, float y, float w, float h, int layer = 8)
+    {
+        var wall = new GameObject("Wall") { layer = layer };
+        wall.transform.position = new Vector3(x, y, 0);
+        wall.AddComponent<BoxCollider2D>().size = new Vector2(w, h);
+        return wall;
+    }
+
+    /// <summary>Boxes a spot in with low walls, leaving a body there a quarter unit of room each way.</summary>
+    protected static void Cage(float x, float y)
+    {
+        Wall(x - 1, y, 0.5f, 3, 0); Wall(x + 1, y, 0.5f, 3, 0); Wall(x, y - 1, 3, 0.5f, 0); Wall(x, y + 1, 3, 0.5f, 0);
+    }
+
     protected static T Spawn<T>(GameObject prefab, float x, float y) where T : Component =>
         PoolBoss.SpawnInPool(prefab.transform, new Vector3(x, y, 0), Quaternion.identity).GetComponent<T>();
 
@@ -82,9 +97,11 @@ public abstract class EnemyField : Scene
         Wire(k, go);
         k.shadow = go.transform.Find("Shadow").gameObject; k.attackableMod = go.GetComponent<AttackableMod>(); k.spawnFX = Prefab("FX").transform;
         var breaker = Child("Breaker", go).AddComponent<CircleCollider2D>();
+        breaker.enabled = false;
         k.attackState = go.AddComponent<KnightAttackState>();
         k.attackState.owner = k; k.attackState.anim = k.anim; k.attackState.aiPath = k.aiPath; k.attackState.flip = go.GetComponent<FlipArt>();
         k.attackState.breakerCir = breaker; k.attackState.dashFX = Child("DashFX", go);
+        k.attackState.dashFX.SetActive(false);
         k.patrolState = go.AddComponent<KnightPatrolState>();
         k.patrolState.owner = k; k.patrolState.anim = k.anim; k.patrolState.aiPath = k.aiPath; k.patrolState.targetObj = Prefab("PatrolPoint").transform;
         k.pursueState = go.AddComponent<KnightPursueState>();
@@ -111,6 +128,7 @@ public abstract class EnemyField : Scene
         atk.fireProjectileMod = go.AddComponent<FireProjectileMod>();
         atk.fireProjectileMod.projectile = shot;
         atk.spawnBreaker = Child("Breaker", go).AddComponent<CircleCollider2D>();
+        atk.spawnBreaker.enabled = false;
         atk.totalShots = 3; atk.shotTimer = 0.5f; atk.setupTime = 1f; atk.maxRetreatDistance = 8f; atk.minRetreatDistance = 3f;
         k.patrolState = go.AddComponent<KnightRangedPatrolState>();
         k.patrolState.owner = k; k.patrolState.anim = k.anim; k.patrolState.aiPath = k.aiPath; k.patrolState.targetObj = spot;
@@ -311,5 +329,27 @@ public class EnemyTests : EnemyField
         Assert.True(RunUntil(() => w.attackState.attacking, 15f));
         StandIn.Run(3.5f);
         Assert.Equal(0, projBoss.activeProjectiles);
+    }
+
+    [Fact]
+    public void KnightWindsUpOnlyInSightAndLeftMidAttackTurnsOffItsFlipLockBreakerAndDashEffect()
+    {
+        var k = Spawn<Knight>(KnightPrefab(), -6, 0);
+        var rb = k.GetComponent<Rigidbody2D>();
+        var wall = Wall(-1.5f, 0, 0.5f, 10);
+        Assert.True(RunUntil(() => State(k) == "KnightAttackState"));
+        StandIn.Run(0.5f);
+        Assert.Equal(0, k.anim.GetInteger("Charge"));
+        wall.SetActive(false);
+        StandIn.Run(0.5f);
+        // The player walks off during the wind-up.
+        player.transform.position = new Vector3(3, 0, 0);
+        Assert.True(RunUntil(() => State(k) == "KnightPursueState", 1f));
+        Assert.False(k.attackState.flip.disableFlip);
+        // Hit at the end of its dash, once it is vulnerable again.
+        Assert.True(RunUntil(() => rb.velocity.x > 5f && !k.attackableMod.Invulnerable));
+        k.attackableMod.RegisterHit(1, 0.5f);
+        Assert.False(k.attackState.breakerCir.enabled);
+        Assert.False(k.attackState.dashFX.activeSelf);
     }
 }

@@ -138,12 +138,16 @@ public class KnightAttackState : MonoBehaviour, AIState
     }
 
     /// <summary>
-    /// Resets flags and invulnerability before killing coroutines, since a killed coroutine would
-    /// otherwise leave attacking or doingDash stuck true and block both Execute and Update.
+    /// Resets flags and invulnerability, and turns off the flip lock, breaker and dash effect,
+    /// before killing coroutines, since a killed coroutine would otherwise leave them as the attack
+    /// set them and leave attacking or doingDash stuck true, blocking both Execute and Update.
     /// </summary>
     public void Exit()
     {
         ResetAttack();
+        flip.disableFlip = false;
+        breakerCir.enabled = false;
+        dashFX.SetActive(false);
         stateActive = false;
         //turn off Coroutines
         Timing.KillCoroutines(gameObject.GetInstanceID());
@@ -162,7 +166,7 @@ public class KnightAttackState : MonoBehaviour, AIState
 
     /// <summary>
     /// The attacking flag is set before CheckTransitions so a transition fired here cannot start a
-    /// second attack.
+    /// second attack; the attack starts only if that check left this state active.
     /// </summary>
     void Attack()
     {
@@ -170,7 +174,10 @@ public class KnightAttackState : MonoBehaviour, AIState
         {
             attacking = true;
             stateTransition.CheckTransitions();
-            Timing.RunCoroutine(DoAttack(), gameObject.GetInstanceID());
+            if (stateActive == true)
+            {
+                Timing.RunCoroutine(DoAttack(), gameObject.GetInstanceID());
+            }
         }
     }
 
