@@ -352,4 +352,25 @@ public class EnemyTests : EnemyField
         Assert.False(k.attackState.breakerCir.enabled);
         Assert.False(k.attackState.dashFX.activeSelf);
     }
+
+    [Fact]
+    public void KnightStuckAtAWallWhilePursuingPulsesItsBreaker()
+    {
+        var k = Spawn<Knight>(KnightPrefab(), -7, 0);
+        Wall(-4, 0, 0.5f, 10);
+        Assert.True(RunUntil(() => k.pursueState.spawnBreaker.enabled, 3f));
+        StandIn.Run(0.2f);
+        Assert.False(k.pursueState.spawnBreaker.enabled);
+    }
+
+    [Fact]
+    public void RangedKnightStuckAtAWallWhilePursuingPulsesItsBreaker()
+    {
+        var k = Spawn<KnightRanged>(RangedPrefab(), -7, 0);
+        Wall(-5, 0, 0.5f, 10);
+        Assert.True(RunUntil(() => k.attackState.spawnBreaker.enabled, 3f));
+        StandIn.Run(0.2f);
+        Assert.False(k.attackState.spawnBreaker.enabled);
+        Assert.Equal("KnightRangedPursueState", State(k));
+    }
 }

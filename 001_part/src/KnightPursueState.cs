@@ -84,7 +84,7 @@ public class KnightPursueState : MonoBehaviour, AIState
 
 
         // If the knight stays in one spot for 1 second of frame time, the breaker collider is
-        // turned on to help it get unstuck.
+        // turned on briefly to help it get unstuck.
         while (owner.pathFindMod.IsPathfinding)
         {
             if (pos == transform.position)
@@ -112,6 +112,6 @@ public class KnightPursueState : MonoBehaviour, AIState
         spawnBreaker.enabled = true;
         yield return Timing.WaitForSeconds(.1f);
 
-        spawnBreaker.enabled = true;
+        spawnBreaker.enabled = false;
     }
 }
