@@ -364,6 +364,18 @@ public class EnemyTests : EnemyField
     }
 
     [Fact]
+    public void KnightPutsItsPatrolPointBackWhenItSpotsThePlayer()
+    {
+        player.transform.position = new Vector3(12, 0, 0);
+        var k = Spawn<Knight>(KnightPrefab(), -7, 0);
+        StandIn.Run(0.5f);
+        Assert.Equal("KnightPatrolState", State(k));
+        player.transform.position = new Vector3(-3, 0, 0);
+        Assert.True(RunUntil(() => State(k) == "KnightPursueState", 1f));
+        Assert.Equal(0, PoolBoss.PrefabSpawnedCount(k.patrolState.targetObj));
+    }
+
+    [Fact]
     public void RangedKnightStuckAtAWallWhilePursuingPulsesItsBreaker()
     {
         var k = Spawn<KnightRanged>(RangedPrefab(), -7, 0);

@@ -98,8 +98,9 @@ public class KnightPatrolState : MonoBehaviour, AIState
     {
         Timing.KillCoroutines(gameObject.GetInstanceID());
         aiPath.speed *= 2f;
-        // Patrol points the target at a pooled marker, so on leaving, the target goes back to the
-        // player.
+        // Patrol points the target at a pooled marker, so on leaving, the marker goes back to its
+        // pool and the target goes back to the player.
+        PoolBoss.Despawn(target);
         owner.targetMod.target = GameObject.FindGameObjectWithTag("Player").transform;
         stateActive = false;
     }
