@@ -110,7 +110,7 @@ public class KnightRangedPursueState : MonoBehaviour, AIState {
 		i++;
 		spawnBreaker.enabled = true;
 		yield return Timing.WaitForSeconds(0.1f);
-		spawnBreaker.enabled = true;
+		spawnBreaker.enabled = false;
 
 		// Every second breaker call also jitters the position by up to 0.25 units on each axis.
 		if(i >= 2)
