@@ -385,4 +385,24 @@ public class EnemyTests : EnemyField
         Assert.False(k.attackState.spawnBreaker.enabled);
         Assert.Equal("KnightRangedPursueState", State(k));
     }
+
+    /// <summary>A wide field on the player's far side, where a random spot seldom lies 3 to 8 units from the player.</summary>
+    void WideField() =>
+        GameObject.FindGameObjectWithTag("GameField").GetComponent<WizardTeleportArea>().teleportArea = new Rect(0, -50, 50, 100);
+
+    [Fact]
+    public void RangedKnightBoxedInRetreatsToASpotInRangePulsesItsBreakerAndHitMidRetreatKeepsItsSpeed()
+    {
+        WideField();
+        var k = Spawn<KnightRanged>(RangedPrefab(), -3, 0);
+        Cage(-3, 0);
+        Assert.True(RunUntil(() => k.targetMod.target.name == "RetreatPoint"));
+        Assert.InRange(Vector3.Distance(k.targetMod.target.position, player.transform.position), 3f, 8f);
+        Assert.True(RunUntil(() => k.attackState.spawnBreaker.enabled, 2f));
+        Assert.True(RunUntil(() => k.targetMod.target == player.transform, 2f));
+        StandIn.Run(0.2f);
+        Assert.False(k.attackState.spawnBreaker.enabled);
+        k.GetComponent<AttackableMod>().RegisterHit(1, 0.5f);
+        Assert.Equal(2f, k.aiPath.speed);
+    }
 }

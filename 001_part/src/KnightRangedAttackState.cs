@@ -40,6 +40,7 @@ public class KnightRangedAttackState : MonoBehaviour, AIState {
     private Transform target;
     public bool pursueAfterSetup = true;
     private bool retreating;
+    private float originalSpeed;
     private Transform player;
     /// <summary>
     /// Cached in Awake to hide the inherited lookups; must be assigned before any coroutine reads
@@ -113,6 +114,8 @@ public class KnightRangedAttackState : MonoBehaviour, AIState {
         flip.disableFlip = false;
         attacking = false;
         stateActive = false;
+        if (retreating) aiPath.speed = originalSpeed;
+        retreating = false;
         DLog.Log("Killing corourtines");
         runCouroutines = false;
         // All coroutines of this object share the instance-ID tag, so this also stops sibling
@@ -238,14 +241,13 @@ public class KnightRangedAttackState : MonoBehaviour, AIState {
         DLog.Log("KR2: Retreat");
         retreating = true;
         Vector2 targetPoint = PickSpot();
-        // The loop repicks only while the distance is both above max and below min, which needs
-        // min greater than max; otherwise the first pick is kept.
-        while (Vector3.Distance(player.position, targetPoint) > maxRetreatDistance && Vector3.Distance(player.position, targetPoint) < minRetreatDistance) {
+        // Repicks until the spot lies between the minimum and maximum retreat distance from the
+        // player.
+        while (Vector3.Distance(player.position, targetPoint) > maxRetreatDistance || Vector3.Distance(player.position, targetPoint) < minRetreatDistance) {
             targetPoint = PickSpot();
         }
-        float originalSpeed = aiPath.speed;
-        // The original speed is restored after the wait, so killing this coroutine early leaves
-        // the boosted speed in place.
+        originalSpeed = aiPath.speed;
+        // The original speed is restored after the wait, or by Exit if the state is left before.
         aiPath.speed *= retreatMultiplier;
         target = PoolBoss.SpawnInPool(targetObj, targetPoint, Quaternion.identity);
         owner.targetMod.target = target;
@@ -264,7 +266,7 @@ public class KnightRangedAttackState : MonoBehaviour, AIState {
         DLog.LogWarning("KR2: Enabled breaker: " + transform.name);
         spawnBreaker.enabled = true;
         yield return Timing.WaitForSeconds(.1f);
-        spawnBreaker.enabled = true;
+        spawnBreaker.enabled = false;
     }
 
     IEnumerator<float> Path() {
