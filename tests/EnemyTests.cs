@@ -405,4 +405,25 @@ public class EnemyTests : EnemyField
         k.GetComponent<AttackableMod>().RegisterHit(1, 0.5f);
         Assert.Equal(2f, k.aiPath.speed);
     }
+
+    [Fact]
+    public void RangedKnightBoxedInEscapesToASpotInRangePulsesItsBreakerAndKilledMidEscapeComesBackAtItsSpeed()
+    {
+        WideField();
+        var prefab = RangedPrefab();
+        var k = Spawn<KnightRanged>(prefab, -7, 0);
+        Cage(-7, 0);
+        StandIn.Run(0.5f);
+        k.GetComponent<AttackableMod>().RegisterHit(1, 0.5f);
+        Assert.True(RunUntil(() => k.targetMod.target.name == "RetreatPoint", 2f));
+        Assert.InRange(Vector3.Distance(k.targetMod.target.position, player.transform.position), 3f, 8f);
+        Assert.True(RunUntil(() => k.targetMod.target == player.transform, 3f));
+        StandIn.Run(0.2f);
+        Assert.False(k.attackState.spawnBreaker.enabled);
+        k.GetComponent<AttackableMod>().RegisterHit(1, 0.5f);
+        Assert.True(RunUntil(() => !k.gameObject.activeSelf, 2f));
+        Assert.Same(k, Spawn<KnightRanged>(prefab, -7, 0));
+        Assert.Equal(2f, k.aiPath.speed);
+        Assert.False(k.escapeState.flip.directionFlip);
+    }
 }

@@ -46,6 +46,16 @@ public class KnightRangedEscapeState : MonoBehaviour, AIState {
         gameField = GameObject.FindGameObjectWithTag("GameField").GetComponent<WizardTeleportArea>();
     }
 
+    void OnDespawned() {
+        // An escape cut short (by death, say) restores the speed and facing it changed, so the
+        // next spawn samples the knight's own speed.
+        if (escaping) {
+            aiPath.speed = originalSpeed;
+            flip.directionFlip = false;
+        }
+        escaping = false;
+    }
+
 	void Update() {
 		if(stateActive && escaping == false) {
 			stateTransition.CheckTransitions();
@@ -84,9 +94,9 @@ public class KnightRangedEscapeState : MonoBehaviour, AIState {
         }
         escaping = true;
         Vector2 targetPoint = PickSpot();
-        // Same repick rule as the attack retreat; it loops only when minRetreatDistance exceeds
-        // maxRetreatDistance.
-        while (Vector3.Distance(player.position, targetPoint) > attackState.maxRetreatDistance && Vector3.Distance(player.position, targetPoint) < attackState.minRetreatDistance) {
+        // Same repick rule as the attack retreat: the spot must lie between the minimum and maximum
+        // retreat distance.
+        while (Vector3.Distance(player.position, targetPoint) > attackState.maxRetreatDistance || Vector3.Distance(player.position, targetPoint) < attackState.minRetreatDistance) {
             targetPoint = PickSpot();
         }
         if (aiPath != null) {
@@ -152,6 +162,6 @@ public class KnightRangedEscapeState : MonoBehaviour, AIState {
         DLog.LogWarning("Enabled breaker: " + transform.name);
         spawnBreaker.enabled = true;
         yield return Timing.WaitForSeconds(.1f);
-        spawnBreaker.enabled = true;
+        spawnBreaker.enabled = false;
     }
 }
