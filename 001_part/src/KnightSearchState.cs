@@ -54,12 +54,10 @@ public class KnightSearchState : MonoBehaviour, AIState
 
     }
 
-    /// <summary>
-    /// The loop stops at its next wake-up, since Exit does not kill the coroutine.
-    /// </summary>
     public void Exit()
     {
         stateActive = false;
+        Timing.KillCoroutines(gameObject.GetInstanceID());
     }
 
     IEnumerator<float> RunSearch()
