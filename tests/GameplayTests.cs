@@ -603,11 +603,11 @@ public class StoreTests : Scene
 
 public class EndlessTests : Scene
 {
-    [Fact]
-    public void RoundsSpawnLevelUpAndStopOnTheResetAfterDeath()
+    /// <summary>The play scene set for endless rounds of slimes, not yet woken.</summary>
+    static PlayWorld World(out GameObject slime)
     {
         var w = new PlayWorld();
-        var slime = PlayWorld.SlimePrefab();
+        slime = PlayWorld.SlimePrefab();
         var data = w.endless.EndlessData;
         data.enemyLvl0 = slime;
         data.fullEnemyList.Add(slime);
@@ -617,7 +617,19 @@ public class EndlessTests : Scene
         w.endless.interSpawnTime = 1;
         w.endless.evaluationPause = 1;
         AppOptions.endless = true;
-        w.Start();
+        return w;
+    }
+
+    static void KillAll()
+    {
+        foreach (var s in StandIn.Objects.Select(g => g.GetComponent<SlimeAI>()).Where(s => s != null && s.gameObject.activeInHierarchy && s.healthscript.hp > 0).ToList())
+            s.Damage(2);
+    }
+
+    [Fact]
+    public void RoundsSpawnLevelUpAndStopOnTheResetAfterDeath()
+    {
+        var w = World(out var slime).Start();
         w.gm.StartGame();
         PlayWorld.Run(0.5f);
         Assert.True(GameplayManager.inGame);
@@ -639,6 +651,18 @@ public class EndlessTests : Scene
         Assert.Equal(1, w.endless.levelNumber);
         Assert.Equal(0, PoolBoss.PrefabSpawnedCount(slime.transform));
         Assert.False(GameplayManager.inGame);
+    }
+
+    [Fact]
+    public void TheLevelGoesUpWhenTheLastEnemiesDieTogether()
+    {
+        var w = World(out var slime).Start();
+        w.gm.StartGame();
+        PlayWorld.Run(0.5f);
+        KillAll();
+        PlayWorld.Run(2f);
+        Assert.Equal(2, w.endless.levelNumber);
+        Assert.True(PoolBoss.PrefabSpawnedCount(slime.transform) > 0);
     }
 }
 

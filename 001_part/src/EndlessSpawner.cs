@@ -515,10 +515,9 @@ public class EndlessSpawner : MonoBehaviour
         // change ends.
         waitingForLevel = true;
         if (!hijackingLevels) {
-            // The level-up waits until the enemy count is below half the cap and is not zero.
-            // maxEnemyNumber / 2 is already integer division; with a cap of 4, exactly 1 enemy
-            // must remain.
-            while (enemyNumbers >= Mathf.FloorToInt((maxEnemyNumber / 2)) || enemyNumbers == 0) {
+            // The level-up waits until the enemy count is below half the cap. maxEnemyNumber / 2
+            // is already integer division; with a cap of 4, at most 1 enemy may remain.
+            while (enemyNumbers >= Mathf.FloorToInt((maxEnemyNumber / 2))) {
                 yield return Timing.WaitForOneFrame;
             }
         } else {
