@@ -664,6 +664,28 @@ public class EndlessTests : Scene
         Assert.Equal(2, w.endless.levelNumber);
         Assert.True(PoolBoss.PrefabSpawnedCount(slime.transform) > 0);
     }
+
+    [Fact]
+    public void AnAdvancedRunStartsAtLevelFifteenAndStillMeetsABoss()
+    {
+        var w = World(out _);
+        var data = w.endless.EndlessData;
+        var boss = PlayWorld.Prefab("Boss");
+        data.bossList.Add(boss);
+        // Enough entries for the picks past level 9.
+        for (int i = 0; i < 7; i++) data.fullEnemyList.Add(data.enemyLvl0);
+        data.maxEnemies = data.totalEnemies = Enumerable.Repeat(20, 8).ToArray();
+        data.storeNPC = PlayWorld.Prefab("Keeper");
+        data.storeNPC.AddComponent<TargetMod>();
+        data.forestTraps.Add("ForestTraps");
+        new GameObject("ForestTraps") { tag = "ForestTraps" };
+        AppOptions.mode = 3;
+        w.Start().gm.StartGame();
+        PlayWorld.Run(0.5f);
+        Assert.Equal(15, w.endless.levelNumber);
+        for (float t = 0; t < 60 && PoolBoss.PrefabSpawnedCount(boss.transform) == 0; t += 0.5f) { KillAll(); PlayWorld.Run(0.5f); }
+        Assert.True(PoolBoss.PrefabSpawnedCount(boss.transform) > 0);
+    }
 }
 
 public class CampaignTests : Scene

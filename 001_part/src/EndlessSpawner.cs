@@ -205,8 +205,8 @@ public class EndlessSpawner : MonoBehaviour
                 LevelCheck();
             }
             DLog.Log("Marking advancedBossSkip to true");
-            // While advancedBossSkip is true, the boss roll in WaitForLevelChange can never
-            // succeed. bossSpawn is cleared so that no boss rolled during the fast-forward spawns
+            // advancedBossSkip makes the next boss roll in WaitForLevelChange fail, and that roll
+            // clears it. bossSpawn is cleared so that no boss rolled during the fast-forward spawns
             // straight away.
             advancedBossSkip = true;
             bossSpawn = false;
@@ -642,6 +642,7 @@ public class EndlessSpawner : MonoBehaviour
         } else
         {
             roundsSinceBoss++;
+            advancedBossSkip = false;
             DLog.Log("incrementing boss chance");
             bossChance += 0.1f;
         }
