@@ -649,6 +649,8 @@ public class EndlessTests : Scene
         Assert.Equal(spawned, PoolBoss.PrefabSpawnedCount(slime.transform));
         w.events.GameReset();
         Assert.Equal(1, w.endless.levelNumber);
+        // The next game spawns at the first level's pace again.
+        Assert.Equal((1f, 1f), (w.endless.interSpawnTime, w.endless.evaluationPause));
         Assert.Equal(0, PoolBoss.PrefabSpawnedCount(slime.transform));
         Assert.False(GameplayManager.inGame);
     }

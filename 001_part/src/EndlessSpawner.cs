@@ -92,6 +92,8 @@ public class EndlessSpawner : MonoBehaviour
     private bool timerStarted = false;
     public int enemiesKilled = 0;
     private int originalEnemiesToKill;
+    private float originalInterSpawnTime;
+    private float originalEvaluationPause;
     private bool storeSpawn = false;
     public bool bossSpawn = false;
     private bool trapSpawn = false;
@@ -902,6 +904,9 @@ public class EndlessSpawner : MonoBehaviour
         okToEngage = true;
         originalLevel = levelNumber;
         enemiesToKill = originalEnemiesToKill;
+        interSpawnTime = originalInterSpawnTime;
+        evaluationPause = originalEvaluationPause;
+        surgeLevel = 2;
         enemiesKilled = 0;
         spawner.spawners = spawner.forestSpawners;
         spawner.storeSpawnerStarts = spawner.forestStoreStarts;
@@ -1059,6 +1064,8 @@ public class EndlessSpawner : MonoBehaviour
         // The starting kill target is saved so StopAndReset can restore it after the level-ups
         // have raised it.
         originalEnemiesToKill = enemiesToKill;
+        originalInterSpawnTime = interSpawnTime;
+        originalEvaluationPause = evaluationPause;
         firstSpawn = true;
         enemyLevel = 0;
         zeroEnemies = false;
