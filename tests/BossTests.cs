@@ -109,7 +109,7 @@ public class BossTests : Scene, IDisposable
         return done();
     }
 
-    static Transform BossKnightPrefab()
+    internal static Transform BossKnightPrefab()
     {
         var b = Body("BossKnight", 6);
         var k = b.go.AddComponent<BossKnight>();

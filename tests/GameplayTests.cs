@@ -688,6 +688,25 @@ public class EndlessTests : Scene
         for (float t = 0; t < 60 && PoolBoss.PrefabSpawnedCount(boss.transform) == 0; t += 0.5f) { KillAll(); PlayWorld.Run(0.5f); }
         Assert.True(PoolBoss.PrefabSpawnedCount(boss.transform) > 0);
     }
+
+    [Fact]
+    public void EveryBossBringsItsMusicAndItsDeathTheAreasBack()
+    {
+        var w = World(out _).Start();
+        w.gm.StartGame();
+        PlayWorld.Run(0.5f);
+        var prefab = BossTests.BossKnightPrefab();
+        for (int i = 0; i < 2; i++)
+        {
+            var k = PoolBoss.SpawnInPool(prefab, new Vector3(5, 0, 0), Quaternion.identity).GetComponent<BossKnight>();
+            PlayWorld.Run(1f);
+            Assert.Equal("Knight Playlist", DarkTonic.MasterAudio.MasterAudio.currentPlaylist);
+            k.healthMod.RegisterDamage(6);
+            PlayWorld.Run(8f);
+            Assert.False(k.gameObject.activeSelf);
+            Assert.Equal("Forest", DarkTonic.MasterAudio.MasterAudio.currentPlaylist);
+        }
+    }
 }
 
 public class CampaignTests : Scene

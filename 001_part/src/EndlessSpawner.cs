@@ -927,6 +927,7 @@ public class EndlessSpawner : MonoBehaviour
         lastSurge = 0;
         enemyNumbers = 0;
         bossCount = 0;
+        bossSoundPlaying = false;
         unspawnedEnemies = new List<GameObject>();
         allowedEnemies = new List<GameObject>();
         allowedEnemies.Add(EndlessData.enemyLvl0);
@@ -1006,6 +1007,7 @@ public class EndlessSpawner : MonoBehaviour
         }
         else
         {
+            bossSoundPlaying = false;
             tileFade.ResetMusic();
         }
     }
