@@ -462,6 +462,10 @@ public class StoreTests : Scene
         return go.transform;
     }
 
+    /// <summary>How many of <typeparamref name="T"/>'s own coroutines still run.</summary>
+    static int Running<T>() => ((System.Collections.IEnumerable)typeof(MEC.Timing).GetField("running", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))
+        .Cast<object>().Count(r => r.GetType().GetField("body").GetValue(r).GetType().DeclaringType == typeof(T));
+
     public static GameObject Keeper<T>(string name) where T : Component
     {
         var keeper = PlayWorld.Prefab(name, "Store");
@@ -515,6 +519,8 @@ public class StoreTests : Scene
         StandIn.Run(12f);
         Assert.False(keeper.gameObject.activeSelf);
         Assert.Equal(0, PoolBoss.PrefabSpawnedCount(keeper.indicatorPrefab));
+        // His marker's loop ended with him.
+        Assert.Equal(0, Running<OldManStore>());
         // The next keeper's store opens again.
         var next = PoolBoss.SpawnInPool(prefab.transform, new Vector3(0, 6, -1), Quaternion.identity).GetComponent<OldManStore>();
         StandIn.Run(0.2f);

@@ -105,7 +105,7 @@ public class OldManStore : MonoBehaviour {
 		followScript.attach = this.gameObject;
 		followScript.enabled = true;
 		
-		Timing.RunCoroutine(IndicatorVisible());
+		Timing.RunCoroutine(IndicatorVisible(), this.gameObject.GetInstanceID());
 
 		targetMod.target = target;
 
@@ -129,8 +129,8 @@ public class OldManStore : MonoBehaviour {
 	}
 
 	void OnDespawned () {
-		// Kills only coroutines started with this tag; untagged ones such as IndicatorVisible and
-		// RevertAnim keep running.
+		// Kills only coroutines started with this tag; untagged ones such as RevertAnim keep
+		// running.
 		Timing.KillCoroutines (this.gameObject.GetInstanceID());
 		aicontrol.speed = originalSpeed;
 
