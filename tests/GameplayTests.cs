@@ -601,6 +601,7 @@ public class StoreTests : Scene
             Assert.True(w.pc.controlsEnabled && keeper.nextWave);
             StandIn.Run(5f);
             Assert.False(keeper.gameObject.activeSelf);
+            Assert.Equal(0, Running<OldManStoreTraps>());
             Assert.Equal(1, SPrefs.GetInt("TrapsScenePlayed"));
         }
         finally { AppOptions.gLanguage = gameLanguage.english; }

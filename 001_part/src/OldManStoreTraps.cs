@@ -658,6 +658,7 @@ public class OldManStoreTraps : MonoBehaviour {
 
 
 	 void OnDespawned() {
+    	Timing.KillCoroutines(gameObject.GetInstanceID());
     	if (indicator != null) {
     		PoolBoss.Despawn(indicator);
     	}
