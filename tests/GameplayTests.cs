@@ -531,7 +531,7 @@ public class StoreTests : Scene
     [Fact]
     public void AFirstGameStartsInTheTutorialWhoseKeeperShowsTheStoreUntilItsExit()
     {
-        Resources.Register("Dialog/english", new TextAsset("8130\tHello!\n8090\tThis is the store.\n8095\tBuy\\wthings.\n8100\tBye"));
+        Resources.Register("Dialog/english", new TextAsset("8130\tHello!\n8090\tThis is the store.\n8095\tBuy\\wwares.\n8100\tBye\\nnow"));
         var w = new MenuWorld();
         var tut = w.gm.tutScript;
         Assert.False(tut.exitButton.IsVisible);
@@ -559,9 +559,9 @@ public class StoreTests : Scene
         keeper.SendMessage("OnTriggerEnter2D", GameObject.Find("Character").AddComponent<CircleCollider2D>());
         Assert.True(StoreScript.storeActive && keeper.bStoreVisited && !marker.enabled);
         StandIn.Run(1.8f);
-        Assert.Equal("Buythings.", label.Text);
+        Assert.Equal("Buywares.", label.Text);
         StandIn.Run(1.1f);
-        Assert.Equal("Bye", label.Text);
+        Assert.Equal("Bye\\nnow", label.Text);
         StandIn.Run(3f);
         Assert.False(keeper.gameObject.activeSelf);
 

@@ -574,12 +574,14 @@ public class IntroOldManStore : MonoBehaviour
 			default:
 				if(escapeCharacter && c.ToString() == "n")
 				{
+					escapeCharacter = false;
 					holderLabel.Append("\\n");
 					dialog.Text = holderLabel.ToString();
 				}
 
 				else if(escapeCharacter && c.ToString() == "w")
 				{
+					escapeCharacter = false;
 					yield return Timing.WaitForSeconds(0.75f);
 				}
 
