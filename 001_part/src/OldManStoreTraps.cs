@@ -432,7 +432,7 @@ public class OldManStoreTraps : MonoBehaviour {
 			if (maxSize.x > dialog.Size.x)
 				ratio = dialog.Size.x / maxSize.x;
 
-			if (maxSize.y > dialog.Size.y)
+			if (maxSize.y > dialog.Size.y && (ratio == 0f || dialog.Size.y / maxSize.y < ratio))
 				ratio = dialog.Size.y / maxSize.y;
 
 			if (ratio != 0f)
