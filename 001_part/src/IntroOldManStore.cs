@@ -490,7 +490,7 @@ public class IntroOldManStore : MonoBehaviour
 			}
 			
 			// Is the text is too high?
-			if (textDimensions.y > dialog.Size.y)
+			if (textDimensions.y > dialog.Size.y && (overage == 0f || dialog.Size.y / textDimensions.y < overage))
 			{
 				overage = dialog.Size.y / textDimensions.y;
 			}
