@@ -532,6 +532,10 @@ public class StoreTests : Scene
         return go.transform;
     }
 
+    /// <summary>How many of <typeparamref name="T"/>'s own coroutines still run.</summary>
+    static int Running<T>() => ((System.Collections.IEnumerable)typeof(MEC.Timing).GetField("running", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))
+        .Cast<object>().Count(r => r.GetType().GetField("body").GetValue(r).GetType().DeclaringType == typeof(T));
+
     public static GameObject Keeper<T>(string name) where T : Component
     {
         var keeper = PlayWorld.Prefab(name, "Store");
@@ -585,6 +589,8 @@ public class StoreTests : Scene
         StandIn.Run(12f);
         Assert.False(keeper.gameObject.activeSelf);
         Assert.Equal(0, PoolBoss.PrefabSpawnedCount(keeper.indicatorPrefab));
+        // His marker's loop ended with him.
+        Assert.Equal(0, Running<OldManStore>());
         // The next keeper's store opens again.
         var next = PoolBoss.SpawnInPool(prefab.transform, new Vector3(0, 6, -1), Quaternion.identity).GetComponent<OldManStore>();
         StandIn.Run(0.2f);
@@ -595,7 +601,7 @@ public class StoreTests : Scene
     [Fact]
     public void AFirstGameStartsInTheTutorialWhoseKeeperShowsTheStoreUntilItsExit()
     {
-        Resources.Register("Dialog/english", new TextAsset("8130\tHello!\n8090\tThis is the store.\n8095\tBuy\\wthings.\n8100\tBye"));
+        Resources.Register("Dialog/english", new TextAsset("8130\tHello!\n8090\tThis is the store.\n8095\tBuy\\wwares.\n8100\tBye\\nnow"));
         var w = new MenuWorld();
         var tut = w.gm.tutScript;
         Assert.False(tut.exitButton.IsVisible);
@@ -623,9 +629,9 @@ public class StoreTests : Scene
         keeper.SendMessage("OnTriggerEnter2D", GameObject.Find("Character").AddComponent<CircleCollider2D>());
         Assert.True(StoreScript.storeActive && keeper.bStoreVisited && !marker.enabled);
         StandIn.Run(1.8f);
-        Assert.Equal("Buythings.", label.Text);
+        Assert.Equal("Buywares.", label.Text);
         StandIn.Run(1.1f);
-        Assert.Equal("Bye", label.Text);
+        Assert.Equal("Bye\\nnow", label.Text);
         StandIn.Run(3f);
         Assert.False(keeper.gameObject.activeSelf);
 
@@ -665,6 +671,7 @@ public class StoreTests : Scene
             Assert.True(w.pc.controlsEnabled && keeper.nextWave);
             StandIn.Run(5f);
             Assert.False(keeper.gameObject.activeSelf);
+            Assert.Equal(0, Running<OldManStoreTraps>());
             Assert.Equal(1, SPrefs.GetInt("TrapsScenePlayed"));
         }
         finally { AppOptions.gLanguage = gameLanguage.english; }
@@ -673,11 +680,11 @@ public class StoreTests : Scene
 
 public class EndlessTests : Scene
 {
-    [Fact]
-    public void RoundsSpawnLevelUpAndStopOnTheResetAfterDeath()
+    /// <summary>The play scene set for endless rounds of slimes, not yet woken.</summary>
+    static PlayWorld World(out GameObject slime)
     {
         var w = new PlayWorld();
-        var slime = PlayWorld.SlimePrefab();
+        slime = PlayWorld.SlimePrefab();
         var data = w.endless.EndlessData;
         data.enemyLvl0 = slime;
         data.fullEnemyList.Add(slime);
@@ -687,7 +694,19 @@ public class EndlessTests : Scene
         w.endless.interSpawnTime = 1;
         w.endless.evaluationPause = 1;
         AppOptions.endless = true;
-        w.Start();
+        return w;
+    }
+
+    static void KillAll()
+    {
+        foreach (var s in StandIn.Objects.Select(g => g.GetComponent<SlimeAI>()).Where(s => s != null && s.gameObject.activeInHierarchy && s.healthscript.hp > 0).ToList())
+            s.Damage(2);
+    }
+
+    [Fact]
+    public void RoundsSpawnLevelUpAndStopOnTheResetAfterDeath()
+    {
+        var w = World(out var slime).Start();
         w.gm.StartGame();
         PlayWorld.Run(0.5f);
         Assert.True(GameplayManager.inGame);
@@ -707,8 +726,63 @@ public class EndlessTests : Scene
         Assert.Equal(spawned, PoolBoss.PrefabSpawnedCount(slime.transform));
         w.events.GameReset();
         Assert.Equal(1, w.endless.levelNumber);
+        // The next game spawns at the first level's pace again.
+        Assert.Equal((1f, 1f), (w.endless.interSpawnTime, w.endless.evaluationPause));
         Assert.Equal(0, PoolBoss.PrefabSpawnedCount(slime.transform));
         Assert.False(GameplayManager.inGame);
+    }
+
+    [Fact]
+    public void TheLevelGoesUpWhenTheLastEnemiesDieTogether()
+    {
+        var w = World(out var slime).Start();
+        w.gm.StartGame();
+        PlayWorld.Run(0.5f);
+        KillAll();
+        PlayWorld.Run(2f);
+        Assert.Equal(2, w.endless.levelNumber);
+        Assert.True(PoolBoss.PrefabSpawnedCount(slime.transform) > 0);
+    }
+
+    [Fact]
+    public void AnAdvancedRunStartsAtLevelFifteenAndStillMeetsABoss()
+    {
+        var w = World(out _);
+        var data = w.endless.EndlessData;
+        var boss = PlayWorld.Prefab("Boss");
+        data.bossList.Add(boss);
+        // Enough entries for the picks past level 9.
+        for (int i = 0; i < 7; i++) data.fullEnemyList.Add(data.enemyLvl0);
+        data.maxEnemies = data.totalEnemies = Enumerable.Repeat(20, 8).ToArray();
+        data.storeNPC = PlayWorld.Prefab("Keeper");
+        data.storeNPC.AddComponent<TargetMod>();
+        data.forestTraps.Add("ForestTraps");
+        new GameObject("ForestTraps") { tag = "ForestTraps" };
+        AppOptions.mode = 3;
+        w.Start().gm.StartGame();
+        PlayWorld.Run(0.5f);
+        Assert.Equal(15, w.endless.levelNumber);
+        for (float t = 0; t < 60 && PoolBoss.PrefabSpawnedCount(boss.transform) == 0; t += 0.5f) { KillAll(); PlayWorld.Run(0.5f); }
+        Assert.True(PoolBoss.PrefabSpawnedCount(boss.transform) > 0);
+    }
+
+    [Fact]
+    public void EveryBossBringsItsMusicAndItsDeathTheAreasBack()
+    {
+        var w = World(out _).Start();
+        w.gm.StartGame();
+        PlayWorld.Run(0.5f);
+        var prefab = BossTests.BossKnightPrefab();
+        for (int i = 0; i < 2; i++)
+        {
+            var k = PoolBoss.SpawnInPool(prefab, new Vector3(5, 0, 0), Quaternion.identity).GetComponent<BossKnight>();
+            PlayWorld.Run(1f);
+            Assert.Equal("Knight Playlist", DarkTonic.MasterAudio.MasterAudio.currentPlaylist);
+            k.healthMod.RegisterDamage(6);
+            PlayWorld.Run(8f);
+            Assert.False(k.gameObject.activeSelf);
+            Assert.Equal("Forest", DarkTonic.MasterAudio.MasterAudio.currentPlaylist);
+        }
     }
 }
 

@@ -92,6 +92,8 @@ public class EndlessSpawner : MonoBehaviour
     private bool timerStarted = false;
     public int enemiesKilled = 0;
     private int originalEnemiesToKill;
+    private float originalInterSpawnTime;
+    private float originalEvaluationPause;
     private bool storeSpawn = false;
     public bool bossSpawn = false;
     private bool trapSpawn = false;
@@ -205,8 +207,8 @@ public class EndlessSpawner : MonoBehaviour
                 LevelCheck();
             }
             DLog.Log("Marking advancedBossSkip to true");
-            // While advancedBossSkip is true, the boss roll in WaitForLevelChange can never
-            // succeed. bossSpawn is cleared so that no boss rolled during the fast-forward spawns
+            // advancedBossSkip makes the next boss roll in WaitForLevelChange fail, and that roll
+            // clears it. bossSpawn is cleared so that no boss rolled during the fast-forward spawns
             // straight away.
             advancedBossSkip = true;
             bossSpawn = false;
@@ -515,10 +517,9 @@ public class EndlessSpawner : MonoBehaviour
         // change ends.
         waitingForLevel = true;
         if (!hijackingLevels) {
-            // The level-up waits until the enemy count is below half the cap and is not zero.
-            // maxEnemyNumber / 2 is already integer division; with a cap of 4, exactly 1 enemy
-            // must remain.
-            while (enemyNumbers >= Mathf.FloorToInt((maxEnemyNumber / 2)) || enemyNumbers == 0) {
+            // The level-up waits until the enemy count is below half the cap. maxEnemyNumber / 2
+            // is already integer division; with a cap of 4, at most 1 enemy may remain.
+            while (enemyNumbers >= Mathf.FloorToInt((maxEnemyNumber / 2))) {
                 yield return Timing.WaitForOneFrame;
             }
         } else {
@@ -643,6 +644,7 @@ public class EndlessSpawner : MonoBehaviour
         } else
         {
             roundsSinceBoss++;
+            advancedBossSkip = false;
             DLog.Log("incrementing boss chance");
             bossChance += 0.1f;
         }
@@ -902,6 +904,9 @@ public class EndlessSpawner : MonoBehaviour
         okToEngage = true;
         originalLevel = levelNumber;
         enemiesToKill = originalEnemiesToKill;
+        interSpawnTime = originalInterSpawnTime;
+        evaluationPause = originalEvaluationPause;
+        surgeLevel = 2;
         enemiesKilled = 0;
         spawner.spawners = spawner.forestSpawners;
         spawner.storeSpawnerStarts = spawner.forestStoreStarts;
@@ -922,6 +927,7 @@ public class EndlessSpawner : MonoBehaviour
         lastSurge = 0;
         enemyNumbers = 0;
         bossCount = 0;
+        bossSoundPlaying = false;
         unspawnedEnemies = new List<GameObject>();
         allowedEnemies = new List<GameObject>();
         allowedEnemies.Add(EndlessData.enemyLvl0);
@@ -1001,6 +1007,7 @@ public class EndlessSpawner : MonoBehaviour
         }
         else
         {
+            bossSoundPlaying = false;
             tileFade.ResetMusic();
         }
     }
@@ -1059,6 +1066,8 @@ public class EndlessSpawner : MonoBehaviour
         // The starting kill target is saved so StopAndReset can restore it after the level-ups
         // have raised it.
         originalEnemiesToKill = enemiesToKill;
+        originalInterSpawnTime = interSpawnTime;
+        originalEvaluationPause = evaluationPause;
         firstSpawn = true;
         enemyLevel = 0;
         zeroEnemies = false;

@@ -490,7 +490,7 @@ public class IntroOldManStore : MonoBehaviour
 			}
 			
 			// Is the text is too high?
-			if (textDimensions.y > dialog.Size.y)
+			if (textDimensions.y > dialog.Size.y && (overage == 0f || dialog.Size.y / textDimensions.y < overage))
 			{
 				overage = dialog.Size.y / textDimensions.y;
 			}
@@ -574,12 +574,14 @@ public class IntroOldManStore : MonoBehaviour
 			default:
 				if(escapeCharacter && c.ToString() == "n")
 				{
+					escapeCharacter = false;
 					holderLabel.Append("\\n");
 					dialog.Text = holderLabel.ToString();
 				}
 
 				else if(escapeCharacter && c.ToString() == "w")
 				{
+					escapeCharacter = false;
 					yield return Timing.WaitForSeconds(0.75f);
 				}
 
