@@ -313,7 +313,7 @@ public class BossLich : Enemy{
 			
 			float multiplier = 0f;
 			if( contSize.x > dialog.Size.x ) multiplier = dialog.Size.x / contSize.x;
-			if( contSize.y > dialog.Size.y ) multiplier = dialog.Size.y / contSize.y;
+			if( contSize.y > dialog.Size.y && (multiplier == 0f || dialog.Size.y / contSize.y < multiplier) ) multiplier = dialog.Size.y / contSize.y;
 			if( multiplier != 0f ) {
 				int size = Mathf.FloorToInt(dialog.Font.FontSize * dialog.TextScale * multiplier );
 				multiplier = size / ( dialog.Font.FontSize * dialog.TextScale );

@@ -576,9 +576,8 @@ public class BossSlimeAI : MonoBehaviour {
                 if ( textSize2.x > dialog.Size.x ){
                     scale = dialog.Size.x / textSize2.x;
                 }
-                // When the text overflows in both directions, the height ratio replaces the width
-                // ratio.
-                if ( textSize2.y > dialog.Size.y ){
+                // When the text overflows in both directions, the smaller of the two ratios is kept.
+                if ( textSize2.y > dialog.Size.y && (scale == 0 || dialog.Size.y / textSize2.y < scale) ){
                     scale = dialog.Size.y / textSize2.y;
                 }
                 if ( scale != 0 )

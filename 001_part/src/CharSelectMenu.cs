@@ -1415,13 +1415,12 @@ public class CharSelectMenu : MonoBehaviour {
 			float difference = 0f;
 
 			// difference stays 0 when the text fits, and then the scale is left alone. When both
-			// width and height overflow, the height ratio is the one kept because it is assigned
-			// last.
+			// width and height overflow, the smaller of the two ratios is kept.
 			if(newSize.x > dialog.Size.x) {
 				// Example: measured width 400 against a label width of 300 gives 0.75.
 				difference = dialog.Size.x / newSize.x;
 			}
-			if(newSize.y > dialog.Size.y) {
+			if(newSize.y > dialog.Size.y && (difference == 0f || dialog.Size.y / newSize.y < difference)) {
 				difference = dialog.Size.y / newSize.y;
 			}
 

@@ -575,7 +575,7 @@ public class NewControlMenu : MonoBehaviour {
 				}
 				
 				// vertical scale
-				if( size.y > dialog.Size.y )
+				if( size.y > dialog.Size.y && (scale == 0 || dialog.Size.y / size.y < scale) )
 				{
 					scale = dialog.Size.y / size.y;
 				}
