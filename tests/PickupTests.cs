@@ -240,6 +240,7 @@ public class ReusedPickupTests : Scene
     [InlineData(typeof(BigHeart), false)]
     [InlineData(typeof(PickupScore), false)]
     [InlineData(typeof(MayhemPotion), true)]
+    [InlineData(typeof(InvulnerablePotion), true)]
     public void APickupTakenWhileBlinkingAndSpawnedAgainIsNotTakenAwayByItsOldBlink(System.Type type, bool ownRoot)
     {
         var w = Pickups.World();

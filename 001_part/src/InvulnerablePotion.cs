@@ -82,6 +82,11 @@ public class InvulnerablePotion : MonoBehaviour
         timer = lifeTimer;
     }
 
+    void OnDespawned()
+    {
+        Timing.KillCoroutines(gameObject.GetInstanceID());
+    }
+
     void Update()
     {
         // The life timer is frozen during the tutorial, so the potion never expires there.
@@ -90,7 +95,7 @@ public class InvulnerablePotion : MonoBehaviour
             if (timer <= 0 && !blinking)
             {
                 blinking = true;
-                Timing.RunCoroutine(Blink());
+                Timing.RunCoroutine(Blink(), gameObject.GetInstanceID());
             }
         }
     }
