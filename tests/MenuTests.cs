@@ -269,7 +269,7 @@ public class MenuCameraAndLogoTests : Scene
     {
         var spin = Add<RotateTween>("Logo");
         var gameStart = typeof(GameEvents).GetField("gameStart", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-        int Handlers() => ((System.Delegate)gameStart.GetValue(null))?.GetInvocationList().Count(h => h.Target == spin) ?? 0;
+        int Handlers() => ((System.Delegate)gameStart.GetValue(null))?.GetInvocationList().Count(h => h.Target == (object)spin) ?? 0;
         spin.gameObject.SetActive(false);
         Assert.Equal(0, Handlers());
         spin.gameObject.SetActive(true);
