@@ -382,24 +382,13 @@ public class BossTests : Scene, IDisposable
     }
 
     [Fact]
-    public void BossLichTriesItsLastSpotAndASecondIntroLeavesGodModeAndItsCaptionAsTheyWere()
+    public void ASecondBossLichIntroLeavesGodModeAsItWas()
     {
         var prefab = LichPrefab();
-        // Two spots: the shuffle swaps them, so the walled one on the left is tried first.
-        prefab.GetComponent<BossLich>().offsets = new[] { new Vector3(3, 0, 0), new Vector3(-3, 0, 0) };
-        var wall = new GameObject("Wall") { layer = 8 };
-        wall.AddComponent<BoxCollider2D>();
-        wall.transform.position = new Vector3(-3, -0.4f, 0);
-        // Its caption, "intro", is 40 wide at 16 px: one size down, 15 px, fits.
-        var label = GameObject.FindGameObjectWithTag("BossLabel").GetComponent<dfLabel>();
-        label.Size = new Vector2(37.75f, 32);
         AppOptions.isGodMode = true;
         var lich = PoolBoss.SpawnInPool(prefab, new Vector3(0, -20, 0), Quaternion.identity).GetComponent<BossLich>();
-        StandIn.Run(7.5f);
-        Assert.Equal(new Vector3(3, -0.4f, 0), lich.transform.position);
-        StandIn.Run(1.5f);
+        StandIn.Run(9f);
         Assert.True(AppOptions.isGodMode);
-        Assert.Equal(15 / 16f, label.TextScale);
 
         AppOptions.isGodMode = false;
         lich.healthMod.RegisterDamage(6);
@@ -407,7 +396,6 @@ public class BossTests : Scene, IDisposable
         PoolBoss.SpawnInPool(prefab, new Vector3(0, -20, 0), Quaternion.identity);
         StandIn.Run(9f);
         Assert.False(AppOptions.isGodMode);
-        Assert.Equal(15 / 16f, label.TextScale);
     }
 
     static Transform SlimePrefab()

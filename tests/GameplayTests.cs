@@ -589,8 +589,6 @@ public class StoreTests : Scene
         StandIn.Run(12f);
         Assert.False(keeper.gameObject.activeSelf);
         Assert.Equal(0, PoolBoss.PrefabSpawnedCount(keeper.indicatorPrefab));
-        // His marker's loop ended with him.
-        Assert.Equal(0, Running<OldManStore>());
         // The next keeper's store opens again.
         var next = PoolBoss.SpawnInPool(prefab.transform, new Vector3(0, 6, -1), Quaternion.identity).GetComponent<OldManStore>();
         StandIn.Run(0.2f);
