@@ -825,7 +825,7 @@ public class AbilityMenu : MonoBehaviour
 		Timing.RunCoroutine(SetupDemosCo(), this.gameObject.GetInstanceID());
 	}
 
-	public IEnumerator<float> GamplayWithUnlocks(bool fromTutorial = false)
+	public IEnumerator<float> GameplayWithUnlocks(bool fromTutorial = false)
 	{
 		DLog.Log("Ability menu setting up gameplay");
         // This clears tweens that target this object and stops iTween before the intro sequence

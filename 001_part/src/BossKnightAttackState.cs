@@ -86,7 +86,7 @@ public class BossKnightAttackState: MonoBehaviour, AIState {
     [HideInInspector]
     internal new Collider2D collider2D;
     
-    Vector3 origlocalScale;
+    Vector3 origLocalScale;
 
    void Awake()
     {
@@ -103,7 +103,7 @@ public class BossKnightAttackState: MonoBehaviour, AIState {
     	dashFX.SetActive(false);
 		gameField = GameObject.FindGameObjectWithTag("GameField").GetComponent<WizardTeleportArea>();
 		player = GameObject.FindGameObjectWithTag("Player").transform;
-		origlocalScale = transform.localScale;
+		origLocalScale = transform.localScale;
     }
 
     void Update()
@@ -178,7 +178,7 @@ public class BossKnightAttackState: MonoBehaviour, AIState {
 	    	
     }
     void ResetSize(){
-    	transform.localScale = origlocalScale;
+    	transform.localScale = origLocalScale;
     }
     
     IEnumerator SetupAttack(){

@@ -78,7 +78,7 @@ public class BreakableScript : MonoBehaviour {
 	
 	void OnEnable(){
 		GameEvents.weaponChangeEvent += HandleWeaponChangeEvent;
-		GameEvents.gameReset += HandlegameReset;
+		GameEvents.gameReset += HandleGameReset;
 		// Skips the first enable, before Start has cached components and original values. On later
 		// pool re-enables it restores full state.
 		if (started){
@@ -88,7 +88,7 @@ public class BreakableScript : MonoBehaviour {
 	
 	void OnDisable(){
 		GameEvents.weaponChangeEvent -= HandleWeaponChangeEvent;
-		GameEvents.gameReset -= HandlegameReset;
+		GameEvents.gameReset -= HandleGameReset;
 	}
 	
 	void HandleWeaponChangeEvent (int specialAbility)
@@ -96,7 +96,7 @@ public class BreakableScript : MonoBehaviour {
 		ws = GetWeaponStats();
 	}
 
-	void HandlegameReset ()
+	void HandleGameReset ()
 	{
 		if (this.gameObject.activeSelf){
 			Respawn();

@@ -121,8 +121,8 @@ public class CinemaSlime2 : MonoBehaviour
         {
             float parabolicT = curTime * 2 - 1;
             Vector3 travelDirection = end - start;
-            Vector3 levelDirecteion = end - new Vector3(start.x, end.y, start.z);
-            Vector3 right = Vector3.Cross(travelDirection, levelDirecteion);
+            Vector3 levelDirection = end - new Vector3(start.x, end.y, start.z);
+            Vector3 right = Vector3.Cross(travelDirection, levelDirection);
             Vector3 up = Vector3.Cross(right, travelDirection);
             // Keeps the arc bending upward for both rising and falling jumps.
             if (end.y > start.y) up = -up;

@@ -150,7 +150,7 @@ public class EndlessSpawner : MonoBehaviour
     }
 
     /// <summary>
-    /// Waits frame by frame until HandlesoftRes clears waitingOnDeath, then starts a fresh round
+    /// Waits frame by frame until HandleSoftRes clears waitingOnDeath, then starts a fresh round
     /// loop. The level number and difficulty values are not reset here, so play resumes at the same
     /// level.
     /// </summary>
@@ -1020,14 +1020,14 @@ public class EndlessSpawner : MonoBehaviour
         GameEvents.bossKillEvent += HandleBossKilled;
         GameEvents.playerDead += HandlePlayerDied;
         GameEvents.gameReset += StopAndReset;
-        GameEvents.deathEvent += HandledeathEvent;
-        GameEvents.softRes += HandlesoftRes;
+        GameEvents.deathEvent += HandleDeathEvent;
+        GameEvents.softRes += HandleSoftRes;
     }
 
     /// <summary>
     /// Only in endless mode does a soft respawn release PauseSpawn.
     /// </summary>
-    private void HandlesoftRes() {
+    private void HandleSoftRes() {
         if (AppOptions.endless) {
             waitingOnDeath = false;
         }
@@ -1040,14 +1040,14 @@ public class EndlessSpawner : MonoBehaviour
         GameEvents.bossKillEvent -= HandleBossKilled;
         GameEvents.playerDead -= HandlePlayerDied;
         GameEvents.gameReset -= StopAndReset;
-        GameEvents.deathEvent -= HandledeathEvent;
-        GameEvents.softRes -= HandlesoftRes;
+        GameEvents.deathEvent -= HandleDeathEvent;
+        GameEvents.softRes -= HandleSoftRes;
     }
 
     /// <summary>
     /// Only in endless mode does a death pause spawning.
     /// </summary>
-    private void HandledeathEvent() {
+    private void HandleDeathEvent() {
         if (AppOptions.endless) {
             PauseSpawning();
         }

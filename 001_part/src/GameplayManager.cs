@@ -114,7 +114,7 @@ public class GameplayManager : MonoBehaviour
 		{
 			Timing.RunCoroutine(tutScript.StartTutorial(storeSpawnPos), GetInstanceID());
 		}
-		Timing.RunCoroutine(abilityMenu.GamplayWithUnlocks(tutorial), GetInstanceID());
+		Timing.RunCoroutine(abilityMenu.GameplayWithUnlocks(tutorial), GetInstanceID());
 		Timing.RunCoroutine(StartingGame(), GetInstanceID());
 	}
 

@@ -42,7 +42,7 @@ public class GhostAttackState : MonoBehaviour, AIState
     private float rate;
 
     //hit stuff
-    private float basetime;
+    private float baseTime;
     public AttackableMod attackable;
     private Transform player;
 
@@ -108,7 +108,7 @@ public class GhostAttackState : MonoBehaviour, AIState
         // Uses endPos before DetermineEndPos runs, so this holds the value from the last pass or
         // the inspector.
         flipArt.staticPosition = endPos;
-        basetime = hitDelay;
+        baseTime = hitDelay;
 
         Timing.RunCoroutine(RollingFade().CancelWith(gameObject), gameObject.GetInstanceID());
 
@@ -146,7 +146,7 @@ public class GhostAttackState : MonoBehaviour, AIState
         }
 
         // Counts down without stopping, so a hit is taken as soon as it reaches zero or less.
-        basetime -= Time.deltaTime;
+        baseTime -= Time.deltaTime;
     }
 
     //Rolling fade
@@ -172,12 +172,12 @@ public class GhostAttackState : MonoBehaviour, AIState
         {
             DealDamage(hitCollider);
         }
-        else if (hitCollider.tag == "Weapon" && basetime <= 0 || hitCollider.tag == "Projectile" && basetime <= 0)
+        else if (hitCollider.tag == "Weapon" && baseTime <= 0 || hitCollider.tag == "Projectile" && baseTime <= 0)
         {
             MasterAudio.StopAllSoundsOfTransform(transform);
             DLog.Log(hitCollider.tag);
 
-            basetime = hitDelay;
+            baseTime = hitDelay;
             hit = true;
 
             // Kills every coroutine tagged with this instance ID, which also stops the fade and

@@ -63,7 +63,7 @@ public class HealthScript : MonoBehaviour {
 		}
 	}
 
-	public void HeallAll() {
+	public void HealAll() {
 		hp = maxHP;
 		if (transform.tag == "Player") {
 			PlayerHealth.healthChange = true;

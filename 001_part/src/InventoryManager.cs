@@ -88,7 +88,7 @@ public class InventoryManager : MonoBehaviour {
     }
 
     void OnEnable() {
-        GameEvents.spinGained += HandleEventManagerspinGained;
+        GameEvents.spinGained += HandleSpinGained;
         GameEvents.reachGained += HandleReachGained;
         GameEvents.invulnGained += HandleInvulnGain;
         GameEvents.mayhemGained += HandleMayhemGain;
@@ -96,12 +96,12 @@ public class InventoryManager : MonoBehaviour {
         GameEvents.resPotionGained += HandleResPotion;
         GameEvents.itemGained += HandleItemGain;
         GameEvents.gameReset += GameReset;
-        GameEvents.deathEvent += HandledeathEvent;
+        GameEvents.deathEvent += HandleDeathEvent;
         GameEvents.softRes += HandleSoftRes;
     }
 
     void OnDisable() {
-        GameEvents.spinGained -= HandleEventManagerspinGained;
+        GameEvents.spinGained -= HandleSpinGained;
         GameEvents.reachGained -= HandleReachGained;
         GameEvents.invulnGained -= HandleInvulnGain;
         GameEvents.mayhemGained -= HandleMayhemGain;
@@ -109,7 +109,7 @@ public class InventoryManager : MonoBehaviour {
         GameEvents.resPotionGained -= HandleResPotion;
         GameEvents.itemGained -= HandleItemGain;
         GameEvents.gameReset -= GameReset;
-        GameEvents.deathEvent -= HandledeathEvent;
+        GameEvents.deathEvent -= HandleDeathEvent;
         GameEvents.softRes -= HandleSoftRes;
     }
 
@@ -117,7 +117,7 @@ public class InventoryManager : MonoBehaviour {
         potionBlock = false;
     }
 
-    void HandledeathEvent() {
+    void HandleDeathEvent() {
         potionBlock = true;
         button1.IsInteractive = false;
         button2.IsInteractive = false;
@@ -260,7 +260,7 @@ public class InventoryManager : MonoBehaviour {
         AddItem(2);
     }
 
-    public void HandleEventManagerspinGained(int quant) {
+    public void HandleSpinGained(int quant) {
         AddItem(3);
     }
 

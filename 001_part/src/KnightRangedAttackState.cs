@@ -14,7 +14,7 @@ public class KnightRangedAttackState : MonoBehaviour, AIState {
     public float RetreatDistance = 2.0f;
     public float retreatTime = 2.0f;
     public FireProjectileMod fireProjectileMod;
-    private bool runCouroutines;
+    private bool runCoroutines;
     private Transform projectile;
     private float cachedAttackModeDistance;
 
@@ -99,7 +99,7 @@ public class KnightRangedAttackState : MonoBehaviour, AIState {
     public void Enter() {
         DLog.Log("KR2: Enter Attack: " + Time.time);
         flip.disableFlip = false;
-        runCouroutines = true;
+        runCoroutines = true;
         stateActive = true;
         owner.losMod.StartTrackLOS();
     }
@@ -117,7 +117,7 @@ public class KnightRangedAttackState : MonoBehaviour, AIState {
         if (retreating) aiPath.speed = originalSpeed;
         retreating = false;
         DLog.Log("Killing corourtines");
-        runCouroutines = false;
+        runCoroutines = false;
         // All coroutines of this object share the instance-ID tag, so this also stops sibling
         // states' coroutines on the same object.
         Timing.KillCoroutines(gameObject.GetInstanceID());
@@ -178,7 +178,7 @@ public class KnightRangedAttackState : MonoBehaviour, AIState {
 
     IEnumerator<float> ChargeSound()
     {
-        while (runCouroutines)
+        while (runCoroutines)
         {
             MasterAudio.PlaySound3DAtTransformAndForget(owner.sounds.alertSound, transform);
             yield return Timing.WaitForSeconds(soundWaitTime);
@@ -205,7 +205,7 @@ public class KnightRangedAttackState : MonoBehaviour, AIState {
 
     IEnumerator<float> AnimateFiring(int dir) {
         DLog.Log("KR2: Animate Firing ");
-        while (firing && runCouroutines) {
+        while (firing && runCoroutines) {
 
             // Shots is incremented before the test, so totalShots shots fire, then the next pass
             // resets and releases the lock; with totalShots 3 the loop runs four passes.
@@ -317,7 +317,7 @@ public class KnightRangedAttackState : MonoBehaviour, AIState {
         ResetAttackModeDistance();
         attacking = false;
         DLog.Log("Killing coroutines");
-        runCouroutines = false;
+        runCoroutines = false;
         // Kills this coroutine too, so anything after this point, including the wait below, may
         // not run; CheckTransitions is called before for that reason.
         Timing.KillCoroutines(gameObject.GetInstanceID());

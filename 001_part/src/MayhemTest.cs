@@ -97,14 +97,14 @@ public class MayhemTest : MonoBehaviour
 
     void OnEnable()
     {
-        GameEvents.gameReset += HandlegameReset;
+        GameEvents.gameReset += HandleGameReset;
         GameEvents.playerDead += HandlePlayerDeath;
         GameEvents.deathEvent += HandlePlayerDeath;
     }
 
     void OnDisable()
     {
-        GameEvents.gameReset -= HandlegameReset;
+        GameEvents.gameReset -= HandleGameReset;
         GameEvents.playerDead -= HandlePlayerDeath;
         GameEvents.deathEvent -= HandlePlayerDeath;
     }
@@ -123,7 +123,7 @@ public class MayhemTest : MonoBehaviour
         inMayhem = false;
     }
 
-    void HandlegameReset()
+    void HandleGameReset()
     {
         mayhemSequence = false;
         inMayhem = false;

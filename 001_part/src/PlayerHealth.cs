@@ -439,7 +439,7 @@ public class PlayerHealth : MonoBehaviour {
 				DOTween.Complete("Time");
 				DOTween.To(() => Time.timeScale, x => Time.timeScale = x, 1f, 0.5f).SetId("Time");
 				dead = false;
-				hscript.HeallAll();
+				hscript.HealAll();
 				hscript.dead = false;
 				weapon.GetComponent<SpriteRenderer>().enabled = true;
 
@@ -582,7 +582,7 @@ public class PlayerHealth : MonoBehaviour {
 					yield return Timing.WaitForSeconds(0.5f);
 
 					dead = false;
-					hscript.HeallAll();
+					hscript.HealAll();
 					hscript.dead = false;
 					weapon.GetComponent<SpriteRenderer>().enabled = true;
 					if(weapBox2 == null){

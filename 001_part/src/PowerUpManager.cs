@@ -115,7 +115,7 @@ public class PowerUpManager : MonoBehaviour {
     void OnEnable()
     {
         GameEvents.weaponChangeEvent += HandleWeaponChange;
-        GameEvents.monsterScore += HandlemonsterScore;
+        GameEvents.monsterScore += HandleMonsterScore;
         GameEvents.changedLanguage += GetStrings;
         GameEvents.gameReset += GameReset;
     }
@@ -123,7 +123,7 @@ public class PowerUpManager : MonoBehaviour {
     void OnDisable()
     {
         GameEvents.weaponChangeEvent -= HandleWeaponChange;
-        GameEvents.monsterScore -= HandlemonsterScore;
+        GameEvents.monsterScore -= HandleMonsterScore;
         GameEvents.changedLanguage -= GetStrings;
         GameEvents.gameReset -= GameReset;
     }
@@ -155,7 +155,7 @@ public class PowerUpManager : MonoBehaviour {
     /// Kill streaks only count while the effect stays on; any kill without it resets the streak to
     /// zero.
     /// </summary>
-    void HandlemonsterScore(int num, Vector3 pos)
+    void HandleMonsterScore(int num, Vector3 pos)
     {
         if (isInvulnerable)
         {
