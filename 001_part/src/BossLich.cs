@@ -390,10 +390,10 @@ public class BossLich : Enemy{
 	/// In-place shuffle that works for any element type. Random.Range(0, i) excludes i, so every
 	/// slot i swaps with an earlier slot.
 	/// </summary>
-	void ShuffleArray<Vector3>(Vector3[] arr){
+	void ShuffleArray<T>(T[] arr){
 		for(int i = arr.Length - 1; i > 0; i--){
 			int rnd = Random.Range(0, i);
-			Vector3 temp = arr[i];
+			T temp = arr[i];
 			arr[i] = arr[rnd];
 			arr[rnd] = temp;
 		}

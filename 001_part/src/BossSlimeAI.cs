@@ -934,17 +934,16 @@ public class BossSlimeAI : MonoBehaviour {
     }
 
     /// <summary>
-    /// In-place shuffle. The type parameter named Vector3 hides UnityEngine.Vector3 here, so any
-    /// element type works.
+    /// In-place shuffle. The type parameter T lets any element type work.
     /// </summary>
-    private void ShuffleArray<Vector3>(Vector3[] arr)
+    private void ShuffleArray<T>(T[] arr)
     {
         for (int i = arr.Length - 1; i > 0; i--)
         {
             int j = Random.Range(0, i);
 
             // Swap arr[i] with the element at random index
-            Vector3 temp = arr[i];
+            T temp = arr[i];
             arr[i] = arr[j];
             arr[j] = temp;
         }
