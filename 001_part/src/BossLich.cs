@@ -381,7 +381,7 @@ public class BossLich : Enemy{
 		//create the transition table
 		aiEventTransitionTable = new AITransitionTable();
 		//create the state transitions
-		aiEventTransitionTable.AddState(1, gotHitState);
+		aiEventTransitionTable.AddState((int)AILogic.AIComponentState.Hit, gotHitState);
 		logic.eventTransitionTable = aiEventTransitionTable;
 	}
 

@@ -21,7 +21,7 @@ public class GhostAttackState : MonoBehaviour, AIState
     {
         get
         {
-            return 2;
+            return (int)Ghost.AIStates.Attack;
         }
     }
 

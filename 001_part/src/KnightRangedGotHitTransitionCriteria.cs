@@ -14,10 +14,10 @@ public class KnightRangedGotHitTransitionCriteria {
 	/// </summary>
 	public void CheckTransitions() {
 		if (!owner.healthMod.Alive) {
-			owner.logic.SwitchToState(5);
+			owner.logic.SwitchToState(KnightRangedStateID.DEAD);
 		} else {
             DLog.Log("Swtiching to escape");
-			owner.logic.SwitchToState(8);
+			owner.logic.SwitchToState(KnightRangedStateID.ESCAPE);
 		}
 	}
 }

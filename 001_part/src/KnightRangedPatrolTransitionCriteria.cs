@@ -16,23 +16,23 @@ public class KnightRangedPatrolTransitionCriteria {
             DLog.Log("Checking patrol conditions");
             if (!owner.healthMod.Alive)
             {
-                owner.logic.SwitchToState(5);
+                owner.logic.SwitchToState(KnightRangedStateID.DEAD);
             }
             else if (owner.targetMod.target == null)
             {
-                owner.logic.SwitchToState(4);
+                owner.logic.SwitchToState(KnightRangedStateID.SEARCH);
             }
             else if (!owner.targetMod.targetHealth.Alive)
             {
-                owner.logic.SwitchToState(4);
+                owner.logic.SwitchToState(KnightRangedStateID.SEARCH);
             }
             else if (owner.targetMod.Distance < owner.pursueState.activePursuitRange)
             {
-                owner.logic.SwitchToState(3);
+                owner.logic.SwitchToState(KnightRangedStateID.PURSUE);
             }
             else if (owner.targetMod.Distance < owner.attackMod.attackModeDistance)
             {
-                owner.logic.SwitchToState(2);
+                owner.logic.SwitchToState(KnightRangedStateID.ATTACK);
             }
         }
 	}

@@ -14,16 +14,16 @@ public class KnightRangedPursueTransitionCriteria {
 	/// </summary>
 	public void CheckTransitions() {
 		if (!owner.healthMod.Alive) {
-			owner.logic.SwitchToState(5);
+			owner.logic.SwitchToState(KnightRangedStateID.DEAD);
 		} else if (owner.targetMod.target == null) {
-			owner.logic.SwitchToState(4);
+			owner.logic.SwitchToState(KnightRangedStateID.SEARCH);
 		} else if (!owner.targetMod.targetHealth.Alive) {
 			// A dead target sends it back to state 1, unlike a null target, which goes to state 4.
-			owner.logic.SwitchToState(1);
+			owner.logic.SwitchToState(KnightRangedStateID.PATROL);
 		} else if (owner.targetMod.Distance > owner.pursueState.activePursuitRange) {
-			owner.logic.SwitchToState(1);
+			owner.logic.SwitchToState(KnightRangedStateID.PATROL);
 		} else if (owner.targetMod.Distance < owner.attackMod.attackModeDistance) {
-			owner.logic.SwitchToState(2);
+			owner.logic.SwitchToState(KnightRangedStateID.ATTACK);
 		}
 	}
 }

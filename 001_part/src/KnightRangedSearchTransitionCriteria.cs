@@ -13,9 +13,9 @@ public class KnightRangedSearchTransitionCriteria {
 	/// </summary>
 	public void CheckTransitions() {
 		if (!owner.healthMod.Alive) {
-			owner.logic.SwitchToState(5);
+			owner.logic.SwitchToState(KnightRangedStateID.DEAD);
 		} else if (owner.targetMod.target != null ) {
-			owner.logic.SwitchToState(3);
+			owner.logic.SwitchToState(KnightRangedStateID.PURSUE);
 		}
 	}
 }
