@@ -96,8 +96,7 @@ public class AttackableModBackup : MonoBehaviour {
 			DLog.Log("Hit");
 			baseTime = hitDelay;
 			PoolBoss.SpawnInPool(hitFX.transform, coll.contacts[0].point, Quaternion.identity);
-			WeaponStats _ws = coll.contacts[0].collider.gameObject.GetComponent<WeaponStats>();
-			RegisterHitFromWeapon(_ws);
+			RegisterHitFromWeapon(coll.contacts[0].collider.gameObject.GetComponent<WeaponStats>());
 			Timing.RunCoroutine(DoKnockback(coll), gameObject.GetInstanceID());
 		}
 	}

@@ -152,8 +152,7 @@ public class BossKnightDieState : MonoBehaviour, AIState {
 		// FadeDone despawns this object, which ends the Flash and Explode loops because they check
 		// spriteDead.
 		deathSprite.DOFade(0, 4f).OnComplete( FadeDone );
-		SpriteRenderer shadowSR = shadow.GetComponent<SpriteRenderer>();
-		shadowSR.DOFade(0, 5f);
+		shadow.GetComponent<SpriteRenderer>().DOFade(0, 5f);
 		anim.SetBool(dead, false);
 		yield return new WaitForSeconds (1f);
 		yield return new WaitForSeconds (1f);

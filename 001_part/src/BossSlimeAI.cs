@@ -585,7 +585,7 @@ public class BossSlimeAI : MonoBehaviour {
                     // Rounds down to a whole font size and converts back to a scale. FontSize 32,
                     // TextScale 1 and scale 0.8 give 25.6, floored to 25, so the scale becomes
                     // 25/32 = 0.78125.
-                    var finalFontSize = (int) Mathf.FloorToInt(dialog.Font.FontSize * dialog.TextScale * scale);
+                    var finalFontSize = Mathf.FloorToInt(dialog.Font.FontSize * dialog.TextScale * scale);
                     scale = finalFontSize / ( dialog.Font.FontSize * dialog.TextScale );
                     dialog.TextScale = dialog.TextScale * scale;
                 }

@@ -262,8 +262,7 @@ public class BreakableScript : MonoBehaviour {
 	}
 	
 	WeaponStats GetWeaponStats(){
-		WeaponStats ws = GameObject.FindGameObjectWithTag("Weapon").GetComponent<WeaponStats>();
-		return ws;
+		return GameObject.FindGameObjectWithTag("Weapon").GetComponent<WeaponStats>();
 	}
 
 }

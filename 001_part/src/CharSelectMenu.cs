@@ -1458,8 +1458,7 @@ public class CharSelectMenu : MonoBehaviour {
 		// One character every 0.01 s, rounded up to whole frames. A 100-character caption takes
 		// about a second or more. An empty string leaves the label empty.
 		for(int i = 0; i < datText.Length; i++) {
-			char temp = datText[i];
-			tempString.Append(temp.ToString());
+			tempString.Append(datText[i].ToString());
 			label.Text = tempString.ToString();
 			yield return Timing.WaitForSeconds(0.01f);
 

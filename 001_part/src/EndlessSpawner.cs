@@ -531,8 +531,7 @@ public class EndlessSpawner : MonoBehaviour
         spawner.levelLabel.UpdateLevel(levelNumber + 1, false, true, false);
         ++levelNumber;
         spawner.CheckForHighestLevelAward(false);
-        var eventName = "EndlessLevelIncremented";
-        Analytics.CustomEvent(eventName, new Dictionary<string, object>
+        Analytics.CustomEvent("EndlessLevelIncremented", new Dictionary<string, object>
           {
             { "Endless Level Number", levelNumber }
           });

@@ -157,8 +157,7 @@ public class GhostAttackState : MonoBehaviour, AIState
         // health is zero or below, or when the coroutines are killed.
         while (!hit || owner.healthMod.currentHealth > 0)
         {
-            float newA = Mathf.PingPong(Time.time, 0.5f);
-            sr.color = new Color(1, 1, 1, 1 - newA);
+            sr.color = new Color(1, 1, 1, 1 - Mathf.PingPong(Time.time, 0.5f));
             yield return Timing.WaitForOneFrame;
         }
     }
@@ -187,9 +186,7 @@ public class GhostAttackState : MonoBehaviour, AIState
             //handle damage
             if (hitCollider.tag == "Weapon")
             {
-                WeaponStats weapon = hitCollider.gameObject.GetComponent<WeaponStats>();
-
-                attackable.RegisterHitFromWeapon(weapon);
+                attackable.RegisterHitFromWeapon(hitCollider.gameObject.GetComponent<WeaponStats>());
             }
             else
             {
@@ -391,8 +388,7 @@ public class GhostAttackState : MonoBehaviour, AIState
         while (owner.healthscript.Alive)
         {
             // The integer overload excludes the top value, so waits are 5 to 9 seconds.
-            int rand = Random.Range(5, 10);
-            yield return Timing.WaitForSeconds(rand);
+            yield return Timing.WaitForSeconds(Random.Range(5, 10));
 
             if (!hit)
             {

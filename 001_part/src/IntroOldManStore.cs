@@ -499,7 +499,7 @@ public class IntroOldManStore : MonoBehaviour
 			// 0.55 gives 16.5, floored to 16. The final scale is then 16/30, about 0.533.
 			if (overage != 0f)
 			{
-				var textScale = (int)Mathf.FloorToInt(dialog.Font.FontSize * dialog.TextScale * overage);
+				var textScale = Mathf.FloorToInt(dialog.Font.FontSize * dialog.TextScale * overage);
 				overage = textScale / (dialog.Font.FontSize * dialog.TextScale);
 				dialog.TextScale = dialog.TextScale * overage;
 			}
@@ -883,9 +883,7 @@ public class IntroOldManStore : MonoBehaviour
 		indicatorSprite.enabled = true;
 		indicatorSprite.IsVisible = false;
 
-		GameObject gos = GameObject.FindGameObjectWithTag("Scripts2");
-
-		UIIndicatorCop uicop = gos.GetComponent<UIIndicatorCop>();
+		UIIndicatorCop uicop = GameObject.FindGameObjectWithTag("Scripts2").GetComponent<UIIndicatorCop>();
 
 		uicop.storeIndicator = indicatorSprite;
 		

@@ -87,8 +87,7 @@ public class KnightRangedDieState : MonoBehaviour, AIState {
         events.MonsterScorePop(6, transform.position);
         anim.SetBool(dead, true);
         sr.DOFade(0, .2f).SetId("Death");
-        SpriteRenderer shadowSR = shadow.GetComponent<SpriteRenderer>();
-        shadowSR.DOFade(0, .2f).SetId("Death");
+        shadow.GetComponent<SpriteRenderer>().DOFade(0, .2f).SetId("Death");
         transform.DOScale(0, .2f).SetId("Death");
         yield return Timing.WaitForOneFrame;
         // Held true for only one frame so the animator receives a single trigger.

@@ -610,9 +610,8 @@ public class NewControlMenu : MonoBehaviour {
 		// Fitting must finish before any letters appear.
 		CoroutineHandle handle = Timing.RunCoroutine (TestScale (text.ToString(), label));
 		yield return Timing.WaitUntilDone (handle);
-		string tempCharHolder = text.ToString();
 
-		foreach (char letter in tempCharHolder) {
+		foreach (char letter in text.ToString()) {
 			tempString.Append (letter.ToString());
 			label.Text = tempString.ToString();
 

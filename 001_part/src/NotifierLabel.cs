@@ -285,7 +285,7 @@ public class NotifierLabel : MonoBehaviour {
 		}
 		switch (labelState) {
 		case 0:
-			labelSmall.Text = (scoreValue.ToString () + (object)pointsString);
+			labelSmall.Text = (scoreValue.ToString () + pointsString);
 			labelSmall.Opacity = 1;
 			labelSmall.CheckFonts ();
 			labelSmall.IsVisible = true;
@@ -293,7 +293,7 @@ public class NotifierLabel : MonoBehaviour {
 			DOTween.To(()=> labelSmall.Opacity, x=> labelSmall.Opacity = x, 0f , comboTimerSave).SetId("Score");
 			break;
 		case 1:
-			labelSmall.Text = (scoreValue.ToString () + (object)pointsString);
+			labelSmall.Text = (scoreValue.ToString () + pointsString);
 			labelSmall.Opacity = 1;
 			labelSmall.transform.localScale = new Vector3(1.3f, 1.3f, 1f);
 			labelSmall.CheckFonts ();
@@ -304,7 +304,7 @@ public class NotifierLabel : MonoBehaviour {
 			// Set state 1's 1.3 scale back to normal before the small label is swapped for the
 			// metal one.
 			labelSmall.transform.localScale = Vector3.one;
-			labelMetal.Text = (scoreValue.ToString () + (object)pointsString);
+			labelMetal.Text = (scoreValue.ToString () + pointsString);
 			labelMetal.Opacity = 1;
 			labelMetal.CheckFonts ();
 			labelMetal.IsVisible = true;
@@ -312,7 +312,7 @@ public class NotifierLabel : MonoBehaviour {
 			DOTween.To(()=> labelMetal.Opacity, x=> labelMetal.Opacity = x, 0f , comboTimerSave).SetId("Score");
 			break;
 		case 3:
-			labelMetal.Text = (scoreValue.ToString () + (object)pointsString);
+			labelMetal.Text = (scoreValue.ToString () + pointsString);
 			labelMetal.Opacity = 1;
 			labelMetal.transform.localScale = new Vector3(1.3f, 1.3f, 1f);
 			labelMetal.CheckFonts ();
@@ -322,7 +322,7 @@ public class NotifierLabel : MonoBehaviour {
 		case 4:
 			// Set state 3's 1.3 scale back to normal before switching to the red label.
 			labelMetal.transform.localScale = Vector3.one;
-			labelRed.Text = (scoreValue.ToString () + (object)pointsString) ;
+			labelRed.Text = (scoreValue.ToString () + pointsString) ;
 			labelRed.Opacity = 1;
 			labelRed.CheckFonts ();
 			labelRed.IsVisible = true;

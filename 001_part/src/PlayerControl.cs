@@ -614,8 +614,7 @@ public class PlayerControl : MonoBehaviour
         // Subtracting 90 matches the sin/cos placement below. For a heading of (1,0), the angle is
         // -90, so the weapon lands at (px + radius, py), directly in front of the player.
         float angle = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg - 90; 
-        Vector3 tmp = new Vector3(player.position.x - (ws.radius * Mathf.Sin(angle * Mathf.Deg2Rad)), player.position.y + (ws.radius * Mathf.Cos(angle * Mathf.Deg2Rad)), -1);
-		weapon.transform.position = tmp;
+		weapon.transform.position = new Vector3(player.position.x - (ws.radius * Mathf.Sin(angle * Mathf.Deg2Rad)), player.position.y + (ws.radius * Mathf.Cos(angle * Mathf.Deg2Rad)), -1);
         weapon.transform.localEulerAngles = new Vector3(0, 0, angle);
 		GetComponent<Rigidbody2D> ().velocity = new Vector2 (0, 0);
         float angle2 = Mathf.Atan2(weapon.transform.right.y, weapon.transform.right.x) * Mathf.Rad2Deg;

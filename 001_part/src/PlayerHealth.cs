@@ -341,7 +341,7 @@ public class PlayerHealth : MonoBehaviour {
 
 		// Slows time to 0.25 over 0.5s; named so the IAP path can stop it with StopByName before
 		// taking over the time scale.
-		iTween.ValueTo(gameObject, iTween.Hash("from", Time.timeScale, "to", (float)0.25f, "time", 0.5f, "onupdate", "UpdateTimeScale", "easetype", iTween.EaseType.easeInQuart, "name", "InitialBT"));
+		iTween.ValueTo(gameObject, iTween.Hash("from", Time.timeScale, "to", 0.25f, "time", 0.5f, "onupdate", "UpdateTimeScale", "easetype", iTween.EaseType.easeInQuart, "name", "InitialBT"));
 
 		MasterAudio.PlaySoundAndForget(playerDeathSound);
 		if(AppOptions.bGlobalIsMale){

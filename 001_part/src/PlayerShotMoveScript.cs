@@ -79,8 +79,7 @@ public class PlayerShotMoveScript : MonoBehaviour {
 	}
 	
 	Vector2 GetDirection(Transform targ){
-		Vector2 shotDirection = targ.position - this.transform.position;
-		return shotDirection;
+		return targ.position - this.transform.position;
 	}
 	
 	void RotateToTarget(Transform targ){

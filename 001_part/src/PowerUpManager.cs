@@ -547,9 +547,7 @@ public class PowerUpManager : MonoBehaviour {
             }
             time -= Time.deltaTime;
 
-            Vector3 move = player.transform.position;
-
-            spawnEffect.transform.position = move;
+            spawnEffect.transform.position = player.transform.position;
 
             yield return Timing.WaitForOneFrame;
         }

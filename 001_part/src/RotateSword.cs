@@ -137,8 +137,7 @@ public class RotateSword : MonoBehaviour {
     void HandleWeaponChangeEvent(int specialability) {
         // Replaces ws with the WeaponStats on the object tagged "Weapon"; the special ability
         // number is ignored.
-        GameObject newLocation = GameObject.FindGameObjectWithTag("Weapon");
-        ws = newLocation.GetComponent<WeaponStats>();
+        ws = GameObject.FindGameObjectWithTag("Weapon").GetComponent<WeaponStats>();
     }
 
     public void HandleGenderChange(int num) {

@@ -12,8 +12,6 @@ public class TopLevelUIPanel : MonoBehaviour {
 	/// Done in Awake so the size is set before other components read it in Start.
 	/// </summary>
 	void Awake () {
-		Vector2 screenSize = manager.GetScreenSize ();
-
-		thisPanel.Size = screenSize;
+		thisPanel.Size = manager.GetScreenSize ();
 	}
 }
