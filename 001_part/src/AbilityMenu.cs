@@ -769,21 +769,21 @@ public class AbilityMenu : MonoBehaviour
 	void ScaleSpritesDown()
 	{
 		DLog.Log("ScaleSpritesDown()");
-		// The value is named zeroScale but is 2×2. TweenUp's From() tweens go from zero to this
+		// The value is 2×2. TweenUp's From() tweens go from zero to this
 		// scale.
-		var zeroScale = new Vector3(2f, 2f, 1f);
+		var fullScale = new Vector3(2f, 2f, 1f);
 		blockSprite.IsVisible = false;
-		blockSprite.transform.localScale = zeroScale;
+		blockSprite.transform.localScale = fullScale;
 		boltSprite.IsVisible = false;
-		boltSprite.transform.localScale = zeroScale;
+		boltSprite.transform.localScale = fullScale;
 		bombSprite.IsVisible = false;
-		bombSprite.transform.localScale = zeroScale;
+		bombSprite.transform.localScale = fullScale;
 		shotSprite.IsVisible = false;
-		shotSprite.transform.localScale = zeroScale;
+		shotSprite.transform.localScale = fullScale;
 		dashSprite.IsVisible = false;
-		dashSprite.transform.localScale = zeroScale;
+		dashSprite.transform.localScale = fullScale;
 		teleportSprite.IsVisible = false;
-		teleportSprite.transform.localScale = zeroScale;
+		teleportSprite.transform.localScale = fullScale;
 		blockSprite.IsVisible = false;
 		boltSprite.IsVisible = false;
 		bombSprite.IsVisible = false;
@@ -1325,7 +1325,7 @@ public class AbilityMenu : MonoBehaviour
 			if (!darknutSpawned)
 			{
 				spawned = PoolBoss.SpawnInPool(uiDarkNut, horizTargets[0].position, Quaternion.identity);
-				var cslime = spawned.gameObject.GetComponent<BikeAI>();
+				var bikeAI = spawned.gameObject.GetComponent<BikeAI>();
 				spawned.localScale = new Vector3(0.65f, 0.65f, 1f);
 				darknutSpawned = true;
 				if (!spawnedList.Contains(spawned))
@@ -1582,9 +1582,9 @@ public class AbilityMenu : MonoBehaviour
 			iTween.MoveTo(UIPlayer.gameObject, iTween.Hash("position", abilityTarget2.position, "time", 0.5f, "easetype", iTween.EaseType.easeInOutSine));
 			// The particles from the previous dash effect are cleared by hand because the effect
 			// stays parented to the player.
-			foreach (Transform temp in dfx)
+			foreach (Transform child in dfx)
 			{
-				temp.GetComponent<ParticleSystem>().Clear();
+				child.GetComponent<ParticleSystem>().Clear();
 			}
 			dfx = PoolBoss.SpawnInPool(dashFXforUI, UIPlayer.transform.position, Quaternion.Euler(0f, 0f, angle));
 			dfx.parent = UIPlayer.transform;
@@ -1598,9 +1598,9 @@ public class AbilityMenu : MonoBehaviour
 				spawnedList.Add(spawned);
 			}
 			yield return Timing.WaitForSeconds(0.5f);
-			foreach (Transform temp in dfx)
+			foreach (Transform child in dfx)
 			{
-				temp.GetComponent<ParticleSystem>().Clear();
+				child.GetComponent<ParticleSystem>().Clear();
 			}
 			yield return Timing.WaitForOneFrame;
 		}

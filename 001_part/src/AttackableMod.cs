@@ -119,11 +119,11 @@ public class AttackableMod : MonoBehaviour {
 		if (!Invulnerable)
 		{
 			hit = true;
-			float ff = ws.Damage();
+			float damage = ws.Damage();
 			if (isBoss) {
-				ff = 1f;
+				damage = 1f;
 			}
-			healthMod.RegisterDamage(ff);
+			healthMod.RegisterDamage(damage);
 			if(sounds != null)	MasterAudio.PlaySoundAndForget(sounds.damageSound);
 			if(stunned)	Timing.KillCoroutines(stunHandle);
 			stunHandle = Timing.RunCoroutine(BeStunned(ws.stunDuration), "BeStunned");
@@ -218,9 +218,9 @@ public class AttackableMod : MonoBehaviour {
 				// Picks 0, 90, 180 or 270 degrees, since Random.Range with ints excludes the upper
 				// bound 4.
 				int randomAngle = Random.Range(0, 4) * 90;
-				Transform obj = PoolBoss.SpawnInPool(_ws.hitEffect, coll.contacts[0].point, Quaternion.Euler(0, 0, randomAngle));
+				Transform effect = PoolBoss.SpawnInPool(_ws.hitEffect, coll.contacts[0].point, Quaternion.Euler(0, 0, randomAngle));
 				// Grows the effect by 5% on x and y; z gains a flat 1 rather than a percentage.
-				if(_ws.sizeUpEffect) obj.localScale += new Vector3(obj.localScale.x * .05f, obj.localScale.y * .05f, 1f);
+				if(_ws.sizeUpEffect) effect.localScale += new Vector3(effect.localScale.x * .05f, effect.localScale.y * .05f, 1f);
 
 				if (flashRed) {
 					// Damage has already been applied above, so this predicts death from the
@@ -353,8 +353,8 @@ public class AttackableMod : MonoBehaviour {
 				RegisterHitFromWeapon(_ws);
 
 				int randomAngle = Random.Range(0, 4) * 90;
-				Transform obj = PoolBoss.SpawnInPool(_ws.hitEffect, coll.contacts[0].point, Quaternion.Euler(0, 0, randomAngle));
-				if(_ws.sizeUpEffect) obj.localScale += new Vector3(obj.localScale.x * .05f, obj.localScale.y * .05f, 1f);
+				Transform effect = PoolBoss.SpawnInPool(_ws.hitEffect, coll.contacts[0].point, Quaternion.Euler(0, 0, randomAngle));
+				if(_ws.sizeUpEffect) effect.localScale += new Vector3(effect.localScale.x * .05f, effect.localScale.y * .05f, 1f);
 
 				if (flashRed) {
 					if (healthScript.currentHealth - _ws.minDamage <= 0 && !aboutToDie) {
@@ -500,9 +500,9 @@ public class AttackableMod : MonoBehaviour {
 		hit = false;
 	}
 	
-	IEnumerator<float> ProjKnockback(Vector3 coll)
+	IEnumerator<float> ProjKnockback(Vector3 pos)
 	{
-		Vector3 dir = this.transform.position - coll;
+		Vector3 dir = this.transform.position - pos;
 		Rigidbody2D rb2d = this.GetComponent<Rigidbody2D>();
 		if(rb2d  != null) rb2d.AddForce(dir.normalized * addForce);
 		

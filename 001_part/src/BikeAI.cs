@@ -276,9 +276,9 @@ public class BikeAI : MonoBehaviour {
 		// start the alert shake followed by a charge. hitDashing blocks a second trigger until
 		// BikeAIControl clears it.
 		if(!healthscript.dead && raycastTimer<=0 && !hitDashing ){
-            RaycastHit2D collsH = CheckForCollisions(travelDir*2f);
-			if(collsH.transform != null){
-				if(collsH.transform.name == "Character"){
+            RaycastHit2D rayHit = CheckForCollisions(travelDir*2f);
+			if(rayHit.transform != null){
+				if(rayHit.transform.name == "Character"){
 					hitDashing = true;
 					DLog.Log("Killing coro");
                     Timing.KillCoroutines(gameObject.GetInstanceID());
@@ -385,8 +385,8 @@ public class BikeAI : MonoBehaviour {
 			travelDir = PickRandomDir();
 			hitDashing = false;
             while(runCoroutines == true){
-				RaycastHit2D collsH = CheckForCollisions(travelDir*0.75f);
-				if(collsH.transform == null){
+				RaycastHit2D rayHit = CheckForCollisions(travelDir*0.75f);
+				if(rayHit.transform == null){
                     safeToMove = true;
 					anim.SetInteger("Direction", directionInt);
 					CoroutineHandle handle = Timing.RunCoroutine(MoveToPoint(this.transform.position, this.transform.position + travelDir*0.75f, travelSpeed), gameObject.GetInstanceID());
@@ -445,18 +445,18 @@ public class BikeAI : MonoBehaviour {
         else if (baseTime <= 0 && coll.contacts[0].collider.tag == "Weapon"){
             baseTime = delay;
             WeaponStats ws = coll.contacts[0].collider.gameObject.GetComponent<WeaponStats>();
-            int temp = 0;
+            int weaponDamage = 0;
             if(ws != null){
-				temp = ws.Damage();
+				weaponDamage = ws.Damage();
             }
-            Damage(temp, coll);
+            Damage(weaponDamage, coll);
 		}		
         else if (baseTime <= 0 && coll.contacts[0].collider.gameObject.tag == "Player" && PowerUpManager.isInvulnerable){
             baseTime = delay;
 			Damage(1);
-			int rand = Random.Range(0,4) * 90;
+			int angle = Random.Range(0,4) * 90;
 			if(invulnHitEffect != null){
-				PoolBoss.SpawnInPool(invulnHitEffect, coll.contacts[0].point, Quaternion.Euler(0,0,rand));
+				PoolBoss.SpawnInPool(invulnHitEffect, coll.contacts[0].point, Quaternion.Euler(0,0,angle));
 			}
 		}
 	}
@@ -495,13 +495,13 @@ public class BikeAI : MonoBehaviour {
 	/// animation, the sprite is hidden and the kill is reported, counting as an ability kill if the
 	/// player was dashing or used an ability. The enemy then returns to the pool.
 	/// </summary>
-	IEnumerator<float> PlayOnce(string dead){
+	IEnumerator<float> PlayOnce(string boolName){
 		events.MonsterScorePop(2, transform.position);
         DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget(sounds.deathSound);
 		anim.StopPlayback();
-		anim.SetBool(dead, true);
+		anim.SetBool(boolName, true);
 		yield return Timing.WaitForOneFrame;
-		anim.SetBool(dead, false);
+		anim.SetBool(boolName, false);
 		yield return Timing.WaitForSeconds(1f);
 		sr.enabled = false;
 		transform.localScale = Vector3.one;
@@ -649,14 +649,14 @@ public class BikeAI : MonoBehaviour {
 		// front cone, about 120 degrees wide, and the shield blocks it. For example, facing down
 		// (0,-1) with a normal of (0,1) gives -1, which is blocked. The weapon abilities 3 and 6,
 		// or an unshielded enemy, get through regardless.
-		float dir = Vector3.Dot(direction.normalized, contact.contacts[0].normal.normalized);
+		float facingDot = Vector3.Dot(direction.normalized, contact.contacts[0].normal.normalized);
         WeaponStats wps = contact.contacts[0].collider.gameObject.GetComponent<WeaponStats>();
         if(wps == null){
             wps = GameObject.FindGameObjectWithTag("Weapon").GetComponent<WeaponStats>();
         }
         // Any hit that lands cancels the current routine and starts InstantDash. That is one
         // second of pause, then a charge toward the player's axis-snapped direction.
-        if(dir > -0.5f || wps.specialAbility == 3 || wps.specialAbility == 6 || !shielded){
+        if(facingDot > -0.5f || wps.specialAbility == 3 || wps.specialAbility == 6 || !shielded){
             PoolBoss.SpawnInPool(hitFX1, contact.contacts[0].point, Quaternion.identity);
             PoolBoss.SpawnInPool(hitFX2, contact.contacts[0].point, Quaternion.identity);
             baseTime = delay;
@@ -664,8 +664,8 @@ public class BikeAI : MonoBehaviour {
             healthscript.Damage(tempDmg);
             if(!healthscript.dead){
                 MasterAudio.PlaySoundAndForget(sounds.damageSound);
-                int rand = Random.Range(0,4) * 90;
-                Transform clone = PoolBoss.SpawnInPool(wps.hitEffect, contact.contacts[0].point, Quaternion.Euler(0, 0, rand));
+                int angle = Random.Range(0,4) * 90;
+                Transform clone = PoolBoss.SpawnInPool(wps.hitEffect, contact.contacts[0].point, Quaternion.Euler(0, 0, angle));
                 if(wps.sizeUpEffect){
                     clone.transform.localScale += new Vector3(clone.localScale.x*0.05f, clone.localScale.y*0.05f, 1f);
                 }

@@ -91,7 +91,7 @@ public class BossKnightDieState : MonoBehaviour, AIState {
 		StartCoroutine(PlayOnce("Death"));
 	}
 	
-	IEnumerator PlayOnce(string dead) {
+	IEnumerator PlayOnce(string boolName) {
 		if (owner.pointer != null)
 			owner.pointer.OnDeath();
 
@@ -132,7 +132,7 @@ public class BossKnightDieState : MonoBehaviour, AIState {
 			BulletTime.engageBT = true;
 		}
 		
-		anim.SetBool(dead, true);
+		anim.SetBool(boolName, true);
 		
 		owner.colCir2d.enabled = false;
 		owner.trigCir2d.enabled = false;
@@ -153,7 +153,7 @@ public class BossKnightDieState : MonoBehaviour, AIState {
 		// spriteDead.
 		deathSprite.DOFade(0, 4f).OnComplete( FadeDone );
 		shadow.GetComponent<SpriteRenderer>().DOFade(0, 5f);
-		anim.SetBool(dead, false);
+		anim.SetBool(boolName, false);
 		yield return new WaitForSeconds (1f);
 		yield return new WaitForSeconds (1f);
 		
@@ -162,12 +162,12 @@ public class BossKnightDieState : MonoBehaviour, AIState {
 		// Outside endless mode and the final level, every other object tagged Enemy takes 10
 		// damage; otherwise the music is reset.
 		if (!AppOptions.endless && !spawner.finalLevel){
-			GameObject[] blockers = GameObject.FindGameObjectsWithTag("Enemy");
+			GameObject[] enemies = GameObject.FindGameObjectsWithTag("Enemy");
 			
-			if (blockers.Length > 0){
-				for (int i = 0; i < blockers.Length; i++){
-					if (blockers[i] != null && blockers[i] != this.gameObject){
-						Damage damageScript = blockers[i].GetComponent<Damage>();
+			if (enemies.Length > 0){
+				for (int i = 0; i < enemies.Length; i++){
+					if (enemies[i] != null && enemies[i] != this.gameObject){
+						Damage damageScript = enemies[i].GetComponent<Damage>();
 						if (damageScript != null){
 							damageScript.ReceiveDamage(10, false);
 						}

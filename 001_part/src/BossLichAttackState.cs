@@ -97,8 +97,8 @@ internal Transform transform;
 				}
 				// Points are evenly spaced, with sin for x and cos for y, so the first point is
 				// directly above the centre. With 8 points they are 45° apart.
-				float i = pointNum * 1.0f / (numPoints);
-				float angle = i * Mathf.PI * 2;
+				float fraction = pointNum * 1.0f / (numPoints);
+				float angle = fraction * Mathf.PI * 2;
 				float x = (Mathf.Sin (angle) * radiusX);
 				float y = (Mathf.Cos (angle) * radiusY);
 				Vector3 pos = new Vector3 (x, y, 0f) + centrePos;

@@ -110,7 +110,7 @@ public class BossLichDieState : MonoBehaviour, AIState {
 		Timing.RunCoroutine(PlayOnce ("Death"));
 	}
 
-	IEnumerator<float> PlayOnce(string dead)
+	IEnumerator<float> PlayOnce(string boolName)
 	{
 		MasterAudio.FadeAllPlaylistsToVolume(0f, 1f);
 		if (AppOptions.endless) {
@@ -130,8 +130,8 @@ public class BossLichDieState : MonoBehaviour, AIState {
 		if (owner.teleportState.staffParticles.activeSelf) {
 			owner.teleportState.StopParticles (owner.teleportState.staffParticles);
 		}
-		// dead here is the animator bool name "Death". It shadows the static field.
-		anim.SetBool (dead, true);
+		// boolName here is the animator bool name "Death".
+		anim.SetBool (boolName, true);
 		
 		Transform bgFX = PoolBoss.Spawn(deathFX2, transform.position, Quaternion.identity, transform);
 		iTween.ColorTo (deathSprite.gameObject, Color.black, 1.0f);
@@ -144,7 +144,7 @@ public class BossLichDieState : MonoBehaviour, AIState {
 		iTween.FadeTo (shadow, 0.0f, 5f);
 
 		
-		anim.SetBool (dead, false);
+		anim.SetBool (boolName, false);
 		yield return Timing.WaitForSeconds(1.0f);
 		MasterAudio.StopAllPlaylists();
 		// In story levels other than the final one, every tagged non-boss enemy takes 10 damage.
@@ -153,11 +153,11 @@ public class BossLichDieState : MonoBehaviour, AIState {
 			GameObject[] enemies = GameObject.FindGameObjectsWithTag ("Enemy");
 			if (enemies != null && enemies.Length > 0) {
 				for (int i = 0; i < enemies.Length; i++) {
-					AttackableMod ageom = enemies [i].GetComponent<AttackableMod> ();
-					if (ageom != null && !ageom.isBoss) {
-						Damage ageo = enemies [i].GetComponent<Damage> ();
-						if (ageo != null) {
-							ageo.ReceiveDamage (10, false);
+					AttackableMod attackable = enemies [i].GetComponent<AttackableMod> ();
+					if (attackable != null && !attackable.isBoss) {
+						Damage damage = enemies [i].GetComponent<Damage> ();
+						if (damage != null) {
+							damage.ReceiveDamage (10, false);
 						}
 					}
 				}

@@ -251,15 +251,15 @@ public class BossSlimeAI : MonoBehaviour {
             if(i == offsets.Length)
             {
                 DLog.Log("Can't find a safe spot");
-                float timeFromPlayer = 999f;
+                float closestDistance = 999f;
                 int index = 9;
                 int count = 0;
                 while(count < spawner.safetySpawns.Length)
                 {
                     float distance = Vector3.Distance(player.position, spawner.safetySpawns[count].position);
-                    if(distance < timeFromPlayer)
+                    if(distance < closestDistance)
                     {
-                        timeFromPlayer = distance;
+                        closestDistance = distance;
                         index = count;
                     }
                     count++;
@@ -739,7 +739,7 @@ public class BossSlimeAI : MonoBehaviour {
             yield return Timing.WaitForSeconds(jumpTime);
         }        
     }
-    IEnumerator<float> PlayOnce(string dead)
+    IEnumerator<float> PlayOnce(string boolName)
     {
         DLog.Log("SR: PlayOnce in slimeboss");
         MasterAudio.FadeAllPlaylistsToVolume (0f, 1f);

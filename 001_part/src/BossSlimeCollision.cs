@@ -39,10 +39,10 @@ public class BossSlimeCollision : MonoBehaviour
             BreakableScript breakable = coll.gameObject.GetComponent<BreakableScript>();
             // The crate is broken with item spawning turned off, then the flag is restored, so a
             // crate the slime crushes drops nothing but keeps its setting for other breakers.
-            bool SpawnCheck = breakable.bSpawnItem;
+            bool savedSpawnItem = breakable.bSpawnItem;
             breakable.bSpawnItem = false;
             breakable.Damage(coll.transform.position, 100);
-            breakable.bSpawnItem = SpawnCheck;
+            breakable.bSpawnItem = savedSpawnItem;
         }
     }
 

@@ -30,7 +30,7 @@ public class BreakableScript : MonoBehaviour {
 	
 	public Sprite damageSprite;
 	private Sprite originalSprite;
-	private bool dmgSprite;
+	private bool hasDamageSprite;
 	private int specialUrn;
 	private GameEvents events;
 	private WeaponStats ws;
@@ -68,7 +68,7 @@ public class BreakableScript : MonoBehaviour {
 		originalHealth = health;
 		events = GameObject.Find("Scripts").GetComponent<GameEvents>();
 		if (damageSprite != null){
-			dmgSprite = true;
+			hasDamageSprite = true;
 		}
 		// Rounds up, so a 3-HP object switches sprite at 2 HP.
 		halfHealth = Mathf.CeilToInt(health / 2f);
@@ -120,8 +120,8 @@ public class BreakableScript : MonoBehaviour {
 			}else{
 				dmg = ws.Damage();
 			}
-			int r = Random.Range(0, 4) * 90;
-			Transform clone = PoolBoss.SpawnInPool(ws.hitEffect, coll.contacts[0].point, Quaternion.Euler(0,0,r));
+			int angle = Random.Range(0, 4) * 90;
+			Transform clone = PoolBoss.SpawnInPool(ws.hitEffect, coll.contacts[0].point, Quaternion.Euler(0,0,angle));
 			if (ws.sizeUpEffect){
 				clone.transform.localScale += new Vector3(clone.localScale.x * 0.05f, clone.localScale.y * 0.05f, 1);
 			}
@@ -154,8 +154,8 @@ public class BreakableScript : MonoBehaviour {
 
 		health -= dmg;
 		CheckForDeath();
-			int r = Random.Range(0, 4) * 90;
-			PoolBoss.SpawnInPool(gm.projHitEffect, contact, Quaternion.Euler(0,0,r));
+			int angle = Random.Range(0, 4) * 90;
+			PoolBoss.SpawnInPool(gm.projHitEffect, contact, Quaternion.Euler(0,0,angle));
 	}
 	
 	void LerpAlpha(){
@@ -202,7 +202,7 @@ public class BreakableScript : MonoBehaviour {
 	}
 	
 	void CheckForDmgSprite(){
-		if (health <= halfHealth && spriteChanged == false && dmgSprite == true){
+		if (health <= halfHealth && spriteChanged == false && hasDamageSprite == true){
 			spriteChanged = true;
 			sr.sprite = damageSprite;
 			if (halfDmgFX != null){

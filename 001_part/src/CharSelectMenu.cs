@@ -1412,26 +1412,26 @@ public class CharSelectMenu : MonoBehaviour {
 		using(dfFontRendererBase renderer = dialog.obtainRenderer()) {
 			Vector2 size = renderer.MeasureString(text).RoundToInt();
 			Vector2 newSize = new Vector2(size.x, size.y);
-			float difference = 0f;
+			float fitScaleFactor = 0f;
 
-			// difference stays 0 when the text fits, and then the scale is left alone. When both
+			// fitScaleFactor stays 0 when the text fits, and then the scale is left alone. When both
 			// width and height overflow, the smaller of the two ratios is kept.
 			if(newSize.x > dialog.Size.x) {
 				// Example: measured width 400 against a label width of 300 gives 0.75.
-				difference = dialog.Size.x / newSize.x;
+				fitScaleFactor = dialog.Size.x / newSize.x;
 			}
-			if(newSize.y > dialog.Size.y && (difference == 0f || dialog.Size.y / newSize.y < difference)) {
-				difference = dialog.Size.y / newSize.y;
+			if(newSize.y > dialog.Size.y && (fitScaleFactor == 0f || dialog.Size.y / newSize.y < fitScaleFactor)) {
+				fitScaleFactor = dialog.Size.y / newSize.y;
 			}
 
 			//Scale based on pixels
-			if(difference != 0f) {
+			if(fitScaleFactor != 0f) {
 				// Snaps the shrink to a whole pixel size. With FontSize 32, TextScale 1 and
-				// difference 0.7: floor(22.4) = 22, so difference becomes 22/32 = 0.6875 and
+				// fitScaleFactor 0.7: floor(22.4) = 22, so fitScaleFactor becomes 22/32 = 0.6875 and
 				// TextScale ends at 0.6875.
-				int pixelChange = Mathf.FloorToInt(dialog.Font.FontSize * dialog.TextScale * difference);
-				difference = pixelChange / (dialog.Font.FontSize * dialog.TextScale);
-				dialog.TextScale = dialog.TextScale * difference;
+				int pixelSize = Mathf.FloorToInt(dialog.Font.FontSize * dialog.TextScale * fitScaleFactor);
+				fitScaleFactor = pixelSize / (dialog.Font.FontSize * dialog.TextScale);
+				dialog.TextScale = dialog.TextScale * fitScaleFactor;
 			}
 
 		}
@@ -1454,11 +1454,11 @@ public class CharSelectMenu : MonoBehaviour {
 		MEC.CoroutineHandle handle = Timing.RunCoroutine(TestScale(text.ToString(), label));
 		yield return Timing.WaitUntilDone(handle);
 
-		string datText = text.ToString();
+		string fullText = text.ToString();
 		// One character every 0.01 s, rounded up to whole frames. A 100-character caption takes
 		// about a second or more. An empty string leaves the label empty.
-		for(int i = 0; i < datText.Length; i++) {
-			tempString.Append(datText[i].ToString());
+		for(int i = 0; i < fullText.Length; i++) {
+			tempString.Append(fullText[i].ToString());
 			label.Text = tempString.ToString();
 			yield return Timing.WaitForSeconds(0.01f);
 

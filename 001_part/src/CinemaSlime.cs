@@ -288,7 +288,7 @@ public class CinemaSlime : MonoBehaviour
     }
 
 
-    IEnumerator<float> PlayOnce(string dead)
+    IEnumerator<float> PlayOnce(string boolName)
     {
 
 
@@ -297,9 +297,9 @@ public class CinemaSlime : MonoBehaviour
         MasterAudio.PlaySoundAndForget(sounds.deathSound);
 
         anim.StopPlayback();
-        anim.SetBool(dead, true);
+        anim.SetBool(boolName, true);
         yield return Timing.WaitForOneFrame;
-        anim.SetBool(dead, false);
+        anim.SetBool(boolName, false);
         yield return Timing.WaitForSeconds(1f);
         // Scale is reset before despawning so a pooled instance respawns at full size.
         sr.enabled = false;

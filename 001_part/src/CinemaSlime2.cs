@@ -68,14 +68,14 @@ public class CinemaSlime2 : MonoBehaviour
     private IEnumerator<float> WaitAndJump()
     {
         yield return Timing.WaitForSeconds(1.5f);
-        int randSlime = 0;
+        int jumpCount = 0;
         while (!healthscript.dead && gameObject.activeSelf)
         {
-            // randSlime counts jumps: targets alternate index 0 and 1, and after the count reaches
+            // jumpCount counts jumps: targets alternate index 0 and 1, and after the count reaches
             // 3 it jumps to oldManPos and resets to 0 before continuing.
-            if(randSlime == 3)
+            if(jumpCount == 3)
             {
-                randSlime = 0;
+                jumpCount = 0;
                 startPos = transform.position;
                 newPos = oldManPos.position;
                 curTime = 0;
@@ -85,9 +85,9 @@ public class CinemaSlime2 : MonoBehaviour
                 yield return Timing.WaitUntilDone(handle);
                 yield return Timing.WaitForSeconds(0.5f);
             }
-            if (randSlime % 2 == 0)
+            if (jumpCount % 2 == 0)
             {
-                randSlime++;
+                jumpCount++;
                 startPos = transform.position;
                 newPos = slimeTarget2[0].position;
                 curTime = 0;
@@ -99,7 +99,7 @@ public class CinemaSlime2 : MonoBehaviour
             }
             else
             {
-                randSlime++;
+                jumpCount++;
                 startPos = transform.position;
                 newPos = slimeTarget2[1].position;
                 curTime = 0;
@@ -145,11 +145,11 @@ public class CinemaSlime2 : MonoBehaviour
             yield return Timing.WaitForOneFrame;
     }
 
-    private IEnumerator<float> PlayOnce(string dead)
+    private IEnumerator<float> PlayOnce(string boolName)
     {
-        anim.SetBool(dead, true);
+        anim.SetBool(boolName, true);
         yield return Timing.WaitForOneFrame;
-        anim.SetBool(dead, false);
+        anim.SetBool(boolName, false);
         yield return Timing.WaitForSeconds(1f);
         gameObject.SetActive(false);
     }

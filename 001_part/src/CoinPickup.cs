@@ -51,24 +51,24 @@ public class CoinPickup : MonoBehaviour
 
 		// Coin values by one roll: 15% give 10, 35% give 20, 30% give 30, 19% give 50, 1% give
 		// 100. The tutorial always gives 100.
-		float rando = UnityEngine.Random.Range(0f, 1f);
+		float roll = UnityEngine.Random.Range(0f, 1f);
 
 		if (Tutorial.inTutorial) {
 			value = 100;
 			pickupSound = bigSound;
-		} else if (rando <= .15) {
+		} else if (roll <= .15) {
 			value = 10;
 			pickupSound = smallSound;
-		} else if (rando > .15 && rando <= .5) {
+		} else if (roll > .15 && roll <= .5) {
 			value = 20;
 			pickupSound = smallSound;
-		} else if (rando > .50 && rando <= .8) {
+		} else if (roll > .50 && roll <= .8) {
 			value = 30;
 			pickupSound = smallSound;
-		} else if (rando > .8 && rando <= .99) {
+		} else if (roll > .8 && roll <= .99) {
 			value = 50;
 			pickupSound = medSound;
-		} else if (rando > .99 && rando <= 1f) {
+		} else if (roll > .99 && roll <= 1f) {
 			value = 100;
 			pickupSound = bigSound;
 		}

@@ -913,9 +913,9 @@ public class EndlessSpawner : MonoBehaviour
         DLog.Log("Despawning prefabs");
         PoolBoss.DespawnAllPrefabs();
 		GameObject[] traps = GameObject.FindGameObjectsWithTag ("Trap");
-        foreach (GameObject i in traps)
+        foreach (GameObject trap in traps)
         {
-            i.SetActive(false);
+            trap.SetActive(false);
         }
         waitingForLevel = false;
 
@@ -1219,12 +1219,12 @@ public class EndlessSpawner : MonoBehaviour
         return spawnPoint;
     }
 
-    IEnumerator<float> TrapSpawner(string trapsObj)
+    IEnumerator<float> TrapSpawner(string trapsTag)
     {
-        DLog.Log("String: " + trapsObj);
-		// A scene object must carry the tag named by trapsObj. Each child needs a TrapTimeOut
+        DLog.Log("String: " + trapsTag);
+		// A scene object must carry the tag named by trapsTag. Each child needs a TrapTimeOut
 		// component.
-		Transform trapParent = GameObject.FindGameObjectWithTag(trapsObj).transform;
+		Transform trapParent = GameObject.FindGameObjectWithTag(trapsTag).transform;
         foreach (Transform child in trapParent)
         {
             DLog.Log("Trap name: " + child.name);

@@ -383,7 +383,7 @@ public class IntroOldManStore : MonoBehaviour
 		// Slot 3 of the tutorial object list holds the current bubble.
 		gm.tutorialObjs[3] = speech;
 		
-		dfFollowObject script = speech.GetComponent<dfFollowObject>();
+		dfFollowObject bubbleFollow = speech.GetComponent<dfFollowObject>();
 		speechSprite = speech.GetComponent<dfSprite>();
 		
 		// A pooled bubble can come back at the width a previous tween left it. The first width
@@ -401,9 +401,9 @@ public class IntroOldManStore : MonoBehaviour
 		dialog.TextAlignment = TextAlignment.Center;
 		dialog.Height = 140;
 
-		script.attach = this.gameObject;
+		bubbleFollow.attach = this.gameObject;
 
-		script.enabled = true;
+		bubbleFollow.enabled = true;
 		
 		left = speechSprite.Position.x;
 		
@@ -499,8 +499,8 @@ public class IntroOldManStore : MonoBehaviour
 			// 0.55 gives 16.5, floored to 16. The final scale is then 16/30, about 0.533.
 			if (overage != 0f)
 			{
-				var textScale = Mathf.FloorToInt(dialog.Font.FontSize * dialog.TextScale * overage);
-				overage = textScale / (dialog.Font.FontSize * dialog.TextScale);
+				var finalFontSize = Mathf.FloorToInt(dialog.Font.FontSize * dialog.TextScale * overage);
+				overage = finalFontSize / (dialog.Font.FontSize * dialog.TextScale);
 				dialog.TextScale = dialog.TextScale * overage;
 			}
 		}

@@ -227,9 +227,9 @@ public class InventoryManager : MonoBehaviour {
         ParticleSystem fx_ps = fx.GetComponent<ParticleSystem>();
         if (fx_ps != null)
             fx.GetComponent<ParticleSystem>().enableEmission = false;
-        ParticleSystem[] ps = fx.GetComponentsInChildren<ParticleSystem>();
-        for (int i = 0; i < ps.Length; i++) {
-            ps[i].enableEmission = false;
+        ParticleSystem[] particleSystems = fx.GetComponentsInChildren<ParticleSystem>();
+        for (int i = 0; i < particleSystems.Length; i++) {
+            particleSystems[i].enableEmission = false;
         }
         // Same slot choice as Resurrect. If slot 0 changed meanwhile, slot 1 is cleared whatever
         // it holds.
@@ -284,9 +284,9 @@ public class InventoryManager : MonoBehaviour {
         }
     }
 
-    public void HandleItemGain(int quant) {
+    public void HandleItemGain(int key) {
         DLog.Log("Inventorymanager handling item gain");
-        AddItem(quant);
+        AddItem(key);
     }
 
     /// <summary>
@@ -295,7 +295,7 @@ public class InventoryManager : MonoBehaviour {
     /// leaves the sprite unchanged.
     /// </summary>
     public void AddItem(int key) {
-        string test = string.Empty;
+        string spriteName = string.Empty;
         if (heldItems[0] == 0) {
             DLog.Log("Item 1 Empty");
             heldItems[0] = key;
@@ -304,8 +304,8 @@ public class InventoryManager : MonoBehaviour {
             }
 
             DLog.Log("Item Pickup: " + key);
-            if (itemsDict.TryGetValue(key, out test)) {
-                inventoryItem1.SpriteName = test;
+            if (itemsDict.TryGetValue(key, out spriteName)) {
+                inventoryItem1.SpriteName = spriteName;
             }
         } else if (heldItems[1] == 0) {
             DLog.Log("Item 2 Empty");
@@ -317,8 +317,8 @@ public class InventoryManager : MonoBehaviour {
                 availableSlot = false;
             }
 
-            if (itemsDict.TryGetValue(key, out test)) {
-                inventoryItem2.SpriteName = test;
+            if (itemsDict.TryGetValue(key, out spriteName)) {
+                inventoryItem2.SpriteName = spriteName;
             }
         }
     }
@@ -352,7 +352,7 @@ public class InventoryManager : MonoBehaviour {
     /// Unlike AddItem, overwrites slot 1 when both slots are full rather than dropping the item.
     /// </summary>
     public void AddQuestItem(int key) {
-        string test = string.Empty;
+        string spriteName = string.Empty;
         if (heldItems[0] == 0) {
             DLog.Log("Item 1 Empty");
             heldItems[0] = key;
@@ -361,8 +361,8 @@ public class InventoryManager : MonoBehaviour {
             }
 
             DLog.Log("Item Pickup: " + key);
-            if (itemsDict.TryGetValue(key, out test)) {
-                inventoryItem1.SpriteName = test;
+            if (itemsDict.TryGetValue(key, out spriteName)) {
+                inventoryItem1.SpriteName = spriteName;
             }
         } else {
             DLog.Log("Item 2 Empty");
@@ -372,8 +372,8 @@ public class InventoryManager : MonoBehaviour {
                 availableSlot = false;
             }
 
-            if (itemsDict.TryGetValue(key, out test)) {
-                inventoryItem2.SpriteName = test;
+            if (itemsDict.TryGetValue(key, out spriteName)) {
+                inventoryItem2.SpriteName = spriteName;
             }
         }
     }
@@ -383,15 +383,15 @@ public class InventoryManager : MonoBehaviour {
     /// occupiedSlot are left as they were.
     /// </summary>
     public void ReplaceItem(int slot, int key) {
-        string test = string.Empty;
+        string spriteName = string.Empty;
 
         heldItems[slot] = key;
 
-        if (itemsDict.TryGetValue(key, out test)) {
+        if (itemsDict.TryGetValue(key, out spriteName)) {
             if (slot == 0) {
-                inventoryItem1.SpriteName = test;
+                inventoryItem1.SpriteName = spriteName;
             } else {
-                inventoryItem2.SpriteName = test;
+                inventoryItem2.SpriteName = spriteName;
             }
         }
     }
@@ -417,23 +417,23 @@ public class InventoryManager : MonoBehaviour {
         spawned = PoolBoss.SpawnInPool(spawnedPotionUI, transform.position, Quaternion.identity);
         spawnedPotionsList.Add(spawned);
         PoolBoss.SpawnInPool(potionFXnoUI, ph.transform.position, Quaternion.identity);
-        dfSprite heartItem = spawned.gameObject.GetComponent<dfSprite>();
-        heartItem.SpriteName = iconsDict[id];
-        heartItem.RelativePosition = guiPosition;
-        heartItem.ZOrder = 99;
+        dfSprite potionItem = spawned.gameObject.GetComponent<dfSprite>();
+        potionItem.SpriteName = iconsDict[id];
+        potionItem.RelativePosition = guiPosition;
+        potionItem.ZOrder = 99;
 
         Vector3[] path = new Vector3[2];
         // Midpoint picked a random 33 to 66 percent of the way toward the slot, then lifted by up
         // to yVarianceMax. For example, from y 0 to y 100 at 0.5 with a lift of 20, the curve
         // passes y 70.
-        Vector3 halfway = heartItem.transform.position - (heartItem.transform.position - itemSlot.transform.position) * Random.Range(.33f, .66f);
+        Vector3 halfway = potionItem.transform.position - (potionItem.transform.position - itemSlot.transform.position) * Random.Range(.33f, .66f);
         float yVariance = Random.Range(0, yVarianceMax);
         path[0] = new Vector3(halfway.x, halfway.y + yVariance, halfway.z);
         path[1] = itemSlot.transform.position;
 
         // The local path is built from world positions, and Catmull-Rom gives the curved flight.
         // Completion grants the effect via events.
-        heartItem.transform.DOLocalPath(path, travelTime, PathType.CatmullRom, PathMode.Ignore, 10, Color.green).OnComplete(() => PickupAtDestinationPotion(id));
+        potionItem.transform.DOLocalPath(path, travelTime, PathType.CatmullRom, PathMode.Ignore, 10, Color.green).OnComplete(() => PickupAtDestinationPotion(id));
     }
 
     public void AcquireCoinOrScore(Transform location, bool isCoin, int val = 0) {

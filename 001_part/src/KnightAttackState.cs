@@ -62,7 +62,7 @@ public class KnightAttackState : MonoBehaviour, AIState
 
     public GameObject dashFX;
 
-    private bool debugBool;
+    private bool settingUp;
 
     //Caching Variables
     internal Transform transform;
@@ -201,7 +201,7 @@ public class KnightAttackState : MonoBehaviour, AIState
 
     IEnumerator<float> SetupAttack()
     {
-        debugBool = true;
+        settingUp = true;
 
         //Turn off my movement
         rigidbody2D.velocity = Vector2.zero;
@@ -215,12 +215,12 @@ public class KnightAttackState : MonoBehaviour, AIState
 
         // The direction is stored so the dash and the bounce back use the facing chosen here, even
         // if the player moves during setup.
-        int direction = Mathf.Abs(aiPath.direction);
+        int chargeDirection = Mathf.Abs(aiPath.direction);
         flip.Rectify();
         flip.disableFlip = true;
         //Anim stuff
-        anim.SetInteger("Charge", direction);
-        storedDirection = direction;
+        anim.SetInteger("Charge", chargeDirection);
+        storedDirection = chargeDirection;
 
         // Animator integers are set back to -1 after the transition begins so the same clip does
         // not trigger again.
@@ -230,7 +230,7 @@ public class KnightAttackState : MonoBehaviour, AIState
 
         //Allow Start Of Dash
         doingDash = true;
-        debugBool = false;
+        settingUp = false;
     }
 
     /// <summary>
@@ -249,7 +249,7 @@ public class KnightAttackState : MonoBehaviour, AIState
 
     IEnumerator<float> DashAttack()
     {
-        if (debugBool == true)
+        if (settingUp == true)
         {
             DLog.LogWarning("Bool is still true");
             DLog.Log("Current health: " + owner.healthMod.currentHealth + " Max: " + owner.healthMod.maxHealth);
@@ -380,40 +380,40 @@ public class KnightAttackState : MonoBehaviour, AIState
 
     Vector3 GetDirectionVector(int dir)
     {
-        Vector3 tempV = Vector3.zero;
+        Vector3 directionVector = Vector3.zero;
         switch (dir)
         {
             case 9:
-                tempV = new Vector2(0, -1);
+                directionVector = new Vector2(0, -1);
                 break;
             case 5:
-                tempV = Vector2.up;
+                directionVector = Vector2.up;
                 break;
             case 4:
-                tempV = new Vector2(1, 1);
+                directionVector = new Vector2(1, 1);
                 break;
             case 6:
-                tempV = new Vector2(-1, 1);
+                directionVector = new Vector2(-1, 1);
                 break;
             case 7:
-                tempV = -Vector2.right;
+                directionVector = -Vector2.right;
                 break;
             case 3:
-                tempV = Vector2.right;
+                directionVector = Vector2.right;
                 break;
             case 2:
-                tempV = Vector2.right;
+                directionVector = Vector2.right;
                 break;
             case 8:
-                tempV = new Vector2(-1, -1);
+                directionVector = new Vector2(-1, -1);
                 break;
             case 1:
-                tempV = new Vector2(1, -1);
+                directionVector = new Vector2(1, -1);
                 break;
             default:
                 break;
         }
-        return -1f * tempV;
+        return -1f * directionVector;
     }
 
     void ResetAttack()
@@ -427,21 +427,21 @@ public class KnightAttackState : MonoBehaviour, AIState
     Vector2 PickSpot()
     {
 
-        Vector2 temp = Vector2.zero;
+        Vector2 spot = Vector2.zero;
 
-        temp.x = UnityEngine.Random.Range(gameField.teleportArea.xMin, gameField.teleportArea.xMax);
-        temp.y = UnityEngine.Random.Range(gameField.teleportArea.yMin, gameField.teleportArea.yMax);
+        spot.x = UnityEngine.Random.Range(gameField.teleportArea.xMin, gameField.teleportArea.xMax);
+        spot.y = UnityEngine.Random.Range(gameField.teleportArea.yMin, gameField.teleportArea.yMax);
 
         // Rerolls until the spot is at least 2 units from the player; if the whole area is within
         // 2 units of the player this never ends.
-        while (Vector2.Distance(temp, player.position) < 2)
+        while (Vector2.Distance(spot, player.position) < 2)
         {
-            temp.x = UnityEngine.Random.Range(gameField.teleportArea.xMin, gameField.teleportArea.xMax);
-            temp.y = UnityEngine.Random.Range(gameField.teleportArea.yMin, gameField.teleportArea.yMax);
+            spot.x = UnityEngine.Random.Range(gameField.teleportArea.xMin, gameField.teleportArea.xMax);
+            spot.y = UnityEngine.Random.Range(gameField.teleportArea.yMin, gameField.teleportArea.yMax);
         }
 
 
-        return temp;
+        return spot;
 
     }
 

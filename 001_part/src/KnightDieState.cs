@@ -100,9 +100,9 @@ public class KnightDieState : MonoBehaviour, AIState
     }
 
     /// <summary>
-    /// The parameter named dead is the animator bool name and is separate from the static field.
+    /// The parameter named boolName is the animator bool name and is separate from the static field.
     /// </summary>
-    IEnumerator<float> PlayOnce(string dead)
+    IEnumerator<float> PlayOnce(string boolName)
     {
 		MasterAudio.PlaySoundAndForget(sounds.deathSound);
         if (gameObject.GetComponent<IsMenuMonster>() == null)
@@ -111,7 +111,7 @@ public class KnightDieState : MonoBehaviour, AIState
         }
 
         //set anim parameter to true to play death animation
-        anim.SetBool(dead, true);
+        anim.SetBool(boolName, true);
         transform.DOScale(.1f, .3f);
         sr.DOFade(0, .3f);
         shadow.SetActive(false);
@@ -119,7 +119,7 @@ public class KnightDieState : MonoBehaviour, AIState
         //wait one frame to account for transition to happen
         yield return Timing.WaitForOneFrame;
 
-        anim.SetBool(dead, false);
+        anim.SetBool(boolName, false);
 
         yield return Timing.WaitForSeconds(1f);
 

@@ -179,13 +179,13 @@ public class KnightPatrolState : MonoBehaviour, AIState
     Vector2 PickSpot()
     {
 
-        Vector2 temp = Vector2.zero;
+        Vector2 spot = Vector2.zero;
 
-        temp.x = UnityEngine.Random.Range(gameField.teleportArea.xMin, gameField.teleportArea.xMax);
-        temp.y = UnityEngine.Random.Range(gameField.teleportArea.yMin, gameField.teleportArea.yMax);
+        spot.x = UnityEngine.Random.Range(gameField.teleportArea.xMin, gameField.teleportArea.xMax);
+        spot.y = UnityEngine.Random.Range(gameField.teleportArea.yMin, gameField.teleportArea.yMax);
 
 
-        return temp;
+        return spot;
 
     }
 

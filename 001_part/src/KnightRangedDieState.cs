@@ -78,20 +78,20 @@ public class KnightRangedDieState : MonoBehaviour, AIState {
         Timing.RunCoroutine(PlayOnce("Death"), gameObject.GetInstanceID());
     }
 
-    IEnumerator<float> PlayOnce(string dead) {
+    IEnumerator<float> PlayOnce(string boolName) {
         // Menu monsters skip the death spawn but still play sound, score and fade.
         if (gameObject.GetComponent<IsMenuMonster>() == null) {
             ds.OnDeath();
         }
         MasterAudio.PlaySoundAndForget(sounds.deathSound);
         events.MonsterScorePop(6, transform.position);
-        anim.SetBool(dead, true);
+        anim.SetBool(boolName, true);
         sr.DOFade(0, .2f).SetId("Death");
         shadow.GetComponent<SpriteRenderer>().DOFade(0, .2f).SetId("Death");
         transform.DOScale(0, .2f).SetId("Death");
         yield return Timing.WaitForOneFrame;
         // Held true for only one frame so the animator receives a single trigger.
-        anim.SetBool(dead, false);
+        anim.SetBool(boolName, false);
         yield return Timing.WaitForSeconds(1f);
         sr.enabled = false;
         sr.color = Color.white;

@@ -15,7 +15,7 @@ public class KnightRangedPursueState : MonoBehaviour, AIState {
 	private KnightRangedPursueTransitionCriteria stateTransition;
 	private CircleCollider2D spawnBreaker;
 
-	int i = 0;
+	int breakerCount = 0;
 	
 	public int stateID {
 		get { return (int)EnemyState.Pursuing; }
@@ -45,7 +45,7 @@ public class KnightRangedPursueState : MonoBehaviour, AIState {
 	void OnSpawned(){
 		// Resets the stuck counter so a pooled knight does not carry a count over from its
 		// previous life.
-		i = 0;
+		breakerCount = 0;
 	}
 	
 	public void Enter() {
@@ -107,17 +107,17 @@ public class KnightRangedPursueState : MonoBehaviour, AIState {
 
 	IEnumerator<float> BreakerEnable()
 	{
-		i++;
+		breakerCount++;
 		spawnBreaker.enabled = true;
 		yield return Timing.WaitForSeconds(0.1f);
 		spawnBreaker.enabled = false;
 
 		// Every second breaker call also jitters the position by up to 0.25 units on each axis.
-		if(i >= 2)
+		if(breakerCount >= 2)
 		{
 			transform.position = new Vector3(transform.position.x + Random.Range(-0.25f,0.25f),
 				transform.position.y + Random.Range(-0.25f,0.25f),transform.position.z);
-			i = 0;
+			breakerCount = 0;
 		}
 	}
 }

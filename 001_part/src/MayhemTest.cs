@@ -338,9 +338,9 @@ public class MayhemTest : MonoBehaviour
         }
     }
 
-    public void SpeedDown(float val)
+    public void SpeedDown(float newSpeed)
     {
-        speed = val;
+        speed = newSpeed;
     }
 
     /// <summary>
@@ -364,12 +364,12 @@ public class MayhemTest : MonoBehaviour
         if (Tutorial.inTutorial)
         {
             enemies = GameObject.FindGameObjectsWithTag("Enemy");
-            foreach (GameObject e in enemies)
+            foreach (GameObject enemy in enemies)
             {
-                SlimeAI s = e.GetComponent<SlimeAI>();
-                if (s != null)
+                SlimeAI slime = enemy.GetComponent<SlimeAI>();
+                if (slime != null)
                 {
-                    s.Damage(2);
+                    slime.Damage(2);
                 }
             }
         }
@@ -505,23 +505,23 @@ public class MayhemTest : MonoBehaviour
         force = false;
         if (coll.gameObject.tag == "Breakable")
         {
-            BreakableScript b = coll.gameObject.GetComponent<BreakableScript>();
-            if (b == null)
+            BreakableScript breakable = coll.gameObject.GetComponent<BreakableScript>();
+            if (breakable == null)
             {
                 DLog.LogError("Bad script");
                 return;
             }
 
-            b.Damage(coll.transform.position, 100);
+            breakable.Damage(coll.transform.position, 100);
 
         } else if (coll.gameObject.tag == "Enemy")
         {
             DLog.Log("Mayhem hit: " + coll.gameObject.name);
 
-            Damage d = coll.gameObject.GetComponent<Damage>();
-            if (d != null)
+            Damage damage = coll.gameObject.GetComponent<Damage>();
+            if (damage != null)
             {
-                d.ReceiveDamage(3);
+                damage.ReceiveDamage(3);
                 done = true;
             }
             Rigidbody2D rb = coll.rigidbody;
@@ -538,10 +538,10 @@ public class MayhemTest : MonoBehaviour
             // never on bosses.
             if (!done)
             {
-                AttackableMod a = coll.gameObject.GetComponent<AttackableMod>();
-                if (a != null && !a.isBoss)
+                AttackableMod attackable = coll.gameObject.GetComponent<AttackableMod>();
+                if (attackable != null && !attackable.isBoss)
                 {
-                    a.ExternalDamage(3, transform.position, false);
+                    attackable.ExternalDamage(3, transform.position, false);
                 }
             }
         }

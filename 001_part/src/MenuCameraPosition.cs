@@ -10,7 +10,7 @@ public class MenuCameraPosition : MonoBehaviour {
 	/// This is the DOMove duration in seconds, not a speed, so every pan takes 10 seconds whatever
 	/// the distance.
 	/// </summary>
-	const float movementSpeed = 10f;
+	const float movementDuration = 10f;
     public float waitSecs = 4f;
     Vector3 camPos;
     Vector3 targetCamPos;
@@ -53,7 +53,7 @@ public class MenuCameraPosition : MonoBehaviour {
     {
 		// This caps rejections of out-of-bounds targets at 11. After that, an out-of-bounds target
 		// is accepted.
-		int i = 0; //to put a limit on the amount of times that the game loop tries to find a safe position for the camera
+		int boundsRetries = 0; //to put a limit on the amount of times that the game loop tries to find a safe position for the camera
         if (area == null)
         {
             area = GameObject.FindGameObjectWithTag("GameField").GetComponent<WizardTeleportArea>();
@@ -64,12 +64,12 @@ public class MenuCameraPosition : MonoBehaviour {
         }
 		//Check for distance between the camera start pos and the end pos and if within 0.1 then set the end position equal to the start position
 		//This is to stop the DOTween throwing errors when the positions are the same.
-		int k = 10; //To limit the amount of times the camera is checking
+		int distanceChecks = 10; //To limit the amount of times the camera is checking
 		// Setting the target equal to camPos makes the distance 0, so the outer loop body always
 		// runs at least once.
 		targetCamPos = camPos;
-		while (Vector3.Distance(camPos, targetCamPos) < 0.1f || k <= 10) {
-			k++;
+		while (Vector3.Distance(camPos, targetCamPos) < 0.1f || distanceChecks <= 10) {
+			distanceChecks++;
 			//To prevent the  level black level background image becoming visible and that the camera doesn't try to go out of bounds
 			//there is a 2 check system where a while loop is used when the generated location is out of bounds.
 			safePos = false; //the previous call left this true, so reset it for a new start position
@@ -109,17 +109,17 @@ public class MenuCameraPosition : MonoBehaviour {
 				//as it's awaiting a safePos (Position outside of bounds).
 				if (targetCamPos.x > follow.xMax || targetCamPos.x < follow.xMin || targetCamPos.y > follow.yMax || targetCamPos.y < follow.yMin)
 				{
-					if (i <= 10)
+					if (boundsRetries <= 10)
 					{
 						safePos = false;
-						i++;
+						boundsRetries++;
 					}
 				}
 			}
 		}
 			
 			//Start a DOTween to move the camera to it's new position.
-			Camera.main.transform.DOMove(targetCamPos, movementSpeed)
+			Camera.main.transform.DOMove(targetCamPos, movementDuration)
 				.SetEase(Ease.Linear);
     }
     IEnumerator<float> CameraPosition()

@@ -365,11 +365,11 @@ public class NewControlMenu : MonoBehaviour {
 		coverSprite.IsVisible = true;
 		coverSprite.ZOrder = calibPanel.ZOrder-1;
 		//play fade in for it to darken
-		dfTweenFloat[] floats = coverSprite.GetComponents<dfTweenFloat> ();
+		dfTweenFloat[] coverTweens = coverSprite.GetComponents<dfTweenFloat> ();
 
 		// Index 0 is treated as the fade in and index 1 in Dismiss as the fade out. This depends
 		// on the order of the tween components on the cover prefab.
-		floats [0].Play ();
+		coverTweens [0].Play ();
 	}
 
 	public void DismissCalibrate(){
@@ -380,8 +380,8 @@ public class NewControlMenu : MonoBehaviour {
 	IEnumerator<float> Dismiss(){
 		DLog.Log ("Dismiss calibration coroutine");
 		dfSprite coverSprite = coverInstance.GetComponent<dfSprite> ();
-		dfTweenFloat[] floats = coverSprite.GetComponents<dfTweenFloat> ();
-		floats [1].Play ();
+		dfTweenFloat[] coverTweens = coverSprite.GetComponents<dfTweenFloat> ();
+		coverTweens [1].Play ();
 		calibOut.Play ();
 		//turn off input
 		calibPanel.IsInteractive = false;
@@ -425,9 +425,9 @@ public class NewControlMenu : MonoBehaviour {
 			coverSprite.IsVisible = true;
 			coverSprite.ZOrder = calibPanel.ZOrder - 1;
 			//play fade in for it to darken
-			dfTweenFloat[] floats = coverSprite.GetComponents<dfTweenFloat> ();
+			dfTweenFloat[] coverTweens = coverSprite.GetComponents<dfTweenFloat> ();
 
-			floats [0].Play ();
+			coverTweens [0].Play ();
 		}
 	}
 
@@ -564,8 +564,8 @@ public class NewControlMenu : MonoBehaviour {
 
 		using( dfFontRendererBase renderer = dialog.obtainRenderer(false) )
 		{
-			Vector2 test = renderer.MeasureString( text ).RoundToInt();
-			Vector2 size = new Vector2 (test.x, test.y);
+			Vector2 measured = renderer.MeasureString( text ).RoundToInt();
+			Vector2 size = new Vector2 (measured.x, measured.y);
 
 			float scale = 0;
 				// horizontal scale

@@ -341,8 +341,8 @@ public class NotifierLabel : MonoBehaviour {
 			.OnComplete(ShakeComplete);
 	}
 
-	void OpacOut(float val){
-		labelSmall.Opacity = val;
+	void OpacOut(float opacity){
+		labelSmall.Opacity = opacity;
 	}
 
 	void ShakeComplete() {
@@ -351,8 +351,8 @@ public class NotifierLabel : MonoBehaviour {
 		DOTween.To(()=> notifierGO.transform.localScale, x=> notifierGO.transform.localScale = x, new Vector3(0.25f, 0.25f, 1) , comboTimerSave * 0.9f).SetId("Score");
 	}
 
-	void SizeDown(float val){
-		notifierGO.transform.localScale =  new Vector3(val, val, 1);
+	void SizeDown(float scale){
+		notifierGO.transform.localScale =  new Vector3(scale, scale, 1);
 	}
 
 	IEnumerator<float> ComboTimerCoro(){

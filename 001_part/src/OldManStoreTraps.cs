@@ -249,11 +249,11 @@ public class OldManStoreTraps : MonoBehaviour {
 				}
 				
 				Camera.main.transform.DOMove(new Vector3(targetMod.target.position.x, targetMod.target.position.y, Camera.main.transform.position.z), 1f).SetId(170);
-				Vector3 player1 = camTarget.Find("PlayerPoint").position;
+				Vector3 playerPoint = camTarget.Find("PlayerPoint").position;
 				if (finalStore) {
 					events = GameObject.FindGameObjectWithTag("Scripts2").GetComponent<GameEvents>();
 					DLog.Log("Moving player", Color.green);
-					player.DOMove(player1, 1f);
+					player.DOMove(playerPoint, 1f);
 				}
 				else {
 					player.DOMove(camTarget.Find("PlayerPoint").position, 1f);

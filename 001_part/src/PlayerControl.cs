@@ -617,8 +617,8 @@ public class PlayerControl : MonoBehaviour
 		weapon.transform.position = new Vector3(player.position.x - (ws.radius * Mathf.Sin(angle * Mathf.Deg2Rad)), player.position.y + (ws.radius * Mathf.Cos(angle * Mathf.Deg2Rad)), -1);
         weapon.transform.localEulerAngles = new Vector3(0, 0, angle);
 		GetComponent<Rigidbody2D> ().velocity = new Vector2 (0, 0);
-        float angle2 = Mathf.Atan2(weapon.transform.right.y, weapon.transform.right.x) * Mathf.Rad2Deg;
-    	rs.CheckHeading(angle2);
+        float weaponAngle = Mathf.Atan2(weapon.transform.right.y, weapon.transform.right.x) * Mathf.Rad2Deg;
+    	rs.CheckHeading(weaponAngle);
 
 		Transform dfx = PoolBoss.Spawn (dashFX, transform.position, Quaternion.Euler (0, 0, angle), transform);
 		
@@ -688,9 +688,9 @@ public class PlayerControl : MonoBehaviour
 		// The integer Random.Range excludes the upper bound, so each of the three cases gets a
 		// one-in-three chance. An empty enemy or breakable list falls back to a random point in
 		// the field.
-		int x = Random.Range(0,3);
+		int targetKind = Random.Range(0,3);
         Vector3 teleTarget = Vector3.zero;
-		switch(x)
+		switch(targetKind)
 		{
 			case 0:
 			DLog.Log("Teleporting to enemy");
@@ -729,11 +729,11 @@ public class PlayerControl : MonoBehaviour
 	/// </summary>
 	private Vector3 PickRandomPoint()
 	{
-        Vector3 low = Vector3.zero; 
-        low.x = Random.Range(field.teleportArea.xMin, field.teleportArea.xMax);
-        low.y = Random.Range(field.teleportArea.yMin, field.teleportArea.yMax);
-		low.z = -1f;
-        return low;
+        Vector3 point = Vector3.zero; 
+        point.x = Random.Range(field.teleportArea.xMin, field.teleportArea.xMax);
+        point.y = Random.Range(field.teleportArea.yMin, field.teleportArea.yMax);
+		point.z = -1f;
+        return point;
     }
 
 	/// <summary>

@@ -142,10 +142,10 @@ public class PlayerHealth : MonoBehaviour {
 			maxHP = hscript.hp;
 			// Each heart shows two hit points, e.g. hp 6 gives 3 hearts. hearts has 8 slots, so hp
 			// above 16 would overrun it.
-			int dif = hscript.hp/2;
-			enabledHearts = new dfSprite[dif];
+			int heartCount = hscript.hp/2;
+			enabledHearts = new dfSprite[heartCount];
 
-			for(int i = 0; i < dif; i++) {
+			for(int i = 0; i < heartCount; i++) {
 				hearts[i].IsVisible = true;
 				enabledHearts[i] = hearts[i];
 			}
@@ -198,10 +198,10 @@ public class PlayerHealth : MonoBehaviour {
 
 		// Same heart count rule as Start: one heart per 2 hp.
 		maxHP = hscript.hp;
-		int dif = hscript.hp/2;
-		enabledHearts = new dfSprite[dif];
+		int heartCount = hscript.hp/2;
+		enabledHearts = new dfSprite[heartCount];
 		
-		for(int i = 0; i < dif; i++) {
+		for(int i = 0; i < heartCount; i++) {
 			hearts[i].IsVisible = true;
 			enabledHearts[i] = hearts[i];
 		}
@@ -720,12 +720,12 @@ public class PlayerHealth : MonoBehaviour {
 			c.targetTexture = null;
 			c.fov = oldFOV;
 		}
-		Texture2D ss = new Texture2D(Screen.width, Screen.height, TextureFormat.ARGB32, false);
-		ss.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0, false);
-		ss.Apply();
+		Texture2D screenshot = new Texture2D(Screen.width, Screen.height, TextureFormat.ARGB32, false);
+		screenshot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0, false);
+		screenshot.Apply();
 		RenderTexture.active = null;
 		Destroy(rt);
-		return ss;
+		return screenshot;
 	}
 
 
@@ -938,8 +938,8 @@ public class PlayerHealth : MonoBehaviour {
 		int originalLength = enabledHearts.Length;
 
 		System.Array.Resize<dfSprite>(ref enabledHearts, originalLength+1);
-		int n = enabledHearts.Length-1;
-		enabledHearts[n] = hearts[n];
+		int newIndex = enabledHearts.Length-1;
+		enabledHearts[newIndex] = hearts[newIndex];
 
 		// A new heart adds 2 max hp and refills health to full.
 		hscript.maxHP += 2;
@@ -948,9 +948,9 @@ public class PlayerHealth : MonoBehaviour {
 		HealthChange(true);
 
 
-		enabledHearts[n].SpriteName = "gui_hud_heart_full";
+		enabledHearts[newIndex].SpriteName = "gui_hud_heart_full";
 		// Offsets the gain effect by the heart size so it lands on the new heart.
-		PoolBoss.SpawnInPool(gainFX, new Vector3(enabledHearts[n].transform.position.x + heartSizeX, enabledHearts[n].transform.position.y - heartSizeY, enabledHearts[n].transform.position.z), Quaternion.identity);
+		PoolBoss.SpawnInPool(gainFX, new Vector3(enabledHearts[newIndex].transform.position.x + heartSizeX, enabledHearts[newIndex].transform.position.y - heartSizeY, enabledHearts[newIndex].transform.position.z), Quaternion.identity);
 		Debug.Log("HP changed to: " + maxHP + " out of max " + maxHP);
 	}
 	/// <summary>

@@ -248,14 +248,14 @@ public class PowerUpManager : MonoBehaviour {
             usedReach = true;
             sword = GameObject.FindGameObjectWithTag("Weapon").GetComponent<RotateSword>();
             qcl.TrackItemCount(3);
-            GameObject weaponPrefab = GameObject.FindGameObjectWithTag("Weapon");
+            GameObject weaponObject = GameObject.FindGameObjectWithTag("Weapon");
             BoxCollider2D box2d = null;
 
             // Only the weapon whose name matches weapons[0] gets its hitbox stretched; for other
             // weapons box2d stays null and ReachTimer skips restoring it.
-            if (weaponPrefab != null && weaponPrefab.name == weapons[0].name)
+            if (weaponObject != null && weaponObject.name == weapons[0].name)
             {
-                box2d = weaponPrefab.GetComponent<BoxCollider2D>();
+                box2d = weaponObject.GetComponent<BoxCollider2D>();
                 // The height grows by 30% and the offset moves 30% toward zero, e.g. size y 2.0
                 // becomes 2.6 and offset y 1.0 becomes 0.7.
                 box2d.size = new Vector2(box2d.size.x, box2d.size.y + (box2d.size.y * 0.3f));
@@ -300,12 +300,12 @@ public class PowerUpManager : MonoBehaviour {
         {
             // With t = 1, Lerp returns newSpin, so the speed changes at once and does not ramp.
             sword.OrbitSpeed = Mathf.Lerp(currentSpin, newSpin, 1.0f); //speedup property
-            Transform t = PoolBoss.Spawn(spinFX.transform, weaponFXAttach.position, Quaternion.identity, weaponFXAttach);
-            if (t != null)
+            Transform spinEffect = PoolBoss.Spawn(spinFX.transform, weaponFXAttach.position, Quaternion.identity, weaponFXAttach);
+            if (spinEffect != null)
             {
-                t.localPosition = Vector3.zero;
-                StartParticles(t.gameObject);
-                Timing.RunCoroutine(SpinTimer(spinTimer, t), gameObject.GetInstanceID());
+                spinEffect.localPosition = Vector3.zero;
+                StartParticles(spinEffect.gameObject);
+                Timing.RunCoroutine(SpinTimer(spinTimer, spinEffect), gameObject.GetInstanceID());
             }
         }
     }

@@ -417,11 +417,11 @@ public class SlimeAI : MonoBehaviour
 
 	Vector3 RandomPosition ()
 	{
-		Vector3 a = Vector3.zero;
-		a.x = Random.Range (gameField.teleportArea.xMin, gameField.teleportArea.xMax);
-		a.y = Random.Range (gameField.teleportArea.yMin, gameField.teleportArea.yMax);
-		a.z = -1;
-		return a;
+		Vector3 randomPos = Vector3.zero;
+		randomPos.x = Random.Range (gameField.teleportArea.xMin, gameField.teleportArea.xMax);
+		randomPos.y = Random.Range (gameField.teleportArea.yMin, gameField.teleportArea.yMax);
+		randomPos.z = -1;
+		return randomPos;
 	}
 
 	IEnumerator<float> MovementAfterJump ()
@@ -577,7 +577,7 @@ public class SlimeAI : MonoBehaviour
 		}
 	}
 
-	IEnumerator<float> PlayOnce (string dead)
+	IEnumerator<float> PlayOnce (string boolName)
 	{
 
         MasterAudio.PlaySoundAndForget(sounds.deathSound, 1f, null, 0f, null);
@@ -586,7 +586,7 @@ public class SlimeAI : MonoBehaviour
 			events.MonsterScorePop (1, transform.position);
 		}
 		anim.StopPlayback ();
-		anim.SetBool (dead, true);
+		anim.SetBool (boolName, true);
 
 		if (PlayerControl.isDashing) {
 			DLog.Log ("QCL: Dash kill");
@@ -605,7 +605,7 @@ public class SlimeAI : MonoBehaviour
 		// cleared so a pooled respawn does not start dead.
 		ds.OnDeath ();
 
-		anim.SetBool (dead, false);
+		anim.SetBool (boolName, false);
 
 
 		yield return Timing.WaitForSeconds (1f);
@@ -734,23 +734,23 @@ public class SlimeAI : MonoBehaviour
 
 
 
-	IEnumerator<float> MoveToPoint (Vector3 start, Vector3 end, float time)
+	IEnumerator<float> MoveToPoint (Vector3 start, Vector3 velocity, float time)
 	{
 		moving = true;
-		float i = 0;
+		float progress = 0;
 		float rate = 1 / time;
 		float mod = 0.1f;
 		if (gameObject.activeSelf)
 			StartCoroutine ("ChainSounds");
-		while (i < 1) {
+		while (progress < 1) {
 
 			// mod oscillates between 0.10 and 0.75 at four times game-time speed, which gives the
 			// crawl its surging pace.
 			mod = PingPong (Time.time * 4f, 0.10f, 0.75f);
-			i += Time.deltaTime * rate;
+			progress += Time.deltaTime * rate;
 			// This translates by the vector itself, not toward a point. Over time/rate seconds the
-			// total movement is roughly end times the average mod times time.
-			transform.Translate (end * Time.deltaTime * mod * (1 + moveSpeedMult));
+			// total movement is roughly velocity times the average mod times time.
+			transform.Translate (velocity * Time.deltaTime * mod * (1 + moveSpeedMult));
 			yield return Timing.WaitForOneFrame;
 
 			if (gameObject == null && gameObject.activeInHierarchy) {

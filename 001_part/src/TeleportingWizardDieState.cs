@@ -63,14 +63,14 @@ public class TeleportingWizardDieState : MonoBehaviour, AIState {
 		Timing.RunCoroutine(PlayOnce ("Death"));
 	}
 
-	IEnumerator<float> PlayOnce(string dead)
+	IEnumerator<float> PlayOnce(string boolName)
 	{
 		MasterAudio.PlaySoundAndForget(sounds.deathSound);
 
 		// Shown at the start of the death sequence; the kill itself is reported after the 1s fade.
 		events.MonsterScorePop(7,transform.position);
 		
-		anim.SetBool(dead, true);
+		anim.SetBool(boolName, true);
 			
 		// MAKE MONSTER DISSAPEAR
 		transform.DOScale (Vector3.zero, 0.3f);
@@ -80,7 +80,7 @@ public class TeleportingWizardDieState : MonoBehaviour, AIState {
 		yield return Timing.WaitForOneFrame;
 		
 		// The bool is held for one frame only, so the animator sees a single pulse.
-		anim.SetBool(dead, false);
+		anim.SetBool(boolName, false);
 		yield return Timing.WaitForSeconds(1f);
 		
 		sr.enabled = false;

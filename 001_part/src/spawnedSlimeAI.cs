@@ -427,15 +427,15 @@ public class spawnedSlimeAI : MonoBehaviour {
 	/// Death sequence. It runs untagged so it outlives KillCoroutines. The death count and score
 	/// are updated immediately; despawn follows about 1 s later.
 	/// </summary>
-	IEnumerator<float> PlayOnce(string dead) {
+	IEnumerator<float> PlayOnce(string boolName) {
 		MasterAudio.PlaySoundAndForget(sounds.deathSound);
 		BossSlimeAI.slimesSpawned--;
 		events.MonsterScorePop(1, transform.position);
 		anim.StopPlayback();
-		anim.SetBool(dead, true);
+		anim.SetBool(boolName, true);
 		yield return Timing.WaitForOneFrame;
 		ds.OnDeath();
-		anim.SetBool(dead, false);
+		anim.SetBool(boolName, false);
 		yield return Timing.WaitForSeconds(1.0f);
 		sr.enabled = false;
 		transform.localScale = new Vector3(1f, 1f, 1f);
@@ -517,21 +517,21 @@ public class spawnedSlimeAI : MonoBehaviour {
 		}
 	}
 	
-	IEnumerator<float> MoveToPoint (Vector3 start, Vector3 end, float time) {
-    float i = 0.0f;
+	IEnumerator<float> MoveToPoint (Vector3 start, Vector3 velocity, float time) {
+    float progress = 0.0f;
     float rate = 1.0f / time;
    
 		
 		moving = true;
 		float mod = 0.1f;
-    while ( i < 1.0f ) {
+    while ( progress < 1.0f ) {
 			// Speed pulses between 0.1 and 0.75 at a rate of Time.time * 4, giving the slime its
 			// lurching slide.
 			mod = PingPong(Time.time * 4, 0.1f, 0.75f);
 			// Runs for `time` seconds regardless of distance. With constMoveSpeed 2, the slide
 			// lasts 2 s.
-			i += Time.deltaTime * rate;
-		transform.Translate(end * Time.deltaTime * mod * (1 + moveSpeedMult));
+			progress += Time.deltaTime * rate;
+		transform.Translate(velocity * Time.deltaTime * mod * (1 + moveSpeedMult));
       yield return Timing.WaitForOneFrame;
     }  
 		moving = false;

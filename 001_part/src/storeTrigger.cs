@@ -33,9 +33,9 @@ public class storeTrigger : MonoBehaviour {
 			trigger.enabled = true;
 		}
 
-		GameObject go = GameObject.FindGameObjectWithTag ("Scripts2");
-		gm = go.GetComponent<GameplayManager>();
-		uiCop = go.GetComponent<UIIndicatorCop>();	
+		GameObject scripts = GameObject.FindGameObjectWithTag ("Scripts2");
+		gm = scripts.GetComponent<GameplayManager>();
+		uiCop = scripts.GetComponent<UIIndicatorCop>();	
 		
 	}
 	
